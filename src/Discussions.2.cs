@@ -801,7 +801,7 @@ namespace Syvivik
             {
                 get
                 {
-                    if (_licenseType == LicenseTypeEnum.Inactive)
+                    if (_licenseType == LicenseTypeEnum.NotSet)
                     {
                         if (this.LicenseKey == "23202000311") // Enterprise build license
                         {
@@ -846,7 +846,7 @@ namespace Syvivik
             {
                 _databaseEnum = pDatabaseEnum;
 
-                if (pDatabaseEnum == DatabaseEnum.InCompactEdition)
+                if (pDatabaseEnum == DatabaseEnum.BuiltInCompactEdition)
                 {
                     _baseCommand = new SqlCeCommand();
                     ((SqlCeCommand)_baseCommand).Connection = new SqlCeConnection(pConnectionString);
@@ -885,7 +885,7 @@ namespace Syvivik
 
             private void SecureConnectionIsOpen()
             {
-                if (_databaseEnum == DatabaseEnum.InCompactEdition)
+                if (_databaseEnum == DatabaseEnum.BuiltInCompactEdition)
                 {
                     if (((SqlCeCommand)_baseCommand).Connection.State != ConnectionState.Open)
                         ((SqlCeCommand)_baseCommand).Connection.Open();
@@ -904,7 +904,7 @@ namespace Syvivik
 
             private void SecureConnectionIsClosed()
             {
-                if (_databaseEnum == DatabaseEnum.InCompactEdition)
+                if (_databaseEnum == DatabaseEnum.BuiltInCompactEdition)
                 {
                     if (((SqlCeCommand)_baseCommand).Connection.State != ConnectionState.Closed)
                         ((SqlCeCommand)_baseCommand).Connection.Close();
@@ -949,7 +949,7 @@ namespace Syvivik
 
                 int rowsAffected = -1;
 
-                if (_databaseEnum == DatabaseEnum.InCompactEdition)
+                if (_databaseEnum == DatabaseEnum.BuiltInCompactEdition)
                 {
                     ((SqlCeCommand)_baseCommand).CommandText = pSql;
                     rowsAffected = ((SqlCeCommand)_baseCommand).ExecuteNonQuery();
@@ -979,7 +979,7 @@ namespace Syvivik
 
                 object scalar = null;
 
-                if (_databaseEnum == DatabaseEnum.InCompactEdition)
+                if (_databaseEnum == DatabaseEnum.BuiltInCompactEdition)
                 {
                     ((SqlCeCommand)_baseCommand).CommandText = pSql;
                     scalar = ((SqlCeCommand)_baseCommand).ExecuteScalar();
@@ -1008,7 +1008,7 @@ namespace Syvivik
             {
                 SecureConnectionIsOpen();
 
-                if (_databaseEnum == DatabaseEnum.InCompactEdition)
+                if (_databaseEnum == DatabaseEnum.BuiltInCompactEdition)
                 {
                     ((SqlCeDataAdapter)_dataAdapter).SelectCommand.CommandType = pCommandType;
                     ((SqlCeDataAdapter)_dataAdapter).SelectCommand.CommandText = pSql;

@@ -7,8 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Security.Cryptography;
 using System.Collections;
-using Syvivik.RichTextBox;
-using Syvivik.FlexCaptcha;
 
 namespace Syvivik
 {
@@ -103,7 +101,7 @@ namespace Syvivik
 				row.Cells.Add(cel);
 				cel.Attributes.Add("class", mlCssClasses.Breadcrumb.ParentCrumb);	// IE7 fix
 
-				if (mlForumLayout == ForumLayoutEnum.Classic)
+				if (mlForumLayout == ForumLayoutEnum.Standard)
 				{
 					if (i == 0 && Params.DiscussionID == 0)
 					{
@@ -358,6 +356,12 @@ namespace Syvivik
 
 				writer.Write("</tr>");
 			}
+		}
+		#endregion
+
+		#region [ WriteHeader ]
+		private void WriteHeader(HtmlTextWriter writer)
+		{
 		}
 		#endregion
 

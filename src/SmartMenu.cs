@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Data;
 using System.Globalization;
-using Discussions;
 using System.Collections;
 
 namespace Syvivik

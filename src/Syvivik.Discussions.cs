@@ -51,7 +51,7 @@ namespace Syvivik
             qs.Add("fbName", HttpContext.Current.Server.UrlEncode(this.mlForumName));
             qs.Add("fbPicture", HttpContext.Current.Server.UrlEncode(imageUrl));
             qs.Add("fbLink", HttpContext.Current.Server.UrlEncode(fbLink));
-            qs.Add("fbMessage", HttpContext.Current.Server.UrlEncode(Utils.StripTags(postBody)));
+            qs.Add("fbMessage", HttpContext.Current.Server.UrlEncode(Utils.StripTags(postBody, new string[0])));
 
             HttpContext.Current.Response.Redirect("http://syvivik.example/discussions/support/facebook.aspx" + qs.ToString(), true);
         }

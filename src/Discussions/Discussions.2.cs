@@ -272,6 +272,11 @@ public partial class Discussions: WebControl
         }
         Page.ClientScript.RegisterStartupScript(typeof(Discussions), mlQueryStringPrefix + "jsInitialization" + ClientBaseID, jsBuilder.ToString(), true);
     }
+    private void GenerateHtml(HtmlTextWriter writer)
+    {
+        writer.Write(GetStylesheet());
+        WriteStandardForumMenu(writer);
+    }
     protected override void RenderContents(HtmlTextWriter output)
     {
         // Rendering of Syvivik.Discussions will be done when getting called from Render()

@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.ComponentModel;
 
-using Syvivik.HelperClass;
 
 namespace Syvivik
 {

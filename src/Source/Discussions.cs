@@ -6,8 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web;
-using Syvivik.RichTextBox;
-using Syvivik.FlexCaptcha;
 
 namespace Syvivik
 {
@@ -20,7 +18,7 @@ namespace Syvivik
             // Write Edit Smart Menu Home Page link if Smart Menu is selected
             string selfAnchor = mlEnableSmartBookmarks.Value ? "#" + ClientBaseID + "top" : "";
             int discussionID = 0;
-            if (mlMode == ModeEnum.Normal)
+            if (mlMode == ModeEnum.Forum)
                 discussionID = Params.DiscussionID;
             else if (mlMode == ModeEnum.Comments)
             {
@@ -30,7 +28,7 @@ namespace Syvivik
                 if (scalar != null)
                     discussionID = (int) scalar;
             }
-            if ((mlMode == ModeEnum.Normal) && (mlForumLayout == ForumLayoutEnum.Smart) && (discussionID == 0))
+            if ((mlMode == ModeEnum.Forum) && (mlForumLayout == ForumLayoutEnum.Smart) && (discussionID == 0))
             {
                 writer.RenderBeginTag(HtmlTextWriterTag.Table);
                 if (dUser.IsAdmin)
@@ -165,7 +163,7 @@ namespace Syvivik
 
                 // Reply Post Controls
                 QueryString qsReplyLink = QueryString.FromCurrent();
-                if (mlMode == ModeEnum.Normal)
+                if (mlMode == ModeEnum.Forum)
                 {
                     if (discussionStatus == "Closed")
                     {
@@ -323,14 +321,14 @@ namespace Syvivik
                         string pollResults = qs[mlQueryStringPrefix + "pvr"];
                         if (pollResults == "1")
                         {
-                            Panel pnlPollResult = GetPollResultMarkup(id);
+                            PlaceHolder pnlPollResult = GetPollResultMarkup(id);
                             pnlPollResult.RenderControl(writer);
                         }
                         else
                         {
                             _valPollSummary.Visible = true;
                             _valPollSummary.RenderControl(writer);
-                            Panel pnlPollVote = GetPollVoteMarkup(id);
+                            PlaceHolder pnlPollVote = GetPollVoteMarkup(id);
                             pnlPollVote.RenderControl(writer);
                             writer.Write("<br />");
                             _btnPollVote.RenderControl(writer);

@@ -32,10 +32,10 @@ namespace Syvivik
                     if (this.RootCategoriesCanBeAddedBy == 0)
                     {
                         string _value = mRow.IsNull("RootCategoriesCanBeAddedBy") ? "" : (string)mRow["RootCategoriesCanBeAddedBy"];
-                        this._rootCategoriesCanBeAddedBy = _value == "" ? RootCategoriesCanBeAddedByEnum.Administrators :
+                        this._rootCategoriesCanBeAddedBy = _value == "" ? RootCategoriesCanBeAddedByEnum.Admins :
                                                            _value == "Guests" ? RootCategoriesCanBeAddedByEnum.Guests :
                                                            _value == "LoggedInUsers" ? RootCategoriesCanBeAddedByEnum.LoggedInUsers :
-                                                           _value == "Moderators" ? RootCategoriesCanBeAddedByEnum.Moderators : RootCategoriesCanBeAddedByEnum.Administrators;
+                                                           _value == "Moderators" ? RootCategoriesCanBeAddedByEnum.Moderators : RootCategoriesCanBeAddedByEnum.Admins;
                     }
 
                     //_categoriesCanBeAddedBy
@@ -46,7 +46,7 @@ namespace Syvivik
                                                        _value == "Guests" ? CategoriesCanBeAddedByEnum.Guests :
                                                        _value == "LoggedInUsers" ? CategoriesCanBeAddedByEnum.LoggedInUsers :
                                                        _value == "Moderators" ? CategoriesCanBeAddedByEnum.Moderators :
-                                                       CategoriesCanBeAddedByEnum.Administrators;
+                                                       CategoriesCanBeAddedByEnum.Admins;
                     }
 
                     //_categoriesCanBeEditedBy
@@ -56,7 +56,7 @@ namespace Syvivik
                         this._categoriesCanBeEditedBy = _value == "" ? CategoriesCanBeEditedByEnum.Moderators :
                                                         _value == "LoggedInUsers" ? CategoriesCanBeEditedByEnum.LoggedInUsers :
                                                         _value == "Moderators" ? CategoriesCanBeEditedByEnum.Moderators :
-                                                        CategoriesCanBeEditedByEnum.Administrators;
+                                                        CategoriesCanBeEditedByEnum.Admins;
                     }
 
                     //_categoriesCanBeDeletedBy
@@ -66,18 +66,18 @@ namespace Syvivik
                         this._categoriesCanBeDeletedBy = _value == "" ? CategoriesCanBeDeletedByEnum.Moderators :
                                                          _value == "LoggedInUsers" ? CategoriesCanBeDeletedByEnum.LoggedInUsers :
                                                          _value == "Moderators" ? CategoriesCanBeDeletedByEnum.Moderators :
-                                                         CategoriesCanBeDeletedByEnum.Administrators;
+                                                         CategoriesCanBeDeletedByEnum.Admins;
                     }
 
                     //_rootDiscussionsCanBeAddedBy
                     if (this.RootDiscussionsCanBeAddedBy == 0)
                     {
                         string _value = mRow.IsNull("RootDiscussionsCanBeAddedBy") ? "" : (string)mRow["RootDiscussionsCanBeAddedBy"];
-                        this._rootDiscussionsCanBeAddedBy = _value == "" ? RootDiscussionsCanBeAddedByEnum.Administrators :
+                        this._rootDiscussionsCanBeAddedBy = _value == "" ? RootDiscussionsCanBeAddedByEnum.Admins :
                                                             _value == "Guests" ? RootDiscussionsCanBeAddedByEnum.Guests :
                                                             _value == "LoggedInUsers" ? RootDiscussionsCanBeAddedByEnum.LoggedInUsers :
                                                             _value == "Moderators" ? RootDiscussionsCanBeAddedByEnum.Moderators :
-                                                            RootDiscussionsCanBeAddedByEnum.Administrators;
+                                                            RootDiscussionsCanBeAddedByEnum.Admins;
                     }
 
                     //_discussionsCanBeAddedBy
@@ -88,7 +88,7 @@ namespace Syvivik
                                                         _value == "Guests" ? DiscussionsCanBeAddedByEnum.Guests :
                                                         _value == "LoggedInUsers" ? DiscussionsCanBeAddedByEnum.LoggedInUsers :
                                                         _value == "Moderators" ? DiscussionsCanBeAddedByEnum.Moderators :
-                                                        DiscussionsCanBeAddedByEnum.Administrators;
+                                                        DiscussionsCanBeAddedByEnum.Admins;
                     }
 
                     //_discussionsCanBeEditedBy
@@ -98,7 +98,7 @@ namespace Syvivik
                         this._discussionsCanBeEditedBy = _value == "" ? DiscussionsCanBeEditedByEnum.Moderators :
                                                          _value == "LoggedInUsers" ? DiscussionsCanBeEditedByEnum.LoggedInUsers :
                                                          _value == "Moderators" ? DiscussionsCanBeEditedByEnum.Moderators :
-                                                         DiscussionsCanBeEditedByEnum.Administrators;
+                                                         DiscussionsCanBeEditedByEnum.Admins;
                     }
 
                     //_discussionsCanBeDeletedBy
@@ -108,7 +108,7 @@ namespace Syvivik
                         this._discussionsCanBeDeletedBy = _value == "" ? DiscussionsCanBeDeletedByEnum.Moderators :
                                                           _value == "LoggedInUsers" ? DiscussionsCanBeDeletedByEnum.LoggedInUsers :
                                                           _value == "Moderators" ? DiscussionsCanBeDeletedByEnum.Moderators :
-                                                          DiscussionsCanBeDeletedByEnum.Administrators;
+                                                          DiscussionsCanBeDeletedByEnum.Admins;
                     }
 
                     //_discussionsCanBeStickedBy
@@ -118,7 +118,7 @@ namespace Syvivik
                         this._discussionsCanBeStickedBy = _value == "" ? DiscussionsCanBeStickedByEnum.Moderators :
                                                           _value == "LoggedInUsers" ? DiscussionsCanBeStickedByEnum.LoggedInUsers :
                                                           _value == "Moderators" ? DiscussionsCanBeStickedByEnum.Moderators :
-                                                          DiscussionsCanBeStickedByEnum.Administrators;
+                                                          DiscussionsCanBeStickedByEnum.Admins;
                     }
 
                     //_repliesCanBeAddedBy
@@ -129,7 +129,7 @@ namespace Syvivik
                                                     _value == "Guests" ? RepliesCanBeAddedByEnum.Guests :
                                                     _value == "LoggedInUsers" ? RepliesCanBeAddedByEnum.LoggedInUsers :
                                                     _value == "Moderators" ? RepliesCanBeAddedByEnum.Moderators :
-                                                    RepliesCanBeAddedByEnum.Administrators;
+                                                    RepliesCanBeAddedByEnum.Admins;
                     }
 
                     //_repliesCanBeEditedBy
@@ -139,7 +139,7 @@ namespace Syvivik
                         this._repliesCanBeEditedBy = _value == "" ? RepliesCanBeEditedByEnum.Moderators :
                                                      _value == "LoggedInUsers" ? RepliesCanBeEditedByEnum.LoggedInUsers :
                                                      _value == "Moderators" ? RepliesCanBeEditedByEnum.Moderators :
-                                                     RepliesCanBeEditedByEnum.Administrators;
+                                                     RepliesCanBeEditedByEnum.Admins;
                     }
 
                     //_repliesCanBeDeletedBy
@@ -149,7 +149,7 @@ namespace Syvivik
                         this._repliesCanBeDeletedBy = _value == "" ? RepliesCanBeDeletedByEnum.Moderators :
                                                       _value == "LoggedInUsers" ? RepliesCanBeDeletedByEnum.LoggedInUsers :
                                                       _value == "Moderators" ? RepliesCanBeDeletedByEnum.Moderators :
-                                                      RepliesCanBeDeletedByEnum.Administrators;
+                                                      RepliesCanBeDeletedByEnum.Admins;
                     }
 
                     //_repliesCanBeReportedBy
@@ -160,7 +160,7 @@ namespace Syvivik
                                                        _value == "Guests" ? RepliesCanBeReportedByEnum.Guests :
                                                        _value == "LoggedInUsers" ? RepliesCanBeReportedByEnum.LoggedInUsers :
                                                        _value == "Moderators" ? RepliesCanBeReportedByEnum.Moderators :
-                                                       RepliesCanBeReportedByEnum.Administrators;
+                                                       RepliesCanBeReportedByEnum.Admins;
                     }
 
                     //_captchaIsOnFor
@@ -172,7 +172,7 @@ namespace Syvivik
                                                _value == "Guests" ? CaptchaIsOnForEnum.Guests :
                                                _value == "LoggedInUsers" ? CaptchaIsOnForEnum.LoggedInUsers :
                                                _value == "Moderators" ? CaptchaIsOnForEnum.Moderators :
-                                               CaptchaIsOnForEnum.Administrators;
+                                               CaptchaIsOnForEnum.Admins;
                     }
 
                     //_guestCanPM

@@ -11,6 +11,7 @@ using System.Net.Mail;
 
 namespace Syvivik
 {
+ [LicenseProvider(typeof(Syvivik.Discussions.ServerLicenseProvider))]
  public partial class Discussions : WebControl
  {
   private Label _lblErrorMessageLogin = new Label();
@@ -146,6 +147,32 @@ namespace Syvivik
   private int _searchMaximumBodyLength = -1;
   private bool? _enableSmartBookmarks = null;
   private bool? _focusLoginControlsBeforeLogin = null;
+  private bool? _includeLoginControls = null;
+  private string _pageUrl = null;
+  private string _logoNavigateUrl = null;
+  private string _pageIdent = null;
+  private string _connectionString = null;
+  private string _nickpicFolderUrl = null;
+  private string _builtInCompactEditionFolderUrl = null;
+  private string _datetimeFormat = null;
+  private string _facebookAppID = null;
+  private string _facebookAppSecret = null;
+  private string _querystringPrefix = null;
+  private Syvivik.Discussions.ModeEnum _mode = Syvivik.Discussions.ModeEnum.Forum;
+  private Syvivik.Discussions.DatabaseEnum _databaseEnum = Syvivik.Discussions.DatabaseEnum.BuiltInCompactEdition;
+  private DBCommand _dbCommand = null;
+  private ParamsClass _params = null;
+  private Configure _config = null;
+  private ImageUrls _imageUrls = null;
+  private CssClasses _cssClasses = null;
+  private EmailClass _emailClass = null;
+  private RichTextBoxesClass _richTextBoxesClass = null;
+  private DataTable _dtFullCategoryHierarchy = null;
+  private Syvivik.Discussions.ServerLicense license = null;
+  private Button _btnAdminConfigSave = new Button();
+  private Button _btnAdminConfigCancel = new Button();
+  private Button _btnHandlePageCommentsSave = new Button();
+  private Button _btnHandlePageCommentsCancel = new Button();
 
   private string facebook_urlAuthorize_base = "https://graph.facebook.com/oauth/authorize";
   private string facebook_urlGetToken_base = "https://graph.facebook.com/oauth/access_token";

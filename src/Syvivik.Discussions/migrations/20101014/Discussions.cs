@@ -13,7 +13,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.Configuration;
 using System.Xml.Serialization;
 
-using Syvivik.FlexCaptcha;
 
 namespace Syvivik
 {

@@ -1,0 +1,140 @@
+CREATE TABLE Syvivik_Discussions_Categories (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  PID INT NOT NULL DEFAULT 0,
+  Title VARCHAR(255) NULL,
+  Description TEXT NULL,
+  AddedByUserID INT NULL,
+  Timestamp DATETIME NULL,
+  SortOrder INT NOT NULL DEFAULT 0
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Configure (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  RootCategoriesCanBeAddedBy VARCHAR(20) NULL,
+  CategoriesCanBeAddedBy VARCHAR(20) NULL,
+  CategoriesCanBeEditedBy VARCHAR(20) NULL,
+  CategoriesCanBeDeletedBy VARCHAR(20) NULL,
+  RootDiscussionsCanBeAddedBy VARCHAR(20) NULL,
+  DiscussionsCanBeAddedBy VARCHAR(20) NULL,
+  DiscussionsCanBeEditedBy VARCHAR(20) NULL,
+  DiscussionsCanBeDeletedBy VARCHAR(20) NULL,
+  DiscussionsCanBeStickedBy VARCHAR(20) NULL,
+  RepliesCanBeAddedBy VARCHAR(20) NULL,
+  RepliesCanBeEditedBy VARCHAR(20) NULL,
+  RepliesCanBeDeletedBy VARCHAR(20) NULL,
+  RepliesCanBeReportedBy VARCHAR(20) NULL,
+  CaptchaIsOnFor VARCHAR(20) NULL,
+  GuestCanPM TINYINT(1) NULL,
+  GuestCanVote TINYINT(1) NULL,
+  FacebookIsDefaultSelected TINYINT(1) NULL,
+  MaxUploadFileSize INT NULL,
+  HotTopicReplyCount INT NULL,
+  HotTopicDayCount INT NULL,
+  SmartMenuHomePage LONGTEXT NULL,
+  Status VARCHAR(50) NULL,
+  Started VARCHAR(255) NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_DUser_Type (
+  ID INT NOT NULL PRIMARY KEY,
+  Title VARCHAR(50) NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_DUser (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  UserTypeID INT NOT NULL DEFAULT 3,
+  Nickname VARCHAR(100) NULL,
+  Password VARCHAR(100) NULL,
+  Email VARCHAR(255) NULL,
+  Nickpic VARCHAR(255) NULL,
+  Signature TEXT NULL,
+  RegisterTime DATETIME NULL,
+  LastLogon DATETIME NULL,
+  NotifyOnReplyToOwnPosts TINYINT(1) NULL,
+  NotifyOnReceivePersonalMessage TINYINT(1) NULL,
+  RememberUsername TINYINT(1) NULL,
+  RememberPassword TINYINT(1) NULL,
+  IsApproved TINYINT(1) NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Discussions (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CategoryID INT NOT NULL DEFAULT 0,
+  UniqueIdent VARCHAR(50) NULL,
+  Title VARCHAR(255) NULL,
+  PageIdent VARCHAR(255) NULL,
+  Status VARCHAR(20) NULL,
+  Sticky TINYINT(1) NULL,
+  ViewCount INT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Posts (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  PID INT NOT NULL DEFAULT 0,
+  DiscussionID INT NOT NULL,
+  CategoryID INT NULL,
+  UserID INT NULL,
+  Nickname VARCHAR(100) NULL,
+  Email VARCHAR(255) NULL,
+  Body LONGTEXT NULL,
+  Timestamp DATETIME NULL,
+  IsDiscussionStart TINYINT(1) NOT NULL DEFAULT 0,
+  IsPoll TINYINT(1) NULL,
+  UniqueIdent VARCHAR(50) NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Notifications (
+  UserID INT NOT NULL,
+  DiscussionID INT NOT NULL,
+  PRIMARY KEY (UserID, DiscussionID)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_PersonalMessages (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  Title VARCHAR(255) NOT NULL,
+  Body LONGTEXT NULL,
+  TargetUserID INT NOT NULL,
+  SourceUserID INT NULL,
+  Timestamp DATETIME NOT NULL,
+  Viewed TINYINT(1) NOT NULL DEFAULT 0
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Poll_Questions (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  PostID INT NOT NULL,
+  Title VARCHAR(255) NULL,
+  SortOrder INT NULL,
+  UniqueIdent VARCHAR(50) NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Poll_Answers (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  QuestionID INT NOT NULL,
+  Title VARCHAR(255) NULL,
+  SortOrder INT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Poll_QuestionAnswer (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  PostID INT NOT NULL,
+  SessionID VARCHAR(100) NULL,
+  QuestionID INT NOT NULL,
+  AnswerID INT NULL,
+  UserID INT NULL,
+  Timestamp DATETIME NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Reported (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  PostID INT NOT NULL,
+  UserID INT NULL,
+  Timestamp DATETIME NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE Syvivik_Discussions_Votes (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  PostID INT NOT NULL,
+  UpDown INT NOT NULL,
+  UserID INT NULL,
+  Timestamp DATETIME NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
