@@ -360,8 +360,236 @@ namespace Syvivik
 		#endregion
 
 		#region [ WriteHeader ]
+		/// <summary>
+		/// Method writes the header above the forum: logo, title, user links, search, login controls, bread crumb and the forum actions.
+		/// </summary>
 		private void WriteHeader(HtmlTextWriter writer)
 		{
+			// The header is written once per page
+			if (_headerWritten)
+				return;
+			_headerWritten = true;
+
+			String strSmartBookmark = mlEnableSmartBookmarks.Value ? "#" + ClientBaseID + "top" : "";
+
+			writer.Write("<div class=\"" + ClientBaseID + "-divHeader\">");
+			writer.Write("<table width=\"100%\" cellspacing=\"0\" border=\"0\" cellpadding=\"0\">");
+			writer.Write("<tr id=\"trHeaderTop\">");
+			writer.Write("<td class=\"" + mlCssClasses.Header.RowTop + "\">");
+			writer.Write("<table width=\"100%\" cellpadding=\"0\" cellspacing=\"0\" border=\"0\">");
+			writer.Write("<tr>");
+
+			// Logo
+			writer.Write("<td width=\"100\">");
+			if (mlLogoDisplay)
+			{
+				Image imgLogo = new Image();
+				imgLogo.ImageUrl = mlImageUrls.Miscellaneous.DiscussionsLogo;
+				imgLogo.CssClass = mlCssClasses.Header.LogoImage;
+				HyperLink hylLogo = new HyperLink();
+				hylLogo.CssClass = mlCssClasses.Header.LogoLink;
+				hylLogo.NavigateUrl = mlLogoNavigateUrl;
+				hylLogo.Controls.Add(imgLogo);
+				hylLogo.RenderControl(writer);
+			}
+			writer.Write("</td>");
+
+			// Forum title and the home link
+			writer.Write("<td align=\"middle\">");
+			Label lblTitle = new Label();
+			lblTitle.Text = HttpUtility.HtmlEncode(mlForumName);
+			lblTitle.CssClass = mlCssClasses.Header.PageTitle;
+			lblTitle.RenderControl(writer);
+			writer.Write("<br />");
+			QueryString qsHome = QueryString.FromCurrent();
+			qsHome.Clean(mlQueryStringPrefix);
+			Image imgHome = new Image();
+			imgHome.ImageUrl = mlImageUrls.Header.HomeLink;
+			HyperLink hylHome = new HyperLink();
+			hylHome.CssClass = mlCssClasses.Header.HomeLink;
+			hylHome.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + qsHome.ToString() + strSmartBookmark;
+			hylHome.Controls.Add(imgHome);
+			hylHome.Controls.Add(new LiteralControl("&nbsp;Home"));
+			hylHome.RenderControl(writer);
+			writer.Write("</td>");
+
+			// Search and the links to the user pages
+			writer.Write("<td align=\"right\" style=\"white-space:nowrap;\">");
+			// The search page renders the search box itself (a control rendered twice would post its value twice)
+			if (Params.HaveSearchText != true)
+			{
+				_tbSearch.CssClass = mlCssClasses.Search.SearchTextbox_frontPage;
+				_tbSearch.RenderControl(writer);
+				WriteHeader_renderImageButton(writer, _ibtnSearch, mlImageUrls.Miscellaneous.SearchButton, mlImageUrls.Miscellaneous.SearchButton_hover, "Search");
+			}
+			if (dUser.IsLoggedIn)
+			{
+				writer.Write("<br />");
+				int iNewMessageCount = 0;
+				foreach (DataRow drMessage in GetPersonalMessages(dUser.UserID).Rows)
+				{
+					if (!(bool) drMessage["Viewed"])
+						iNewMessageCount++;
+				}
+				HyperLink hylMessages = WriteHeader_getPageLink("pml", mlImageUrls.PersonalMessages.PersonalMessagesIcon, null, "Personal Messages", strSmartBookmark);
+				hylMessages.CssClass = mlCssClasses.User.PersonalMessagesLink;
+				hylMessages.Controls.Add(new LiteralControl("&nbsp;Messages (" + iNewMessageCount + " new)"));
+				hylMessages.RenderControl(writer);
+				writer.Write("&nbsp;");
+				WriteHeader_getPageLink("uepp", mlImageUrls.User.ProfileEdit, mlImageUrls.User.ProfileEdit_hover, "Edit Profile", strSmartBookmark).RenderControl(writer);
+				WriteHeader_getPageLink("ulp", mlImageUrls.Header.UserList, mlImageUrls.Header.UserList_hover, "User List", strSmartBookmark).RenderControl(writer);
+				if (dUser.IsAdmin)
+				{
+					WriteHeader_getPageLink("acp", mlImageUrls.Header.AdminConfig, mlImageUrls.Header.AdminConfig_hover, "Configuration", strSmartBookmark).RenderControl(writer);
+					WriteHeader_getPageLink("hpcl", mlImageUrls.Header.HandlePageComments, mlImageUrls.Header.HandlePageComments_hover, "Page Comments", strSmartBookmark).RenderControl(writer);
+				}
+			}
+			writer.Write("</td>");
+			writer.Write("</tr>");
+			writer.Write("</table>");
+			writer.Write("</td>");
+			writer.Write("</tr>");
+
+			// Login controls
+			if (mlIncludeLoginControls == true)
+			{
+				writer.Write("<tr>");
+				writer.Write("<td class=\"" + mlCssClasses.User.LoginControlsRow + "\">");
+				writer.Write("<a name=\"" + ClientBaseID + "login-controls\"></a>");
+				if (dUser.IsLoggedIn)
+				{
+					Label lblWelcome = new Label();
+					lblWelcome.CssClass = mlCssClasses.User.LoginControlsWelcomeLabel;
+					lblWelcome.Text = "Welcome&nbsp;";
+					lblWelcome.RenderControl(writer);
+					Label lblNickname = new Label();
+					lblNickname.CssClass = mlCssClasses.User.LoginControlsWelcomeNickname;
+					lblNickname.Text = HttpUtility.HtmlEncode(dUser.Nickname);
+					lblNickname.RenderControl(writer);
+					writer.Write("&nbsp;");
+					WriteHeader_renderImageButton(writer, _ibtnLogout, mlImageUrls.User.LogoutButton, mlImageUrls.User.LogoutButton_hover, "Logout");
+				}
+				else
+				{
+					if (!Page.IsPostBack && HttpContext.Current.Request.Cookies[mlQueryStringPrefix + "Discussions"] != null && _tbUsername.Text == "")
+						_tbUsername.Text = HttpContext.Current.Request.Cookies[mlQueryStringPrefix + "Discussions"]["Username"];
+					writer.Write("Username:&nbsp;");
+					_tbUsername.CssClass = mlCssClasses.User.LoginControlsUsernameTextbox;
+					_tbUsername.RenderControl(writer);
+					writer.Write("&nbsp;Password:&nbsp;");
+					_tbPassword.CssClass = mlCssClasses.User.LoginControlsPasswordTextbox;
+					_tbPassword.RenderControl(writer);
+					writer.Write("&nbsp;");
+					WriteHeader_renderImageButton(writer, _ibtnLogin, mlImageUrls.User.LoginButton, mlImageUrls.User.LoginButton_hover, "Login");
+					writer.Write("&nbsp;");
+					HyperLink hylRegister = WriteHeader_getPageLink("uepp", null, null, "Register", "#" + ClientBaseID + "register");
+					hylRegister.Text = "Register";
+					hylRegister.CssClass = mlCssClasses.User.LoginControlsRegisterLink;
+					hylRegister.RenderControl(writer);
+					writer.Write("&nbsp;");
+					_lblErrorMessageLogin.CssClass = mlCssClasses.User.LoginErrorMessage;
+					_lblErrorMessageLogin.RenderControl(writer);
+				}
+				writer.Write("</td>");
+				writer.Write("</tr>");
+			}
+
+			// Bread crumb and the forum actions
+			if (mlMode == ModeEnum.Forum)
+			{
+				writer.Write("<tr id=\"trHeaderBottom\">");
+				writer.Write("<td  colspan=\"3\" class=\"" + mlCssClasses.Header.RowBottom + "\">");
+				writer.Write("<table width=\"100%\" cellpadding=\"0\" cellspacing=\"0\" border=\"0\"><tr>");
+				writer.Write("<td>");
+				WriteBreadCrumb().RenderControl(writer);
+				writer.Write("</td>");
+				writer.Write("<td align=\"right\" style=\"white-space:nowrap;\">");
+				if (Params.DiscussionID == 0)
+				{
+					bool bIsRoot = Params.CategoryID == 0;
+					WriteHeader_writeForumAction(writer, "anc", Access.CategoryCanAdd(dUser, mlConfig, bIsRoot), mlImageUrls.ForumActions.NewCategory, mlImageUrls.ForumActions.NewCategory_hover, mlImageUrls.ForumActions.NewCategory_disabled, "New Category", strSmartBookmark);
+					WriteHeader_writeForumAction(writer, "and", Access.DiscussionCanAdd(dUser, mlConfig, bIsRoot), mlImageUrls.ForumActions.NewDiscussion, mlImageUrls.ForumActions.NewDiscussion_hover, mlImageUrls.ForumActions.NewDiscussion_disabled, "New Discussion", strSmartBookmark);
+					WriteHeader_writeForumAction(writer, "anp", Access.DiscussionCanAdd(dUser, mlConfig, bIsRoot), mlImageUrls.ForumActions.NewPoll, mlImageUrls.ForumActions.NewPoll_hover, mlImageUrls.ForumActions.NewPoll_disabled, "New Poll", strSmartBookmark);
+				}
+				else
+				{
+					WriteHeader_writeForumAction(writer, "anr", Access.ReplyCanAdd(dUser, mlConfig), mlImageUrls.ForumActions.NewPost, mlImageUrls.ForumActions.NewPost_hover, mlImageUrls.ForumActions.NewPost_disabled, "New Reply", strSmartBookmark);
+				}
+				writer.Write("</td>");
+				writer.Write("</tr></table>");
+				writer.Write("</td>");
+				writer.Write("</tr>");
+			}
+			writer.Write("</table>");
+			writer.Write("</div>");
+		}
+
+		/// <summary>
+		/// Renders one of the image buttons (search, login, logout) with its hover image.
+		/// </summary>
+		private void WriteHeader_renderImageButton(HtmlTextWriter writer, ImageButton pButton, String pImageUrl, String pImageUrl_hover, String pAlternateText)
+		{
+			pButton.ImageUrl = pImageUrl;
+			pButton.ImageAlign = ImageAlign.AbsMiddle;
+			pButton.AlternateText = pAlternateText;
+			pButton.Attributes["onmouseover"] = "this.src='" + pImageUrl_hover + "'";
+			pButton.Attributes["onmouseout"] = "this.src='" + pImageUrl + "'";
+			pButton.RenderControl(writer);
+		}
+
+		/// <summary>
+		/// Returns a link from the header to one of the user pages: the other pages of the header are left, the current place is kept.
+		/// </summary>
+		private HyperLink WriteHeader_getPageLink(String pPageKey, String pImageUrl, String pImageUrl_hover, String pToolTip, String pBookmark)
+		{
+			QueryString qs = QueryString.FromCurrent();
+			foreach (String strKey in new String[] { "st", "pmw", "pmr", "pml", "pmd", "upp", "ulp", "uepp", "acp", "hpce", "hpcl" })
+				qs.Remove(mlQueryStringPrefix + strKey);
+			qs.Add(mlQueryStringPrefix + pPageKey, "1");
+
+			HyperLink hyl = new HyperLink();
+			hyl.ToolTip = pToolTip;
+			hyl.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + qs.ToString() + pBookmark;
+			if (pImageUrl != null)
+			{
+				Image img = new Image();
+				img.ImageUrl = pImageUrl;
+				img.ImageAlign = ImageAlign.AbsMiddle;
+				if (pImageUrl_hover != null)
+				{
+					img.Attributes.Add("onmouseover", "this.src='" + pImageUrl_hover + "'");
+					img.Attributes.Add("onmouseout", "this.src='" + pImageUrl + "'");
+				}
+				hyl.Controls.Add(img);
+			}
+			return hyl;
+		}
+
+		/// <summary>
+		/// Writes one of the forum actions (new category, discussion, poll or reply) as a link, or as a disabled image when the user may not.
+		/// </summary>
+		private void WriteHeader_writeForumAction(HtmlTextWriter writer, String pActionKey, bool pCanDo, String pImageUrl, String pImageUrl_hover, String pImageUrl_disabled, String pToolTip, String pBookmark)
+		{
+			Image img = new Image();
+			img.ToolTip = pToolTip;
+			if (pCanDo)
+			{
+				QueryString qs = QueryString.FromCurrent();
+				qs.Add(mlQueryStringPrefix + pActionKey, "1");
+				img.ImageUrl = pImageUrl;
+				img.Attributes.Add("onmouseover", "this.src='" + pImageUrl_hover + "'");
+				img.Attributes.Add("onmouseout", "this.src='" + pImageUrl + "'");
+				HyperLink hyl = new HyperLink();
+				hyl.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + qs.ToString() + pBookmark;
+				hyl.Controls.Add(img);
+				hyl.RenderControl(writer);
+			}
+			else
+			{
+				img.ImageUrl = pImageUrl_disabled;
+				img.RenderControl(writer);
+			}
+			writer.Write("&nbsp;");
 		}
 		#endregion
 

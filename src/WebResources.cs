@@ -79,3 +79,4 @@ using System.Web.UI;
 [assembly: WebResource("Syvivik._images.thumb_up.png", "image/png")]
 [assembly: WebResource("Syvivik._images.userlist_hot.png", "image/png")]
 [assembly: WebResource("Syvivik._images.userlist_reg.png", "image/png")]
+[assembly: WebResource("Syvivik._scripts.Discussions.js", "text/javascript")]

@@ -274,8 +274,150 @@ public partial class Discussions: WebControl
     }
     private void GenerateHtml(HtmlTextWriter writer)
     {
+        // Stylesheet and the bookmark every redirect returns to
         writer.Write(GetStylesheet());
-        WriteStandardForumMenu(writer);
+        writer.Write("<a name=\"" + ClientBaseID + "top\"></a>");
+        if (mlMode == ModeEnum.Comments)
+        {
+            writer.Write("<input type=\"hidden\" name=\"" + mlQueryStringPrefix + "parentPostID\" value=\"0\" />");
+        }
+
+        writer.AddAttribute(HtmlTextWriterAttribute.Class, mlCssClasses.Container);
+        if (mlDiscussionsWidth > -1)
+        {
+            writer.AddStyleAttribute(HtmlTextWriterStyle.Width, mlDiscussionsWidth + "px");
+        }
+        writer.RenderBeginTag(HtmlTextWriterTag.Div);
+
+        // These pages write their own header bar and close one table more than they open
+        string selfHeadedPageTable = "<table width=\"100%\" cellpadding=\"0\" cellspacing=\"0\" border=\"0\"><tr><td>";
+
+        if (Params.HaveSearchText == true)
+        {
+            WriteHeader(writer);
+            WriteSearchPage(writer);
+        }
+        else if (Params.PMWrite)
+        {
+            WriteHeader(writer);
+            WritePersonalMessagesWrite(writer);
+        }
+        else if (Params.PMRead)
+        {
+            writer.Write(selfHeadedPageTable);
+            WritePersonalMessagesRead(writer);
+        }
+        else if (Params.PMList)
+        {
+            writer.Write(selfHeadedPageTable);
+            WritePersonalMessagesList(writer);
+        }
+        else if (Params.UserProfilePage)
+        {
+            writer.Write(selfHeadedPageTable);
+            WriteUserProfilePage(writer);
+        }
+        else if (Params.UserListPage)
+        {
+            writer.Write(selfHeadedPageTable);
+            WriteUserListPage(writer);
+        }
+        else if (Params.UserEditProfilePage)
+        {
+            WriteHeader(writer);
+            WriteUserEditProfilePage(writer);
+        }
+        else if (Params.AdminConfigPage)
+        {
+            WriteHeader(writer);
+            WriteAdminConfigPage(writer);
+        }
+        else if (Params.HandlePageCommentsEdit == true)
+        {
+            WriteHeader(writer);
+            WriteHandlePageCommentsEdit(writer);
+        }
+        else if (Params.HandlePageCommentsList)
+        {
+            writer.Write(selfHeadedPageTable);
+            WriteHandlePageCommentsList(writer);
+        }
+        else if (mlMode == ModeEnum.Forum && mlForumLayout == ForumLayoutEnum.Smart)
+        {
+            // Smart layout: the menu stays beside every content page
+            WriteHeader(writer);
+            writer.Write("<table width=\"100%\" cellpadding=\"0\" cellspacing=\"0\" border=\"0\"><tr><td valign=\"top\">");
+            WriteSmartForumMenu(writer);
+            writer.Write("</td><td class=\"" + mlCssClasses.Split + "\">&nbsp;</td><td valign=\"top\">");
+            writer.AddAttribute(HtmlTextWriterAttribute.Class, ClientBaseID + "-divDiscussion");
+            if (mlDiscussionWidth > -1)
+            {
+                writer.AddStyleAttribute(HtmlTextWriterStyle.Width, mlDiscussionWidth + "px");
+            }
+            writer.RenderBeginTag(HtmlTextWriterTag.Div);
+            GenerateHtml_writeContentPage(writer);
+            writer.RenderEndTag();
+            writer.Write("</td></tr></table>");
+        }
+        else
+        {
+            if (mlMode == ModeEnum.Forum || mlIncludeLoginControls == true)
+            {
+                WriteHeader(writer);
+            }
+            GenerateHtml_writeContentPage(writer);
+        }
+
+        writer.RenderEndTag();
+    }
+
+    private void GenerateHtml_writeContentPage(HtmlTextWriter writer)
+    {
+        if (Params.AdminEditSmartMenuHome == true)
+        {
+            WriteAdminEditSmartMenuHome(writer);
+        }
+        else if (Params.AdminEditPost)
+        {
+            WriteAdminEditPost(writer);
+        }
+        else if (Params.AdminEditDiscussion)
+        {
+            WriteAdminEditDiscussion(writer);
+        }
+        else if (Params.AdminEditCategory)
+        {
+            WriteAdminEditCategory(writer);
+        }
+        else if (Params.AddNewCategory)
+        {
+            WriteAddNewCategory(writer);
+        }
+        else if (Params.AddNewDiscussion)
+        {
+            WriteAddNewDiscussion(writer);
+        }
+        else if (Params.AddNewPoll)
+        {
+            WriteAddNewPoll(writer);
+        }
+        else if (Params.AddNewReply)
+        {
+            WriteAddNewReply(writer);
+        }
+        else if (mlMode == ModeEnum.Comments)
+        {
+            WriteDiscussion(writer);
+            WriteAddNewReply(writer);
+        }
+        else if (mlForumLayout == ForumLayoutEnum.Smart || Params.DiscussionID > 0)
+        {
+            WriteDiscussion(writer);
+        }
+        else
+        {
+            WriteStandardForumMenu(writer);
+        }
     }
     protected override void RenderContents(HtmlTextWriter output)
     {

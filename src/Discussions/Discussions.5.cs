@@ -890,7 +890,7 @@ namespace Syvivik
                 {
                     SmtpClient smtpClient = new SmtpClient(SmtpServer);
                     smtpClient.UseDefaultCredentials = false;
-                    smtpClient.Port = 587;
+                    smtpClient.Port = this.SmtpPort;
                     smtpClient.Credentials = new NetworkCredential(SmtpUsername, pwd);
                     smtpClient.Send(mail);
                 }

@@ -69,7 +69,7 @@ namespace Syvivik {
                                         qs.Clean(mlQueryStringPrefix);
                                         string url = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qs.ToString();
                                         linkForum.NavigateUrl = url;
-                                        writer.Write("&nbsp;");
+                                        linkForum.RenderControl(writer);
                                         writer.RenderEndTag();
                                         writer.AddAttribute(HtmlTextWriterAttribute.Class, mlCssClasses.Menu.TopicCountColumn);
                                         writer.RenderBeginTag(HtmlTextWriterTag.Td);

@@ -480,6 +480,362 @@ namespace Syvivik
             writer.Write("</table></td></tr>");
             writer.Write("</table>");
         }
+
+        private void WriteAdminConfigPage(HtmlTextWriter writer)
+        {
+            if (!this.dUser.IsAdmin)
+            {
+                HttpContext.Current.Response.Redirect(HttpContext.Current.Request.Url.AbsolutePath);
+            }
+
+            writer.Write("<table width=\"100%\" cellpadding=\"4\" cellspacing=\"0\">");
+            writer.Write("<tr id=\"trHeader\" class=\"" + this.mlCssClasses.Header.RowBottom + "\">");
+            writer.Write("<td id=\"tdHeaderText\" align=\"Center\">");
+            Label lblHeader = new Label();
+            lblHeader.Text = "Configuration";
+            lblHeader.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
+            lblHeader.RenderControl(writer);
+            writer.Write("</td>");
+            writer.Write("</tr>");
+            writer.Write("</table>");
+
+            // Fill from the configuration on the first request only, a postback keeps what was posted
+            if (!this.Page.IsPostBack)
+            {
+                this.WriteAdminConfigPage_select(this._ddlRootCategoriesCanBeAddedBy, this.mlConfig.RootCategoriesCanBeAddedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlCategoriesCanBeAddedBy, this.mlConfig.CategoriesCanBeAddedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlCategoriesCanBeEditedBy, this.mlConfig.CategoriesCanBeEditedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlCategoriesCanBeDeletedBy, this.mlConfig.CategoriesCanBeDeletedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlRootDiscussionsCanBeAddedBy, this.mlConfig.RootDiscussionsCanBeAddedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlDiscussionsCanBeAddedBy, this.mlConfig.DiscussionsCanBeAddedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlDiscussionsCanBeEditedBy, this.mlConfig.DiscussionsCanBeEditedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlDiscussionsCanBeDeletedBy, this.mlConfig.DiscussionsCanBeDeletedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlDiscussionsCanBeStickedBy, this.mlConfig.DiscussionsCanBeStickedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlRepliesCanBeAddedBy, this.mlConfig.RepliesCanBeAddedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlRepliesCanBeEditedBy, this.mlConfig.RepliesCanBeEditedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlRepliesCanBeDeletedBy, this.mlConfig.RepliesCanBeDeletedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlRepliesCanBeReportedBy, this.mlConfig.RepliesCanBeReportedBy.ToString());
+                this.WriteAdminConfigPage_select(this._ddlAdminConfigCaptcha, this.mlConfig.CaptchaIsOnFor.ToString());
+                this._chkAdminConfigGuestCanPM.Checked = this.mlConfig.GuestCanPM == true;
+                this._chkAdminConfigGuestCanVote.Checked = this.mlConfig.GuestCanVote == true;
+                this._chkAdminConfigFacebookIsDefaultSelected.Checked = this.mlConfig.FacebookIsDefaultSelected == true;
+                this._tbAdminConfigMaxUploadFileSize.Text = this.mlConfig.MaxUploadFileSize.ToString();
+                this._tbAdminConfigHotTopicReplyCount.Text = this.mlConfig.HotTopicReplyCount.ToString();
+                this._tbAdminConfigHotTopicDayCount.Text = this.mlConfig.HotTopicDayCount.ToString();
+            }
+            this._tbAdminConfigMaxUploadFileSize.Width = new Unit(60, UnitType.Pixel);
+            this._tbAdminConfigHotTopicReplyCount.Width = new Unit(60, UnitType.Pixel);
+            this._tbAdminConfigHotTopicDayCount.Width = new Unit(60, UnitType.Pixel);
+
+            writer.Write("<table width=\"100%\" cellpadding=\"4\" cellspacing=\"0\" border=\"0\">");
+            this.WriteAdminConfigPage_row(writer, "RootCategoriesCanBeAddedBy", "Root categories can be added by", this._ddlRootCategoriesCanBeAddedBy);
+            this.WriteAdminConfigPage_row(writer, "CategoriesCanBeAddedBy", "Categories can be added by", this._ddlCategoriesCanBeAddedBy);
+            this.WriteAdminConfigPage_row(writer, "CategoriesCanBeEditedBy", "Categories can be edited by", this._ddlCategoriesCanBeEditedBy);
+            this.WriteAdminConfigPage_row(writer, "CategoriesCanBeDeletedBy", "Categories can be deleted by", this._ddlCategoriesCanBeDeletedBy);
+            this.WriteAdminConfigPage_row(writer, "RootDiscussionsCanBeAddedBy", "Root discussions can be added by", this._ddlRootDiscussionsCanBeAddedBy);
+            this.WriteAdminConfigPage_row(writer, "DiscussionsCanBeAddedBy", "Discussions can be added by", this._ddlDiscussionsCanBeAddedBy);
+            this.WriteAdminConfigPage_row(writer, "DiscussionsCanBeEditedBy", "Discussions can be edited by", this._ddlDiscussionsCanBeEditedBy);
+            this.WriteAdminConfigPage_row(writer, "DiscussionsCanBeDeletedBy", "Discussions can be deleted by", this._ddlDiscussionsCanBeDeletedBy);
+            this.WriteAdminConfigPage_row(writer, "DiscussionsCanBeStickedBy", "Discussions can be sticked by", this._ddlDiscussionsCanBeStickedBy);
+            this.WriteAdminConfigPage_row(writer, "RepliesCanBeAddedBy", "Replies can be added by", this._ddlRepliesCanBeAddedBy);
+            this.WriteAdminConfigPage_row(writer, "RepliesCanBeEditedBy", "Replies can be edited by", this._ddlRepliesCanBeEditedBy);
+            this.WriteAdminConfigPage_row(writer, "RepliesCanBeDeletedBy", "Replies can be deleted by", this._ddlRepliesCanBeDeletedBy);
+            this.WriteAdminConfigPage_row(writer, "RepliesCanBeReportedBy", "Replies can be reported by", this._ddlRepliesCanBeReportedBy);
+            this.WriteAdminConfigPage_row(writer, "CaptchaIsOnFor", "Captcha is on for", this._ddlAdminConfigCaptcha);
+            this.WriteAdminConfigPage_row(writer, "GuestCanPM", "Guests can send personal messages", this._chkAdminConfigGuestCanPM);
+            this.WriteAdminConfigPage_row(writer, "GuestCanVote", "Guests can vote", this._chkAdminConfigGuestCanVote);
+            this.WriteAdminConfigPage_row(writer, "MaxUploadFileSize", "Max upload file size (KB)", this._tbAdminConfigMaxUploadFileSize);
+            this.WriteAdminConfigPage_row(writer, "HotTopicReplyCount", "Hot topic after replies", this._tbAdminConfigHotTopicReplyCount);
+            this.WriteAdminConfigPage_row(writer, "HotTopicDayCount", "Hot topic within days", this._tbAdminConfigHotTopicDayCount);
+            this.WriteAdminConfigPage_row(writer, "FacebookIsDefaultSelected", "Facebook is selected by default", this._chkAdminConfigFacebookIsDefaultSelected);
+            writer.Write("\t<tr id=\"trSaveCancel\">");
+            writer.Write("\t\t<td align=\"right\">&nbsp;</td>");
+            writer.Write("\t\t<td width=\"99%\">");
+            this._btnAdminConfigSave.RenderControl(writer);
+            writer.Write("&nbsp;&nbsp;&nbsp;&nbsp;");
+            this._btnAdminConfigCancel.RenderControl(writer);
+            writer.Write("\t\t</td>");
+            writer.Write("\t</tr>");
+            writer.Write("</table>");
+        }
+
+        private void WriteAdminConfigPage_row(HtmlTextWriter writer, string rowName, string labelText, Control control)
+        {
+            writer.Write("\t<tr id=\"tr" + rowName + "\">");
+            writer.Write("\t\t<td align=\"right\" style=\"white-space:nowrap;\">" + labelText + ":&nbsp;</td>");
+            writer.Write("\t\t<td width=\"99%\">");
+            control.RenderControl(writer);
+            writer.Write("\t\t</td>");
+            writer.Write("\t</tr>");
+        }
+
+        private void WriteAdminConfigPage_select(DropDownList ddl, string value)
+        {
+            ListItem item = ddl.Items.FindByValue(value);
+            if (item != null)
+            {
+                ddl.SelectedIndex = ddl.Items.IndexOf(item);
+            }
+        }
+
+
+        private void WriteAdminEditDiscussion(HtmlTextWriter writer)
+        {
+            QueryString qs = QueryString.FromCurrent();
+            string sDiscussionID = qs[this.mlQueryStringPrefix + "aed"];
+            int discussionID = 0;
+            int.TryParse(sDiscussionID, out discussionID);
+
+            DataTable tDiscussion = this.dbCommand.FillDataTable("SELECT * FROM Syvivik_Discussions_Discussions WHERE ID = " + discussionID);
+            this.dbCommand.End();
+
+            if (tDiscussion.Rows.Count == 0)
+            {
+                writer.Write("Discussion could not be found");
+                return;
+            }
+
+            DataRow rDiscussion = tDiscussion.Rows[0];
+            int categoryID = (rDiscussion.IsNull("CategoryID")) ? 0 : Convert.ToInt32(rDiscussion["CategoryID"]);
+
+            if (!Access.DiscussionCanEdit(this.dUser, this.mlConfig, categoryID == 0))
+            {
+                writer.Write("<span style=\"color:Red;\">You don't have access to edit this discussion</span>");
+                return;
+            }
+
+            writer.Write("<table width=\"100%\" cellpadding=\"4\" cellspacing=\"0\">");
+            writer.Write("<tr id=\"trHeader\" class=\"" + this.mlCssClasses.Header.RowBottom + "\">");
+            writer.Write("<td id=\"tdHeaderText\" align=\"Center\">");
+            Label lblHeader = new Label();
+            lblHeader.Text = "Edit Discussion";
+            lblHeader.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
+            lblHeader.RenderControl(writer);
+            writer.Write("</td>");
+            writer.Write("</tr>");
+            writer.Write("</table>");
+
+            // Fill from the discussion on the first request only, a failed save shows what was posted
+            if (!this.Page.IsPostBack)
+            {
+                string title = (rDiscussion.IsNull("Title")) ? "" : (string)rDiscussion["Title"];
+                string pageIdent = (rDiscussion.IsNull("PageIdent")) ? "" : (string)rDiscussion["PageIdent"];
+                string status = (rDiscussion.IsNull("Status")) ? "Open" : (string)rDiscussion["Status"];
+                this._tbEditDiscussionTitle.Text = title;
+                this._tbEditDiscussionPageIdent.Text = pageIdent;
+                ListItem itemStatus = this._ddlEditDiscussionStatus.Items.FindByValue(status);
+                if (itemStatus != null)
+                {
+                    this._ddlEditDiscussionStatus.SelectedIndex = this._ddlEditDiscussionStatus.Items.IndexOf(itemStatus);
+                }
+            }
+            else
+            {
+                int.TryParse(this.Page.Request.Form["category"], out categoryID);
+            }
+
+            this._valEditDiscussionSummary.Visible = true;
+            this._valEditDiscussionSummary.RenderControl(writer);
+            writer.Write("<table width=\"100%\" cellpadding=\"4\" cellspacing=\"0\" border=\"0\">");
+            writer.Write("\t<tr id=\"trTitle\">");
+            writer.Write("\t\t<td align=\"right\">Title:&nbsp;");
+            this._valEditDiscussionTitle.RenderControl(writer);
+            writer.Write("</td>");
+            writer.Write("\t\t<td width=\"99%\">");
+            this._tbEditDiscussionTitle.Width = new Unit(100, UnitType.Percentage);
+            this._tbEditDiscussionTitle.RenderControl(writer);
+            writer.Write("\t\t</td>");
+            writer.Write("\t</tr>");
+            if (this.dUser.IsAdmin)
+            {
+                writer.Write("\t<tr id=\"trPageIdent\">");
+                writer.Write("\t\t<td align=\"right\">PageIdent:&nbsp;");
+                this._valEditDiscussionPageIdent.RenderControl(writer);
+                writer.Write("</td>");
+                writer.Write("\t\t<td width=\"99%\">");
+                this._tbEditDiscussionPageIdent.Width = new Unit(300, UnitType.Pixel);
+                this._tbEditDiscussionPageIdent.RenderControl(writer);
+                writer.Write("\t\t</td>");
+                writer.Write("\t</tr>");
+            }
+            writer.Write("\t<tr id=\"trStatus\">");
+            writer.Write("\t\t<td align=\"right\">Status:&nbsp;</td>");
+            writer.Write("\t\t<td width=\"99%\">");
+            this._ddlEditDiscussionStatus.RenderControl(writer);
+            writer.Write("\t\t</td>");
+            writer.Write("\t</tr>");
+            string sRootChecked = (categoryID == 0) ? " checked=\"checked\"" : "";
+            writer.Write("<tr><td align=\"right\">Category:&nbsp;</td><td>");
+            writer.Write("<input type=\"radio\" name=\"category\" value=\"0\"" + sRootChecked + ">");
+            writer.Write("Root");
+            writer.Write("</td></tr>");
+
+            DataTable tCategory = this.GetCategoryHierarchy(0);
+            foreach (DataRow rCategory in tCategory.Rows)
+            {
+                int thisCategoryID = Convert.ToInt32(rCategory["ID"]);
+                string categoryTitle = (rCategory.IsNull("Title")) ? "" : (string)rCategory["Title"];
+                int level = Convert.ToInt32(rCategory["level"]) + 1;
+                string sChecked = (thisCategoryID == categoryID) ? " checked=\"checked\"" : "";
+
+                string dashes = "";
+                for (int i = 0; i < level; i++)
+                {
+                    dashes += "&nbsp;&nbsp;&nbsp;&nbsp;";
+                }
+
+                writer.Write("<tr><td>&nbsp;</td><td>");
+                writer.Write(dashes);
+                writer.Write("<input type=\"radio\" name=\"category\" value=\"" + thisCategoryID + "\"" + sChecked + ">");
+                writer.Write(HttpUtility.HtmlEncode(categoryTitle));
+                writer.Write("</td></tr>");
+            }
+
+            writer.Write("\t<tr id=\"trSaveCancel\">");
+            writer.Write("\t\t<td align=\"right\">&nbsp;</td>");
+            writer.Write("\t\t<td width=\"99%\">");
+            this._btnEditDiscussionSave.RenderControl(writer);
+            writer.Write("&nbsp;&nbsp;&nbsp;&nbsp;");
+            this._btnEditDiscussionCancel.RenderControl(writer);
+            writer.Write("\t\t</td>");
+            writer.Write("\t</tr>");
+            writer.Write("</table>");
+        }
+
+
+        private void WriteSearchPage(HtmlTextWriter writer)
+        {
+            // _ibtnSearch_Click encodes the text once more than QueryString.ToString does, so it is decoded once more here
+            string searchText = HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "st"];
+            searchText = HttpUtility.UrlDecode(searchText ?? "").Trim();
+
+            writer.Write("<table width=\"100%\" cellpadding=\"4\" cellspacing=\"0\">");
+            writer.Write("<tr id=\"trHeader\" class=\"" + this.mlCssClasses.Header.RowBottom + "\">");
+            writer.Write("<td id=\"tdHeaderText\" align=\"Center\">");
+            Label lblHeader = new Label();
+            lblHeader.Text = "Search";
+            lblHeader.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
+            lblHeader.RenderControl(writer);
+            writer.Write("</td>");
+            writer.Write("</tr>");
+            writer.Write("<tr id=\"trSearch\">");
+            writer.Write("<td align=\"Center\">");
+            if (!this.Page.IsPostBack)
+            {
+                this._tbSearch.Text = searchText;
+            }
+            this._tbSearch.CssClass = this.mlCssClasses.Search.SearchTextbox_searchPage;
+            this._tbSearch.RenderControl(writer);
+            writer.Write("&nbsp;");
+            this._ibtnSearch.ImageUrl = this.mlImageUrls.Miscellaneous.SearchButton;
+            this._ibtnSearch.ImageAlign = ImageAlign.AbsMiddle;
+            this._ibtnSearch.AlternateText = "Search";
+            this._ibtnSearch.Attributes["onmouseover"] = "this.src='" + this.mlImageUrls.Miscellaneous.SearchButton_hover + "'";
+            this._ibtnSearch.Attributes["onmouseout"] = "this.src='" + this.mlImageUrls.Miscellaneous.SearchButton + "'";
+            this._ibtnSearch.RenderControl(writer);
+            writer.Write("</td>");
+            writer.Write("</tr>");
+            writer.Write("</table>");
+
+            if (searchText == "")
+            {
+                writer.Write("<span style=\"color:Red;font-size:16px;\">Please enter a text to search for</span>");
+                return;
+            }
+
+            // The text is a parameter; its LIKE wildcards are escaped with '!'
+            string likeText = searchText.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_").Replace("[", "![");
+            string sql = "SELECT p.ID, p.DiscussionID, p.Body, p.Nickname, p.Timestamp, u.Nickname AS RealNickname, d.Title"
+                + " FROM Syvivik_Discussions_Posts AS p"
+                + " INNER JOIN Syvivik_Discussions_Discussions AS d ON p.DiscussionID = d.ID"
+                + " LEFT JOIN Syvivik_Discussions_DUser AS u ON p.UserID = u.ID"
+                + " WHERE p.Body LIKE @SearchText ESCAPE '!'";
+            this.dbCommand.Parameters.Add(new DBCommand.Parameter("@SearchText", "%" + likeText + "%"));
+            if (this.mlMode == ModeEnum.Comments)
+            {
+                sql += " AND d.PageIdent = @PageIdent";
+                this.dbCommand.Parameters.Add(new DBCommand.Parameter("@PageIdent", this.mlPageIdent));
+            }
+            else
+            {
+                sql += " AND d.CategoryID <> -1";
+            }
+            sql += " ORDER BY p.Timestamp DESC";
+            DataTable t = this.dbCommand.FillDataTable(sql);
+            this.dbCommand.End();
+
+            if (t.Rows.Count == 0)
+            {
+                writer.Write("<span style=\"color:Red;font-size:16px;\">No posts found for \"" + HttpUtility.HtmlEncode(searchText) + "\"</span>");
+                return;
+            }
+
+            writer.Write("<table width=\"100%\" cellpadding=\"0\" cellspacing=\"0\" border=\"0\">");
+            int count = 0;
+            foreach (DataRow r in t.Rows)
+            {
+                int postID = Convert.ToInt32(r["ID"]);
+                int discussionID = Convert.ToInt32(r["DiscussionID"]);
+                string title = (r.IsNull("Title")) ? "" : (string)r["Title"];
+                string realNickname = (r.IsNull("RealNickname")) ? "" : (string)r["RealNickname"];
+                string nickname = (r.IsNull("Nickname")) ? "" : ((string)r["Nickname"]).Trim();
+                string writtenBy = (realNickname != "") ? realNickname : (nickname != "") ? nickname : "Anonymous";
+                DateTime timestamp = (r.IsNull("Timestamp")) ? DateTime.MinValue : (DateTime)r["Timestamp"];
+                string body = (r.IsNull("Body")) ? "" : (string)r["Body"];
+
+                // The post as plain text, cut to mlSearchMaximumBodyLength
+                body = HttpUtility.HtmlDecode(Utils.StripTags(body, new string[0])).Trim();
+                if (this.mlSearchMaximumBodyLength > -1 && body.Length > this.mlSearchMaximumBodyLength)
+                {
+                    body = body.Substring(0, this.mlSearchMaximumBodyLength) + "...";
+                }
+
+                // The searched text is highlighted in the body
+                string bodyHtml = "";
+                int start = 0;
+                int found = body.IndexOf(searchText, StringComparison.OrdinalIgnoreCase);
+                while (found > -1)
+                {
+                    bodyHtml += HttpUtility.HtmlEncode(body.Substring(start, found - start));
+                    bodyHtml += "<span class=\"" + this.mlCssClasses.Search.ResultItem_highlight + "\">" + HttpUtility.HtmlEncode(body.Substring(found, searchText.Length)) + "</span>";
+                    start = found + searchText.Length;
+                    found = body.IndexOf(searchText, start, StringComparison.OrdinalIgnoreCase);
+                }
+                bodyHtml += HttpUtility.HtmlEncode(body.Substring(start));
+
+                // The link opens the discussion and emphasizes the post
+                QueryString qsResult = QueryString.FromCurrent();
+                qsResult.Clean(this.mlQueryStringPrefix);
+                if (this.mlMode == ModeEnum.Forum)
+                {
+                    qsResult.Add(this.mlQueryStringPrefix + "did", discussionID.ToString());
+                }
+                qsResult.Add(this.mlQueryStringPrefix + "mpids", postID.ToString());
+                string hashPost = (this.mlEnableSmartBookmarks.Value) ? "#" + this.ClientBaseID + "-post-" + postID : "";
+
+                HyperLink link = new HyperLink();
+                link.CssClass = this.mlCssClasses.Search.ResultItem_link;
+                link.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + qsResult.ToString() + hashPost;
+                link.Text = HttpUtility.HtmlEncode((title == "") ? "(no title)" : title);
+
+                Label lblWrittenBy = new Label();
+                lblWrittenBy.CssClass = this.mlCssClasses.Search.ResultItem_writtenBy;
+                lblWrittenBy.Text = "written by " + HttpUtility.HtmlEncode(writtenBy) + ((timestamp == DateTime.MinValue) ? "" : ", " + timestamp.ToString(this.mlDateTimeFormat));
+
+                string rowClass = (count % 2 == 0) ? this.mlCssClasses.Search.ResultItem_row : this.mlCssClasses.Search.ResultItem_row_alternate;
+
+                writer.Write("<tr id=\"trSearchResult" + postID + "\" class=\"" + rowClass + "\">");
+                writer.Write("\t\t<td style=\"padding:6px 4px 6px 4px;\">");
+                link.RenderControl(writer);
+                writer.Write("<br />");
+                lblWrittenBy.RenderControl(writer);
+                writer.Write("<div class=\"" + this.mlCssClasses.Search.ResultItem_body + "\">" + bodyHtml + "</div>");
+                writer.Write("</td>");
+                writer.Write("</tr>");
+                count++;
+            }
+            writer.Write("</table>");
+        }
     }
 
 

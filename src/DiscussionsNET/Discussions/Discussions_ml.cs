@@ -522,6 +522,20 @@ namespace Syvivik
 
         #endregion
 
+        #region OnPreRender
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (!this.DesignMode)
+            {
+                // ml.Discussions must load before the startup scripts (poll, bookmark, initialize) that call it
+                Page.ClientScript.RegisterClientScriptResource(typeof(Discussions), "Syvivik._scripts.Discussions.js");
+            }
+        }
+
+        #endregion
+
         #region ToggleSticky
 
         private void ToggleSticky(int pDiscussionIDToToggle)

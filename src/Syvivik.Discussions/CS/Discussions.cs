@@ -258,7 +258,7 @@ namespace Syvivik
             this.Controls.Add(_ibtnLogout);
             
             this.Controls.Add(_tbUsername);
-            _tbPassword.Attributes.Add("type", "password"); 
+            _tbPassword.TextMode = TextBoxMode.Password; // Mono renders type="text" before an Attributes type
             this.Controls.Add(_tbPassword);
             
             this.Controls.Add(_tbProfileUsername);
@@ -351,7 +351,7 @@ namespace Syvivik
             
             _ddlRootDiscussionsCanBeAddedBy.Items.Add(new ListItem("Guests", "Guests"))   ;
             _ddlRootDiscussionsCanBeAddedBy.Items.Add(new ListItem("LoggedIn Users", "LoggedInUsers"));
-            _ddlRootDiscussionsCanBeAddedBy.Items.Add(new ListItem("Moderators", "moderators"));
+            _ddlRootDiscussionsCanBeAddedBy.Items.Add(new ListItem("Moderators", "Moderators"));
             _ddlRootDiscussionsCanBeAddedBy.Items.Add(new ListItem("Admins", "Admins"));
             this.Controls.Add(_ddlRootDiscussionsCanBeAddedBy);
             
@@ -527,7 +527,7 @@ namespace Syvivik
             this.Controls.Add(_valEditCategorySummary);
          
             _valEditCategoryTitle.ID = ClientBaseID + "_valEditCategoryTitle";
-            _valEditCategorySummary.ValidationGroup = _valEditCategorySummary.ID;
+            _valEditCategoryTitle.ValidationGroup = _valEditCategorySummary.ID;
             _valEditCategoryTitle.EnableClientScript = false;
             _valEditCategoryTitle.Text = "***";
             this.Controls.Add(_valEditCategoryTitle);

@@ -148,6 +148,7 @@ namespace Syvivik
   private bool? _enableSmartBookmarks = null;
   private bool? _focusLoginControlsBeforeLogin = null;
   private bool? _includeLoginControls = null;
+  private bool _headerWritten = false;
   private string _pageUrl = null;
   private string _logoNavigateUrl = null;
   private string _pageIdent = null;
