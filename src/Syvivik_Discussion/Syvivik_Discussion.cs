@@ -654,7 +654,7 @@ namespace Syvivik
                 string[] existingFiles = Directory.GetFiles(strNickpicFolderPath);
                 foreach (string existingFile in existingFiles)
                 {
-                    if (existingFile.StartsWith(strNickpicFolderPath + "\\" + dUser.UserID + "_"))
+                    if (existingFile.StartsWith(strNickpicFolderPath + Path.DirectorySeparatorChar + dUser.UserID + "_"))
                     {
                         File.Delete(existingFile);
                     }
@@ -665,7 +665,7 @@ namespace Syvivik
                 String strNickpic = dUser.UserID + "_nickpic_" + DateTime.Now.ToString("yyyYMMddhhmmss") + "." + strFilename.Substring(strFilename.LastIndexOf('.') + 1).ToLower();
                 stringNickpic = strNickpic;
 
-                String strFullpath = strNickpicFolderPath + "\\" + strNickpic;
+                String strFullpath = strNickpicFolderPath + Path.DirectorySeparatorChar + strNickpic;
 
                 _fuProfileNickpic.SaveAs(strFullpath);
 
