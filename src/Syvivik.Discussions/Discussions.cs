@@ -10,8 +10,8 @@ namespace Syvivik
     {
         private void WriteAdminEditCategory(HtmlTextWriter writer)
         {
-            bool isNewCategory = Params.CategoryID == 0;
-            if (!Access.DiscussionCanEdit(this.dUser, this.mlConfig, isNewCategory))
+            bool isNewCategory = 0 == Convert.ToInt32(this.dbCommand.ExecuteScalar("SELECT COALESCE(PID, 0) FROM Syvivik_Discussions_Categories WHERE ID = " + Convert.ToInt32(QueryString.FromCurrent()[this.mlQueryStringPrefix + "aec"])));
+            if (!Access.CategoryCanEdit(this.dUser, this.mlConfig, isNewCategory))
             {
                 writer.Write("<span style=\"color:Red;\">You don't have access to edit this category</span>");
                 return;
