@@ -57,13 +57,13 @@ namespace Syvivik
             if (parentPostID == 0) {
                 initialPostUser = dbCommand.FillDataRow(
                     "SELECT u.* FROM Syvivik_Discussions_DUser AS u" +
-                    " INNER JOIN Syvivik_Discussions_Posts AS p ON u.ID = p.UserID" +
+                    " RIGHT JOIN Syvivik_Discussions_Posts AS p ON u.ID = p.UserID" +
                     " WHERE p.DiscussionID = " + pDiscussionID +
                     " AND p.IsDiscussionStart = 1");
             } else {
                 initialPostUser = dbCommand.FillDataRow(
                     "SELECT u.* FROM Syvivik_Discussions_DUser AS u" +
-                    " INNER JOIN Syvivik_Discussions_Posts AS p ON u.ID = p.UserID" +
+                    " RIGHT JOIN Syvivik_Discussions_Posts AS p ON u.ID = p.UserID" +
                     " WHERE p.ID = " + parentPostID);
             }
 
@@ -76,7 +76,7 @@ namespace Syvivik
                 string forumUrl = "http://" + HttpContext.Current.Request.Url.Host + HttpContext.Current.Request.Url.AbsolutePath;
                 string discussionUrl = forumUrl + "?ml-d-did=" + pDiscussionID;
                 string logoImg = "<img src=\"" + mlImageUrls.Miscellaneous.DiscussionsLogo + "\" align=\"absmiddle\" height=\"24\">";
-                int userID = (int) initialPostUser["ID"];
+                int userID = initialPostUser.IsNull("ID") ? 0 : (int) initialPostUser["ID"];
                 string email = initialPostUser.IsNull("Email") ? "" : (string) initialPostUser["Email"];
                 string nickname = initialPostUser.IsNull("Nickname") ? "" : (string) initialPostUser["Nickname"];
                 bool notifyOnReplyToOwnPosts = !initialPostUser.IsNull("NotifyOnReplyToOwnPosts") && (bool) initialPostUser["NotifyOnReplyToOwnPosts"];
@@ -85,7 +85,7 @@ namespace Syvivik
                     if (notifyOnReplyToOwnPosts && userID != myPostUserID) {
 
                         // Set different subject
-                        subject = mlForumName + " - there is a reply to you in the " + myDiscussionTitle + " discussion";
+                        string subjectToYou = mlForumName + " - there is a reply to you in the " + myDiscussionTitle + " discussion";
 
                         string body = "<table>";
                         body = body + "<tr><td>Dear " + nickname + "</td></tr>";
@@ -102,7 +102,7 @@ namespace Syvivik
                         body += "</table>";
 
                         // Send the notification
-                        mlEmail.SendEmail(email, subject, body, true, true);
+                        mlEmail.SendEmail(email, subjectToYou, body, true, true);
                     }
                 }
 

@@ -195,7 +195,7 @@ public sealed class Form
 
     /// <summary>What a browser posts without a click: named, enabled fields; checked boxes only; no buttons or files.</summary>
     public List<KeyValuePair<string, string>> Values() => Fields
-        .Where(f => f.Name != null && !f.Disabled && f.Type is not ("submit" or "image" or "button" or "reset" or "file"))
+        .Where(f => !string.IsNullOrEmpty(f.Name) && !f.Disabled && f.Type is not ("submit" or "image" or "button" or "reset" or "file"))
         .Where(f => f.Type is not ("checkbox" or "radio") || f.Checked)
         .Where(f => f.Tag != "select" || f.Value != null)
         .Select(f => new KeyValuePair<string, string>(f.Name, f.Value)).ToList();
