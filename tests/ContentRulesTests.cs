@@ -11,7 +11,7 @@ namespace Syvivik.Tests;
 public class ContentRulesTests(Site site)
 {
     static string[] _users;
-    /// <summary>A standard user, another, a moderator, a third (password "pw", mail nickname@mail.example), made once.</summary>
+    /// <summary>Standard, standard, moderator, standard; password "pw", mail nickname@mail.example.</summary>
     string[] Users => _users ??= new[] { AddUser(3), AddUser(3), AddUser(2), AddUser(3) };
 
     string AddUser(int type)
@@ -31,7 +31,7 @@ public class ContentRulesTests(Site site)
 
     (string Did, string Pid) AddDiscussion(string categoryId, string title)
     {
-        var ids = site.Sql($"INSERT INTO Syvivik_Discussions_Discussions (CategoryID, Title, Status) VALUES ({categoryId}, '{title}', 'Open');"
+        var ids = site.Sql($"INSERT INTO Syvivik_Discussions_Discussions (CategoryID, Title) VALUES ({categoryId}, '{title}');"
             + "SET @d = LAST_INSERT_ID();"
             + $"INSERT INTO Syvivik_Discussions_Posts (DiscussionID, CategoryID, UserID, Body, Timestamp, IsDiscussionStart) VALUES (@d, {categoryId}, 1, '<p>start</p>', NOW(), 1);"
             + "SELECT @d, LAST_INSERT_ID();").Split('\t');
@@ -43,7 +43,7 @@ public class ContentRulesTests(Site site)
     const string Defaults = "RootCategoriesCanBeAddedBy = NULL, CategoriesCanBeAddedBy = NULL, RootDiscussionsCanBeAddedBy = NULL, "
         + "RepliesCanBeAddedBy = NULL, RepliesCanBeEditedBy = NULL, RepliesCanBeDeletedBy = NULL, CaptchaIsOnFor = NULL, GuestCanVote = NULL";
 
-    /// <summary>The name of the first field in the row tr{row} of a form (rows of the add pages: trTitle, trFacebook).</summary>
+    /// <summary>The name of the first field in the row tr{row} (trTitle, trFacebook of the add pages).</summary>
     static string FieldIn(Page p, string row) => Regex.Match(p.Html, $"<tr id=\"{row}\">.*?name=\"([^\"]+)\"", RegexOptions.Singleline).Groups[1].Value;
 
     /// <summary>The radio (name, value) of the poll answer with this text.</summary>
@@ -53,7 +53,7 @@ public class ContentRulesTests(Site site)
         return new(m.Groups[1].Value, m.Groups[2].Value);
     }
 
-    /// <summary>Posts the current form as Browser.Post does (a click on <paramref name="button"/>); returns the redirect's Location, not followed.</summary>
+    /// <summary>Browser.Post without following the redirect: returns its Location.</summary>
     static Uri PostNoRedirect(Browser b, string button, Dictionary<string, string> fields)
     {
         var form = b.Page.Form;
@@ -163,8 +163,10 @@ public class ContentRulesTests(Site site)
         Assert.Contains(body, b.Post("Save", new Dictionary<string, string> { ["tbAddNewReplyBody"] = $"<p>{body}</p>" }).Text);
     }
 
+    /// <summary>The mails to a user about a discussion, once there are <paramref name="count"/> (0: after a second; they go out async).</summary>
     List<string> MailsTo(string user, string title, int count)
     {
+        if (count == 0) Thread.Sleep(1000);
         for (var i = 0; i < 150 && site.Mails().Count(m => m.Contains($"X-RcptTo: {user}@") && m.Contains(title)) < count; i++) Thread.Sleep(200);
         return site.Mails().Where(m => m.Contains($"X-RcptTo: {user}@") && m.Contains(title)).ToList();
     }
