@@ -10,7 +10,14 @@ namespace Syvivik
     {
         private void WriteAdminEditCategory(HtmlTextWriter writer)
         {
-            bool isNewCategory = 0 == Convert.ToInt32(this.dbCommand.ExecuteScalar("SELECT COALESCE(PID, 0) FROM Syvivik_Discussions_Categories WHERE ID = " + Convert.ToInt32(QueryString.FromCurrent()[this.mlQueryStringPrefix + "aec"])));
+            QueryString qs = QueryString.FromCurrent();
+            string sCategoryID = qs[this.mlQueryStringPrefix + "aec"];
+            int iCategoryID = 0;
+            int.TryParse(sCategoryID, out iCategoryID);
+
+            object oParentCategoryID = this.dbCommand.ExecuteScalar("SELECT COALESCE(PID, 0) FROM Syvivik_Discussions_Categories WHERE ID = " + iCategoryID);
+            int parentCategoryID = (oParentCategoryID == null) ? 0 : Convert.ToInt32(oParentCategoryID);
+            bool isNewCategory = parentCategoryID == 0;
             if (!Access.CategoryCanEdit(this.dUser, this.mlConfig, isNewCategory))
             {
                 writer.Write("<span style=\"color:Red;\">You don't have access to edit this category</span>");
@@ -29,11 +36,6 @@ namespace Syvivik
             writer.Write("</tr>");
             writer.Write("</table>");
 
-            QueryString qs = QueryString.FromCurrent();
-            string sCategoryID = qs[this.mlQueryStringPrefix + "aec"];
-            int iCategoryID = 0;
-            int.TryParse(sCategoryID, out iCategoryID);
-
             DataTable tHeader = this.dbCommand.FillDataTable("SELECT * FROM Syvivik_Discussions_Categories WHERE ID = " + iCategoryID);
 
             if (tHeader.Rows.Count > 0)
@@ -44,9 +46,6 @@ namespace Syvivik
 
                 string description = (rHeader.IsNull("Description")) ? "" : (string)rHeader["Description"];
 
-
-                object oParentCategoryID = this.dbCommand.ExecuteScalar("SELECT COALESCE(PID, 0) FROM Syvivik_Discussions_Categories WHERE ID = " + iCategoryID);
-                int parentCategoryID = (oParentCategoryID == null) ? 0 : Convert.ToInt32(oParentCategoryID);
 
                 this._valEditCategorySummary.Visible = true;
                 this._valEditCategorySummary.RenderControl(writer);
@@ -80,27 +79,7 @@ namespace Syvivik
                 writer.Write("</td></tr>");
 
 
-                DataTable tCategory = this.GetCategoryHierarchy(0);
-                foreach (DataRow rCategory in tCategory.Rows)
-                {
-                    int ThisCategoryID = (int)rCategory["ID"];
-                    string Title = (rCategory.IsNull("Title")) ? "" : (string)rCategory["Title"];
-                    int Level = (int)rCategory["level"] + 1;
-                    string sChecked = (ThisCategoryID == parentCategoryID) ? "checked=\"checked\"" : "";
-
-                    string dashes = "";
-                    for (int i = 0; i < Level; i++)
-                    {
-                        dashes += "&nbsp;&nbsp;&nbsp;&nbsp;";
-                    }
-
-                    writer.Write("<tr><td>&nbsp;</td><td>");
-                    writer.Write(dashes);
-                    writer.Write("<input type=\"radio\" name=\"category\" value=\"" + ThisCategoryID + "\"" + sChecked + ">");
-                    writer.Write(HttpUtility.HtmlEncode(Title));
-                    writer.Write("</td></tr>");
-
-                }
+                this.WriteCategoryRadioRows(writer, parentCategoryID);
 
                 writer.Write("\t<tr id=\"trSaveCancel\">");
                 writer.Write("\t\t<td align=\"right\">&nbsp;</td>");
@@ -350,27 +329,7 @@ namespace Syvivik
             writer.Write("Root");
             writer.Write("</td></tr>");
 
-            DataTable tCategory = this.GetCategoryHierarchy(0);
-            foreach (DataRow rCategory in tCategory.Rows)
-            {
-                int thisCategoryID = (int)rCategory["ID"];
-                string Title2 = (rCategory.IsNull("Title")) ? "" : (string)rCategory["Title"];
-                int level = (int)rCategory["level"] + 1;
-                string sChecked = (thisCategoryID == categoryID) ? "checked=\"checked\"" : "";
-
-                string dashes = "";
-                for (int i = 0; i < level; i++)
-                {
-                    dashes += "&nbsp;&nbsp;&nbsp;&nbsp;";
-                }
-
-                writer.Write("<tr><td>&nbsp;</td><td>");
-                writer.Write(dashes);
-                writer.Write("<input type=\"radio\" name=\"category\" value=\"" + thisCategoryID + "\"" + sChecked + ">");
-                writer.Write(HttpUtility.HtmlEncode(Title2));
-                writer.Write("</td></tr>");
-
-            }
+            this.WriteCategoryRadioRows(writer, categoryID);
 
             writer.Write("\t<tr id=\"trSaveCancel\">");
             writer.Write("\t\t<td colspan=\"2\">");
@@ -579,6 +538,33 @@ namespace Syvivik
         }
 
 
+        /// <summary>
+        /// Writes a radio button named "category" for each category of the hierarchy, indented by its level
+        /// </summary>
+        private void WriteCategoryRadioRows(HtmlTextWriter writer, int pCheckedCategoryID)
+        {
+            DataTable tCategory = this.GetCategoryHierarchy(0);
+            foreach (DataRow rCategory in tCategory.Rows)
+            {
+                int thisCategoryID = Convert.ToInt32(rCategory["ID"]);
+                string categoryTitle = (rCategory.IsNull("Title")) ? "" : (string)rCategory["Title"];
+                int level = Convert.ToInt32(rCategory["level"]) + 1;
+                string sChecked = (thisCategoryID == pCheckedCategoryID) ? " checked=\"checked\"" : "";
+
+                string dashes = "";
+                for (int i = 0; i < level; i++)
+                {
+                    dashes += "&nbsp;&nbsp;&nbsp;&nbsp;";
+                }
+
+                writer.Write("<tr><td>&nbsp;</td><td>");
+                writer.Write(dashes);
+                writer.Write("<input type=\"radio\" name=\"category\" value=\"" + thisCategoryID + "\"" + sChecked + ">");
+                writer.Write(HttpUtility.HtmlEncode(categoryTitle));
+                writer.Write("</td></tr>");
+            }
+        }
+
         private void WriteAdminEditDiscussion(HtmlTextWriter writer)
         {
             QueryString qs = QueryString.FromCurrent();
@@ -670,26 +656,7 @@ namespace Syvivik
             writer.Write("Root");
             writer.Write("</td></tr>");
 
-            DataTable tCategory = this.GetCategoryHierarchy(0);
-            foreach (DataRow rCategory in tCategory.Rows)
-            {
-                int thisCategoryID = Convert.ToInt32(rCategory["ID"]);
-                string categoryTitle = (rCategory.IsNull("Title")) ? "" : (string)rCategory["Title"];
-                int level = Convert.ToInt32(rCategory["level"]) + 1;
-                string sChecked = (thisCategoryID == categoryID) ? " checked=\"checked\"" : "";
-
-                string dashes = "";
-                for (int i = 0; i < level; i++)
-                {
-                    dashes += "&nbsp;&nbsp;&nbsp;&nbsp;";
-                }
-
-                writer.Write("<tr><td>&nbsp;</td><td>");
-                writer.Write(dashes);
-                writer.Write("<input type=\"radio\" name=\"category\" value=\"" + thisCategoryID + "\"" + sChecked + ">");
-                writer.Write(HttpUtility.HtmlEncode(categoryTitle));
-                writer.Write("</td></tr>");
-            }
+            this.WriteCategoryRadioRows(writer, categoryID);
 
             writer.Write("\t<tr id=\"trSaveCancel\">");
             writer.Write("\t\t<td align=\"right\">&nbsp;</td>");
