@@ -77,6 +77,7 @@ namespace Syvivik
 			while (iCurrentCategoryID > 0)
 			{
 				DataRow drTmp = dtcHierarchy.Rows.Find(iCurrentCategoryID);
+				if (drTmp == null) break;
 				alParents.Add(drTmp);
 				iCurrentCategoryID = (int) drTmp["PID"];
 			}

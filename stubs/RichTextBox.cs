@@ -70,10 +70,10 @@ namespace Syvivik
 
         protected override void Render(HtmlTextWriter writer)
         {
-            int width = Width.IsEmpty ? mlWidth : (int)Width.Value;
+            string width = Width.IsEmpty ? mlWidth + "px" : Width.ToString();
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
-            writer.AddStyleAttribute("width", width + "px");
+            writer.AddStyleAttribute("width", width);
             writer.AddStyleAttribute("height", mlHeight + "px");
             writer.AddStyleAttribute("border", mlBorderWidth + "px solid " + mlBorderColor);
             writer.AddStyleAttribute("resize", mlResizeAble == ResizeAbleEnum.None ? "none" : "both");

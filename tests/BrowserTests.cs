@@ -67,6 +67,25 @@ public class BrowserTests(Site site)
     }
 
     [Fact]
+    public void DeletingTheShownCategoryInTheSmartMenu_LandsOnAWorkingPage()
+    {
+        var (title, other) = (Unique("Gone"), Unique("Stays"));
+        var cid = Id($"INSERT INTO Syvivik_Discussions_Categories (PID, Title) VALUES (0, '{title}')");
+        Id($"INSERT INTO Syvivik_Discussions_Categories (PID, Title) VALUES (0, '{other}')");
+        using var c = new Chromium(site);
+        c.Login();
+        c.Open("Default.aspx?ml-d-cid=" + cid);
+        c.D.FindElement(By.CssSelector($"#Discussions1-trMenu-{cid} a[onclick*=smartMenuCategoryAdminOverlay]")).Click();
+        c.D.FindElement(By.LinkText("delete")).Click();
+        Assert.StartsWith("Delete this category", c.Accept());
+        Assert.Equal("Category deleted", c.Accept());
+        c.Until(d => d.FindElements(By.Id("Discussions1-trMenu-" + cid)).Count == 0); // reloaded
+        Assert.Contains(other, c.D.PageSource); // the rest of the forum shows
+        Assert.Equal("0", site.Sql($"SELECT COUNT(*) FROM Syvivik_Discussions_Categories WHERE ID = {cid}"));
+        c.NoScriptErrors();
+    }
+
+    [Fact]
     public void SubscribingInTheSmartMenu_ShowsTheReply_AndStoresTheNotification()
     {
         var title = Unique("Notify");

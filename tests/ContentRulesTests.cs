@@ -80,6 +80,7 @@ public class ContentRulesTests(Site site)
     {
         using var admin = As("admin");
         var page = admin.Get("?ml-d-anp=1");
+        Assert.Matches("_tbAddNewPollBody\"[^>]*style=\"width:100%;", page.Html);
         var poll = admin.Post("Save", new Dictionary<string, string>
         {
             [FieldIn(page, "trTitle")] = "Poll i6b", ["tbAddNewPollBody"] = "<p>Pick</p>",

@@ -126,6 +126,7 @@ public class ContentTests(Site site)
         var cid = AddCategory(admin, "0", category);
         admin.Get("?ml-d-cid=" + cid);
         var form = admin.Click("New Discussion");
+        Assert.Matches("_tbAddNewDiscussionBody\"[^>]*style=\"width:100%;", form.Html); // the body box spans its cell
         var title = Unique("Hello");
         var shown = admin.Post("Save", new Dictionary<string, string> { [FieldIn(form, "trTitle")] = title, ["tbAddNewDiscussionBody"] = "<p>First words</p>" });
         var did = Id($"SELECT ID FROM Syvivik_Discussions_Discussions WHERE Title = '{title}'");

@@ -187,12 +187,14 @@ public class MessagesCommentsTests(Site site)
     // ---- comments ----
 
     [Fact]
-    public void Comments_GuestPostsACommentAndAReplyToIt_TheArticleShowsBoth() => WithArticleFree(() =>
+    public void Comments_GuestPostsACommentAfterAFailedTryAndAReplyToIt_TheArticleShowsBoth() => WithArticleFree(() =>
         WithConfig("CaptchaIsOnFor", "'Never'", () =>
         {
             using var g = site.NewBrowser();
             var nick = FieldAfter(g.Get("Comments.aspx"), "<tr id=\"trNickname\">");
             var (comment, reply) = (Unique("First comment "), Unique("A reply "));
+            Assert.Contains("Body cannot be empty", g.Post("Save", new Dictionary<string, string> { [ReplyBody] = "<p> </p>", [nick] = "Carla" }).Text);
+            Assert.Equal("", site.Sql($"SELECT ID FROM Syvivik_Discussions_Discussions WHERE PageIdent = '{Article}'")); // a failed try starts no track
             var after = g.Post("Save", new Dictionary<string, string> { [ReplyBody] = $"<p>{comment}</p>", [nick] = "Carla" });
             Assert.Contains(comment, after.Text);
             // the first comment starts the article's track, outside the forum
@@ -213,7 +215,7 @@ public class MessagesCommentsTests(Site site)
         }));
 
     [Fact]
-    public void Comments_ShowOnlyTheirPagesTrack_EmptyBodyAndWrongCaptchaAreRefused()
+    public void Comments_ShowOnlyTheirPagesTrack_EmptyBodyAndWrongCaptchaAreRefused_AClosedTrackHasNoForm()
     {
         AddThread(Unique("another-page-"), "0", "<p>not for the article</p>");
         var did = AddThread(Unique("to-be-article-"), "0", "<p>on the article</p>");
@@ -237,6 +239,11 @@ public class MessagesCommentsTests(Site site)
                 Assert.Contains($"ml.Discussions.replyToComment('Comments1',{parent});", wrong.Html); // the form goes back under its comment
             });
             Assert.Equal(count, site.Sql("SELECT COUNT(*) FROM Syvivik_Discussions_Posts"));
+
+            site.Sql($"UPDATE Syvivik_Discussions_Discussions SET Status = 'Closed' WHERE ID = {did}");
+            var closed = g.Get("Comments.aspx");
+            Assert.Contains("Discussion is closed", closed.Text);
+            Assert.DoesNotContain(ReplyBody, closed.Html);
         });
     }
 

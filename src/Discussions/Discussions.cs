@@ -243,7 +243,7 @@ namespace Syvivik {
                     }
                 }
                 else if (mlMode == ModeEnum.Comments) {
-                    object discussionStatus = dbCommand.ExecuteScalar("SELECT COALESCE(Status, 'Open') FROM Syvivik_Discussions_Discussions WHERE ID = " + discussionID);
+                    object discussionStatus = dbCommand.ExecuteScalar("SELECT COALESCE(Status, 'Open') FROM Syvivik_Discussions_Discussions WHERE PageIdent = '" + (mlPageIdent ?? "").Replace("'", "''") + "'");
                     dbCommand.End();
                     if (discussionStatus != null && (string)discussionStatus == "Closed") {
                         writer.Write("<span style=\"color:Red;\">Discussion is closed</span>");

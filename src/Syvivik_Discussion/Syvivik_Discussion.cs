@@ -270,6 +270,26 @@ namespace Syvivik
             {
                 bool blnStartDiscussion = false;
 
+                string strReplyBody = _tbAddNewReplyBody.mlHtml;
+                string strReplyBodyText = _tbAddNewReplyBody.mlHtmlToText();
+
+                if (strReplyBodyText == "")
+                {
+                    _valAddNewReplyBody.IsValid = false;
+                    _valAddNewReplyBody.ErrorMessage = "Body cannot be empty";
+                }
+
+                string strUnregisteredUserNickname = _tbAddNewReplyUsername.Text.Trim();
+
+                bool blnAddNewReplyFacebook = _chkAddNewReplyFacebook.Checked;
+
+                if (Discussions.Access.CaptchaNeeded(dUser, mlConfig) &&
+                        !_ccAddNewReplyCaptcha.mlValidate())
+                {
+                    _valAddNewReplyCaptcha.IsValid = false;
+                    _valAddNewReplyCaptcha.ErrorMessage = "Please try captcha again";
+                }
+
                 #region Get IDs depending on Mode
 
                 if (mlMode == ModeEnum.Forum)
@@ -297,7 +317,7 @@ namespace Syvivik
 
                     object objDiscussionID = dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_Discussions WHERE PageIdent = @PageIdent");
 
-                    if (objDiscussionID == null)
+                    if (objDiscussionID == null && Page.IsValid)
                     {
                         blnStartDiscussion = true;
 
@@ -329,8 +349,8 @@ namespace Syvivik
                         intDiscussionID = (int)objDiscussionID;
                     }
 
-                    intCategoryID = (int)dbCommand.ExecuteScalar("SELECT CategoryID FROM Syvivik_Discussions_Discussions WHERE ID = " +
-                        intDiscussionID);
+                    intCategoryID = Convert.ToInt32(dbCommand.ExecuteScalar("SELECT CategoryID FROM Syvivik_Discussions_Discussions WHERE ID = " +
+                        intDiscussionID));
 
                     dbCommand.End();
 
@@ -339,26 +359,6 @@ namespace Syvivik
                 }
 
                 #endregion
-
-                string strReplyBody = _tbAddNewReplyBody.mlHtml;
-                string strReplyBodyText = _tbAddNewReplyBody.mlHtmlToText();
-
-                if (strReplyBodyText == "")
-                {
-                    _valAddNewReplyBody.IsValid = false;
-                    _valAddNewReplyBody.ErrorMessage = "Body cannot be empty";
-                }
-
-                string strUnregisteredUserNickname = _tbAddNewReplyUsername.Text.Trim();
-
-                bool blnAddNewReplyFacebook = _chkAddNewReplyFacebook.Checked;
-
-                if (Discussions.Access.CaptchaNeeded(dUser, mlConfig) &&
-                        !_ccAddNewReplyCaptcha.mlValidate())
-                {
-                    _valAddNewReplyCaptcha.IsValid = false;
-                    _valAddNewReplyCaptcha.ErrorMessage = "Please try captcha again";
-                }
 
                 if (!Page.IsValid)
                 {
