@@ -109,7 +109,7 @@ namespace Syvivik
 						// This is the last cell in the bread crumb - and we are viewing a category so we display the category.
 						Label lbl = new Label();
 						lbl.CssClass = mlCssClasses.Breadcrumb.CurrentCrumb;
-						lbl.Text = (string) drCurrent["Title"];
+						lbl.Text = HttpUtility.HtmlEncode((string) drCurrent["Title"]);
 						cel.Controls.Add(lbl);
 					}
 					else
@@ -117,7 +117,7 @@ namespace Syvivik
 						// This is not the last cell in the bread crumb - so we display this as a hyperlink
 						HyperLink hyl = new HyperLink();
 						hyl.CssClass = mlCssClasses.Breadcrumb.ParentCrumb;
-						hyl.Text = (string) drCurrent["Title"];
+						hyl.Text = HttpUtility.HtmlEncode((string) drCurrent["Title"]);
 						hyl.NavigateUrl = ((System.Web.UI.Page) HttpContext.Current.Handler).Request.Url.AbsolutePath + "?ml-d-cid=" + (int)drCurrent["ID"] + strSmartBookmark;
 						cel.Controls.Add(hyl);
 					}
@@ -127,7 +127,7 @@ namespace Syvivik
 					// For the new style forum layout names appear not hyper linked
 					Label lbl = new Label();
 					lbl.CssClass = mlCssClasses.Breadcrumb.ParentCrumb;
-					lbl.Text = (string) drCurrent["Title"];
+					lbl.Text = HttpUtility.HtmlEncode((string) drCurrent["Title"]);
 					cel.Controls.Add(lbl);
 				}
 			}
@@ -147,7 +147,7 @@ namespace Syvivik
 
 				Label lblDiscussion = new Label();
 				lblDiscussion.CssClass = mlCssClasses.Breadcrumb.CurrentCrumb;
-				lblDiscussion.Text = strDiscussionTitle;
+				lblDiscussion.Text = HttpUtility.HtmlEncode(strDiscussionTitle);
 
 				HtmlTableCell selTitle = new HtmlTableCell();
 				row.Cells.Add(selTitle);
@@ -183,7 +183,7 @@ namespace Syvivik
 								   (!drDiscussion.IsNull("Nickname")) ? (string) drDiscussion["Nickname"] :
 								   "anonymous";
 				String strDisplayName = !drDiscussion.IsNull("Timestamp") ? ((DateTime) drDiscussion["Timestamp"]).ToString("dd/MM/yyyy") : "";
-				String strCreatedBy = "<br />by " + strbyDate + " " + strDisplayName;
+				String strCreatedBy = "<br />by " + HttpUtility.HtmlEncode(strbyDate) + " " + strDisplayName;
 
 				int iViewCount = drDiscussion.IsNull("ViewCount") ? 0 : (int) drDiscussion["ViewCount"];
 				int iPostCount = drDiscussion.IsNull("PostCount") ? 0 : (int) drDiscussion["PostCount"];
@@ -192,7 +192,7 @@ namespace Syvivik
 				// Getting the information for the last activity
 				string strNicknameLastReply = drDiscussion.IsNull("LastReplyNickname") ? "" : (String) drDiscussion["LastReplyNickname"];
 				DateTime dtDateLastReply = drDiscussion.IsNull("LastReplyTimestamp") ? DateTime.MinValue : (DateTime) drDiscussion["LastReplyTimestamp"];
-				string strDateLastReply = dtDateLastReply == DateTime.MinValue ? "" : dtDateLastReply.ToString("dd/MM/yyyy - hh:mm");
+				string strDateLastReply = dtDateLastReply == DateTime.MinValue ? "" : dtDateLastReply.ToString("dd/MM/yyyy - HH:mm");
 
 				bool bStickey = !drDiscussion.IsNull("Sticky") && (bool)drDiscussion["Sticky"];
 				int iNewReplyCount = drDiscussion.IsNull("NewReplyCount") ? 0 : (int) drDiscussion["NewReplyCount"];
@@ -287,13 +287,13 @@ namespace Syvivik
 				// Adding last activity
 				Label lblLastActivity = new Label();
 				lblLastActivity.CssClass = mlCssClasses.Menu.LastActivity;
-				lblLastActivity.Text = (strNicknameLastReply != "" ? strDateLastReply + "<br />By&nbsp;" + strNicknameLastReply : strDateLastReply);
+				lblLastActivity.Text = (strNicknameLastReply != "" ? strDateLastReply + "<br />By&nbsp;" + HttpUtility.HtmlEncode(strNicknameLastReply) : strDateLastReply);
 
 				// Adding the discussion ID to the hyperlink
 				b.Add(mlQueryStringPrefix + "did", iDiscussionID.ToString());
 
 				// The hyperlink for the discussion topic is created
-				LiteralControl lclTitle = new LiteralControl(strTitle);
+				LiteralControl lclTitle = new LiteralControl(HttpUtility.HtmlEncode(strTitle));
 
 				// Adding the hyperlink for the title
 				HyperLink hybTitle = new HyperLink();
@@ -672,13 +672,13 @@ namespace Syvivik
 
 					// Getting the information for the last activity
 					DateTime dtDateLastReply = drCategory.IsNull("DateLastReply") ? DateTime.MinValue : (DateTime) drCategory["DateLastReply"];
-					string strDateLastReply = dtDateLastReply == DateTime.MinValue ? "" : dtDateLastReply.ToString("dd/MM/yyyy - hh:mm");
+					string strDateLastReply = dtDateLastReply == DateTime.MinValue ? "" : dtDateLastReply.ToString("dd/MM/yyyy - HH:mm");
 					string strNicknameLastReply = drCategory.IsNull("NicknameLastReply") ? "" : (String) drCategory["NicknameLastReply"];
 					string strCaption = drCategory.IsNull("Title") ? "No Title" : (String) drCategory["Title"];
 					int iNewReplyCount = drCategory.IsNull("NewReplyCount") ? 0 : (int) drCategory["NewReplyCount"];
 
 					if (strDateLastReply != "" && strNicknameLastReply != "")
-						strDateLastReply += "<br />" + strNicknameLastReply;
+						strDateLastReply += "<br />" + HttpUtility.HtmlEncode(strNicknameLastReply);
 
 					Image img = new Image();
 					img.ImageUrl = mlImageUrls.Menu.Category;
@@ -742,7 +742,7 @@ namespace Syvivik
 					HyperLink hybDisplayName = new HyperLink();
 					hybDisplayName.NavigateUrl = strCurrentURL + b.ToString();
 
-					LiteralControl lclDisplayName = new LiteralControl(strCaption);
+					LiteralControl lclDisplayName = new LiteralControl(HttpUtility.HtmlEncode(strCaption));
 					hybDisplayName.Controls.Add(lclDisplayName);
 			
 					// Adding a new star if have unseen replies

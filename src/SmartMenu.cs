@@ -67,7 +67,7 @@ namespace Syvivik
 
                     // knob cell
                     writer.AddAttribute(HtmlTextWriterAttribute.Width, "24px");
-                    writer.AddStyleAttribute(HtmlTextWriterStyle.Padding, "0, 2px, 0, 2px");
+                    writer.AddStyleAttribute(HtmlTextWriterStyle.Padding, "0 2px 0 2px");
                     writer.RenderBeginTag(HtmlTextWriterTag.Td);
                     {
                         Image img = new Image();
@@ -323,7 +323,7 @@ namespace Syvivik
 
                 // knob cell
                 writer.AddAttribute(HtmlTextWriterAttribute.Width, "24px");
-                writer.AddStyleAttribute(HtmlTextWriterStyle.Padding, "0, 2px, 0, 2px");
+                writer.AddStyleAttribute(HtmlTextWriterStyle.Padding, "0 2px 0 2px");
                 writer.RenderBeginTag(HtmlTextWriterTag.Td);
                 {
                     Image img = new Image();
@@ -336,7 +336,7 @@ namespace Syvivik
 
                 // Image cell
                 writer.AddAttribute(HtmlTextWriterAttribute.Width, "24px");
-                writer.AddStyleAttribute(HtmlTextWriterStyle.Padding, "0, 2px, 0, 2px");
+                writer.AddStyleAttribute(HtmlTextWriterStyle.Padding, "0 2px 0 2px");
                 writer.RenderBeginTag(HtmlTextWriterTag.Td);
                 {
                     Image img = new Image();

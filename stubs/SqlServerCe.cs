@@ -51,6 +51,8 @@ namespace System.Data.SqlServerCe
         {
             Inner = new SqliteParameter(pName, pValue ?? DBNull.Value);
         }
+
+        public ParameterDirection Direction { get { return Inner.Direction; } set { Inner.Direction = value; } }
     }
 
     public class SqlCeParameterCollection

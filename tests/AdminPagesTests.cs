@@ -48,7 +48,7 @@ public class AdminPagesTests(Site site)
             Assert.DoesNotContain("add-new-reply", page.Html);
             Assert.Contains("Please login to reply", page.Text);
         }
-        finally { site.Sql("UPDATE Syvivik_Discussions_Configure SET RepliesCanBeAddedBy = 'LoggedInUsers'"); }
+        finally { site.Sql("UPDATE Syvivik_Discussions_Configure SET RepliesCanBeAddedBy = NULL"); } // the default (Comments mode: guests)
     }
 
     [Fact]

@@ -175,7 +175,7 @@ public class ContentRulesTests(Site site)
     [Fact]
     public void Subscribers_GetAMail_WhenSomeoneElseReplies()
     {
-        var title = "Subscribed " + Guid.NewGuid().ToString("N")[..6];
+        var title = "Subscribed <b>" + Guid.NewGuid().ToString("N")[..6] + "</b>";
         var (did, pid) = AddDiscussion("0", title);
         var (ann, bob, mod) = (Users[0], Users[1], Users[2]);
         foreach (var u in new[] { ann, bob, mod })
@@ -190,7 +190,7 @@ public class ContentRulesTests(Site site)
         {
             var mail = MailsTo(u, title, 1).Single();
             Assert.Contains($"Subject: Discussions - new reply to {title}", mail);
-            Assert.Contains($"Default.aspx?ml-d-did={did}\">{title}</a>", mail);
+            Assert.Contains($"Default.aspx?ml-d-did={did}\">{WebUtility.HtmlEncode(title)}</a>", mail); // text in the mail's HTML
         }
         Assert.Empty(MailsTo(mod, title, 0)); // not to the replier
     }

@@ -127,7 +127,7 @@ public class ContentTests(Site site)
         admin.Get("?ml-d-cid=" + cid);
         var form = admin.Click("New Discussion");
         Assert.Matches("_tbAddNewDiscussionBody\"[^>]*style=\"width:100%;", form.Html); // the body box spans its cell
-        var title = Unique("Hello");
+        var title = Unique("Hello <b>all") + "</b>"; // shown as the text it is
         var shown = admin.Post("Save", new Dictionary<string, string> { [FieldIn(form, "trTitle")] = title, ["tbAddNewDiscussionBody"] = "<p>First words</p>" });
         var did = Id($"SELECT ID FROM Syvivik_Discussions_Discussions WHERE Title = '{title}'");
         Assert.Contains("<p>First words</p>", shown.Html);
@@ -139,8 +139,11 @@ public class ContentTests(Site site)
         Assert.Equal("2", site.Sql($"SELECT ViewCount FROM Syvivik_Discussions_Discussions WHERE ID = {did}"));
         Assert.Matches("class=\"Discussions1-menu-views\">2<", MenuRow(guest.Get(), cid, did));
         var standard = guest.Get("Standard.aspx?ml-d-cid=" + cid);
-        Assert.Matches($"(?s)>{title}</a>.*?</td><td class=\"[^\"]+\">2</td><td class=\"[^\"]+\">0</td>", standard.Html);
-        Assert.Contains("First words", guest.Get(standard.Link(title)).Text);
+        Assert.Matches($"(?s)>{Regex.Escape(System.Net.WebUtility.HtmlEncode(title))}</a>.*?</td><td class=\"[^\"]+\">2</td><td class=\"[^\"]+\">0</td>", standard.Html);
+        var view = guest.Get(standard.Link(title));
+        Assert.Contains("First words", view.Text);
+        Assert.Contains(title, view.Text); // in its bread crumb
+        Assert.DoesNotContain(title, view.Html);
         Assert.Matches($"(?s)>{category}</a>.*?<span>1</span></td>", guest.Get("Standard.aspx").Html); // its topic count
     }
 
@@ -203,13 +206,18 @@ public class ContentTests(Site site)
     public void ReplyToAPostAndToAReply_HierarchyOnDefault_FlatOnStandard()
     {
         using var admin = Admin();
-        var (did, start) = StartDiscussion(admin, AddCategory(admin, "0", Unique("Talk")), Unique("Thread"));
+        var nick = Unique("Jo <i>B") + "</i>"; // a moderator, whose nickname is shown as the text it is
+        site.Sql($"INSERT INTO Syvivik_Discussions_DUser (UserTypeID, Nickname, Password, IsApproved) VALUES (2, '{nick}', 'pw', 1)");
+        using var jo = site.NewBrowser();
+        Assert.True(jo.Login(nick, "pw").IsLoggedIn());
+        var cid = AddCategory(admin, "0", Unique("Talk"));
+        var (did, start) = StartDiscussion(jo, cid, Unique("Thread"));
         var page = admin.Get("?ml-d-did=" + did);
         Assert.Contains($"href=\"/Default.aspx?ml-d-did={did}&amp;ml-d-anr=1&amp;ml-d-ppid={start}\"", page.Html); // the post's reply link
         var a = Reply(admin, did, start, "<p>Reply A</p>");
         Assert.EndsWith("ml-d-did=" + did, admin.Page.Url.Query);
         var b = Reply(admin, did, start, "<p>Reply B</p>");
-        var c = Reply(admin, did, a, "<p>Reply C to A</p>");
+        var c = Reply(jo, did, a, "<p>Reply C to A</p>");
         Assert.Equal($"{start},{start},{a}", site.Sql($"SELECT GROUP_CONCAT(PID ORDER BY ID) FROM Syvivik_Discussions_Posts WHERE ID IN ({a},{b},{c})"));
         // distinct times, so the order does not rest on posts saved in the same second
         site.Sql($"UPDATE Syvivik_Discussions_Posts SET Timestamp = NOW() - INTERVAL (100000 - ID) SECOND WHERE DiscussionID = {did}");
@@ -220,6 +228,11 @@ public class ContentTests(Site site)
         var flat = admin.Get("Standard.aspx?ml-d-did=" + did);
         Assert.Equal(new[] { start, a, b, c }, PostOrder(flat));
         Assert.DoesNotContain("padding-left:60px", flat.Html);
+        Assert.DoesNotContain(nick, hierarchy.Html + flat.Html); // beside the posts
+        var listing = admin.Get("Standard.aspx?ml-d-cid=" + cid);
+        Assert.Contains($"by {nick}", listing.Text); // started by
+        Assert.Contains($"By {nick}", listing.Text); // last activity: reply C
+        Assert.DoesNotContain(nick, listing.Html);
     }
 
     [Fact]

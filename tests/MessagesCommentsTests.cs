@@ -86,19 +86,26 @@ public class MessagesCommentsTests(Site site)
         b.Click("User List");
         Assert.Contains("User Profile", b.Click("pmann").Text);
         Assert.Contains("Send personal message to pmann", b.Click("PM pmann").Text);
-        var title = Unique("Hello ");
+        var title = Unique("Hello <b>") + "</b>";
         var after = WritePm(b, title, "<p>See you at noon</p>");
         Assert.Equal($"?ml-d-ulp=1&ml-d-upp={ann}", after.Url.Query); // back on the profile it was written from
         Assert.Equal($"{bert}\t<p>See you at noon</p>\t0", site.Sql($"SELECT SourceUserID, Body, Viewed FROM Syvivik_Discussions_PersonalMessages WHERE TargetUserID = {ann} AND Title = '{title}'"));
-        var mail = site.WaitForMail(m => m.Contains("X-RcptTo: pmann@example.test") && m.Contains(title));
+        // the title is text in the mail's HTML
+        var mail = site.WaitForMail(m => m.Contains("X-RcptTo: pmann@example.test") && m.Contains(WebUtility.HtmlEncode(title)));
         Assert.Contains("new personal message to you from pmbert", mail);
     }
 
     [Fact]
     public void PmList_ShowsTheMessageNew_ReadingMarksItRead()
     {
-        var title = Unique("Unread ");
+        var title = Unique("Unread <i>") + "</i>";
         var id = AddPm(Bert, Ann, title);
+        using (var bert = site.NewBrowser()) // only the receiver reads it
+        {
+            bert.Login("pmbert", "pw");
+            Assert.DoesNotContain("body of", bert.Get("?ml-d-pmr=" + id).Text);
+            Assert.Equal("0", site.Sql($"SELECT Viewed FROM Syvivik_Discussions_PersonalMessages WHERE ID = {id}"));
+        }
         using var b = site.NewBrowser();
         var home = b.Login("pmann", "pw");
         var list = b.Click("Personal Messages");
@@ -106,10 +113,13 @@ public class MessagesCommentsTests(Site site)
         Assert.InRange(unread, 1, 99);
         Assert.Contains($"Messages ({unread} new)", home.Text); // the header's count
         Assert.Contains("From pmbert", list.Text);
+        Assert.Contains(title, list.Text);
+        Assert.DoesNotContain(title, list.Html);
 
         var read = b.Get(Href(list, "ml-d-pmr=" + id));
         Assert.Contains(title, read.Text);
-        Assert.Contains("body of " + title, read.Text);
+        Assert.Contains(WebUtility.HtmlEncode(title), read.Html); // the label as text
+        Assert.Contains("<p>body of " + title + "</p>", read.Html); // the body as the HTML it is
         Assert.Equal("1", site.Sql($"SELECT Viewed FROM Syvivik_Discussions_PersonalMessages WHERE ID = {id}"));
         Assert.Equal(unread - 1, NewCount(b.Get(Href(read, "ml-d-pml=1"))));
     }
@@ -119,6 +129,12 @@ public class MessagesCommentsTests(Site site)
     {
         var title = Unique("Delete me ");
         var id = AddPm(Bert, Ann, title);
+        using (var bert = site.NewBrowser()) // only the receiver deletes it
+        {
+            bert.Login("pmbert", "pw");
+            bert.Get("?ml-d-pml=1&ml-d-pmd=" + id);
+            Assert.Equal("1", site.Sql($"SELECT COUNT(*) FROM Syvivik_Discussions_PersonalMessages WHERE ID = {id}"));
+        }
         using var b = site.NewBrowser();
         b.Login("pmann", "pw");
         Assert.Contains(title, b.Get("?ml-d-pml=1").Text);
@@ -239,6 +255,8 @@ public class MessagesCommentsTests(Site site)
                 Assert.Contains($"ml.Discussions.replyToComment('Comments1',{parent});", wrong.Html); // the form goes back under its comment
             });
             Assert.Equal(count, site.Sql("SELECT COUNT(*) FROM Syvivik_Discussions_Posts"));
+            WithConfig("RepliesCanBeAddedBy", "'LoggedInUsers'", () => // the stored rule holds here too
+                Assert.DoesNotContain(ReplyBody, g.Get("Comments.aspx").Html));
 
             site.Sql($"UPDATE Syvivik_Discussions_Discussions SET Status = 'Closed' WHERE ID = {did}");
             var closed = g.Get("Comments.aspx");

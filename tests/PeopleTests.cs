@@ -145,13 +145,14 @@ public class PeopleTests(Site site)
         var id = UserId(name);
         b.Click("Edit Profile");
         foreach (var (values, file, message) in new (Dictionary<string, string>, (string, byte[])?, string)[] {
-            (new() { ["Username"] = "admin" }, null, Taken),
-            (new(), ("me.txt", Png), "ERROR Nickpic MUST be either JPG, GIF or PNG file"),
-            (new(), ("big.png", new byte[51201]), "Nickpic can be maximum 50 KB") })
+            (new() { ["Username"] = "admin", ["Email"] = "typed@example.org" }, null, Taken),
+            (new() { ["Username"] = name }, ("me.txt", Png), "ERROR Nickpic MUST be either JPG, GIF or PNG file"),
+            (new() { ["Username"] = name }, ("big.png", new byte[51201]), "Nickpic can be maximum 50 KB") })
         {
             var page = SaveProfile(b, values, file);
             Assert.Contains(message, page.Text);
             Assert.Contains("ml-d-uepp=1", page.Url.Query);
+            foreach (var (label, value) in values) Assert.Equal(value, page.Form[Fields(page)[label]]); // what was typed stays
         }
         Assert.Equal($"{name}\tkeep\t1", User(name, "Nickname, Password, Nickpic IS NULL"));
 
@@ -170,15 +171,19 @@ public class PeopleTests(Site site)
     {
         var name = NewName("rm");
         using var b = site.NewBrowser();
-        Register(b, name, "pw");
+        Register(b, name, "remembered");
         b.Click("Edit Profile");
         SaveProfile(b, new() { ["Remember my password"] = "on" });
         b.Logout();
-        b.Login(name, "pw");
+        b.Login(name, "remembered");
+        string Cookie(Browser x) => x.Cookies.GetCookies(new Uri(site.Url))["ml-d-Discussions"]?.Value;
+        Assert.Contains("Password=", Cookie(b));
+        Assert.DoesNotContain("remembered", Cookie(b)); // the password is not readable in the cookie
         using var next = NextVisit(b);
         var page = next.Get();
         Assert.True(page.IsLoggedIn(), page.ToString());
         Assert.Contains("Welcome " + name, page.Text);
+        Assert.DoesNotContain("remembered", Cookie(next)); // nor after the login that the cookie made
     }
 
     [Fact]
@@ -211,16 +216,20 @@ public class PeopleTests(Site site)
     [Fact]
     public void UserList_LeadsToAUsersProfile_WithTheirTopicAndReplyCounts()
     {
-        var name = NewName("up");
+        var name = NewName("up <i>") + "</i>"; // shown as the text it is
         using var b = site.NewBrowser();
         Register(b, name, "pw");
         var id = UserId(name);
         AddDiscussion(id, replies: 2);
+        b.Get("?from=two%20words"); // the host page's own query value is kept as it was
         var list = b.Click("User List");
+        Assert.Contains("from=two+words", list.Url.Query);
         Assert.Contains("User List User Type Nickname Admin admin", list.Text);
         var profile = b.Click(name);
         Assert.EndsWith($"ml-d-upp={id}", profile.Url.Query);
         Assert.Contains($"Nickname {name} User type Standard", profile.Text);
+        Assert.Contains("PM " + name, profile.Text);
+        Assert.DoesNotContain(name, profile.Html);
         Assert.Contains("Topic count 1 Reply count 2", profile.Text);
     }
 

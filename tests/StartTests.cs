@@ -16,6 +16,8 @@ public class StartTests(Site site)
         Assert.True(page.HasId("Discussions1-divMenu") && page.HasId("Discussions1-trMenu-0"), "no Smart menu:\n" + page);
         Assert.True(page.ShowsLoginBlock(), "no login block:\n" + page);
         Assert.Equal("password", page.Form.Find(Steps.Password).Type);
+        var state = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(page.Form["__VIEWSTATE"]));
+        Assert.DoesNotContain("Pwd=", state); // the connection string (and SMTP password) are not readable in the page
     }
 
     [Fact]

@@ -55,17 +55,17 @@ namespace Syvivik
                     if ((int)databaseEnum == (int)DatabaseEnum.BuiltInCompactEdition)
                     {
                         ((SqlCeCommand)baseCommand)
-                            .Parameters.Add(new SqlCeParameter(parameter.Name, parameter.Value));
+                            .Parameters.Add(new SqlCeParameter(parameter.Name, parameter.Value) { Direction = parameter.Direction });
                     }
                     else if (databaseEnum == DatabaseEnum.SqlServer)
                     {
                         ((SqlCommand)baseCommand)
-                            .Parameters.Add(new SqlParameter(parameter.Name, parameter.Value));
+                            .Parameters.Add(new SqlParameter(parameter.Name, parameter.Value) { Direction = parameter.Direction });
                     }
                     else if (databaseEnum == DatabaseEnum.MySQL)
                     {
                         ((MySqlCommand)baseCommand)
-                            .Parameters.Add(new MySqlParameter(parameter.Name, parameter.Value));
+                            .Parameters.Add(new MySqlParameter(parameter.Name, parameter.Value) { Direction = parameter.Direction });
                     }
 
                 }

@@ -148,6 +148,7 @@ public partial class Discussions: WebControl
         var o = dbCommand.ExecuteScalar("SELECT PostID FROM Syvivik_Discussions_Reported WHERE PostID = " + pPostID + " AND UserID = " + dUser.UserID);
         if (o != null)
         {
+            dbCommand.End();
             returnText = "You have already reported this post, you can only report the same post once.";
             return returnText;
         }
@@ -209,6 +210,7 @@ public partial class Discussions: WebControl
 
         int usid = (pUserType == "Administrator") ? 1 : (pUserType == "Moderator") ? 2 : 3;
         dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_DUser SET UserTypeID = " + usid + " WHERE ID = " + pUserID);
+        dbCommand.End();
 
         return "User have been changed";
     }
@@ -527,7 +529,7 @@ public partial class Discussions: WebControl
             string datetime = ((mlDatabaseEnum == DatabaseEnum.MySQL) ? "NOW()" : "GETDATE()");
             dbCommand.Parameters.Add(new DBCommand.Parameter("@UserID", dUser.UserID));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@Body", body));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@Email", "NULL"));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@Email", DBNull.Value));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoryID", cid));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionID", did));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@UniqueIdent", PostUniqueIdent.ToString()));

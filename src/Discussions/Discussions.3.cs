@@ -194,7 +194,10 @@ namespace Syvivik
             }
             
             if(Page.IsValid == false)
+            {
+                dbCommand.End();
                 return;
+            }
             dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoryID", categoryID));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@Title", title));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@PageIdent", pageIdent));
@@ -307,16 +310,16 @@ namespace Syvivik
                 DUser targetUser = DUser.GetUserByID(this, userID);
                 if (targetUser.NotifyOnReceivePersonalMessage && (string.IsNullOrEmpty(targetUser.Email) == false))
                 {
-                    string threadName = "http://" + HttpContext.Current.Request.Url.Host + HttpContext.Current.Request.Url.AbsolutePath;
+                    string threadName = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpContext.Current.Request.Url.AbsolutePath;
                     string logoImage = "<img src=\"" + mlImageUrls.Miscellaneous.DiscussionsLogo + "\" align=\"absmiddle\" height=\"24\">";
 
                     string fromWho = (string.IsNullOrEmpty(dUser.Nickname)) ? "uknown" : dUser.Nickname;
 
                     string subject = mlForumName + " - there is a new personal message to you from " + fromWho;
                     string message = "<table>";
-                    message = message + "<tr><td>Dear " + targetUser.Nickname + "</td></tr>";
+                    message = message + "<tr><td>Dear " + HttpUtility.HtmlEncode(targetUser.Nickname) + "</td></tr>";
                     message += "<tr><td>&nbsp;</td></tr>";
-                    message = message + "<tr><td>There is a new personal message to you titled : \"<b>" + title + "</b>\" from <b>" + fromWho + "</b> on " + logoImage + " <a href=\"" + threadName + "\">" + mlForumName + " Forum</a>.</td></tr>";
+                    message = message + "<tr><td>There is a new personal message to you titled : \"<b>" + HttpUtility.HtmlEncode(title) + "</b>\" from <b>" + HttpUtility.HtmlEncode(fromWho) + "</b> on " + logoImage + " <a href=\"" + threadName + "\">" + mlForumName + " Forum</a>.</td></tr>";
                     message += "<tr><td>&nbsp;</td></tr>";
                     message += "<tr><td>&nbsp;</td></tr>";
                     message += "<tr><td>";

@@ -73,7 +73,7 @@ namespace Syvivik
 
             if (initialPostUser != null) {
                 string subject = mlForumName + " - new reply to " + myDiscussionTitle;
-                string forumUrl = "http://" + HttpContext.Current.Request.Url.Host + HttpContext.Current.Request.Url.AbsolutePath;
+                string forumUrl = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpContext.Current.Request.Url.AbsolutePath;
                 string discussionUrl = forumUrl + "?ml-d-did=" + pDiscussionID;
                 string logoImg = "<img src=\"" + mlImageUrls.Miscellaneous.DiscussionsLogo + "\" align=\"absmiddle\" height=\"24\">";
                 int userID = initialPostUser.IsNull("ID") ? 0 : (int) initialPostUser["ID"];
@@ -88,14 +88,14 @@ namespace Syvivik
                         string subjectToYou = mlForumName + " - there is a reply to you in the " + myDiscussionTitle + " discussion";
 
                         string body = "<table>";
-                        body = body + "<tr><td>Dear " + nickname + "</td></tr>";
+                        body = body + "<tr><td>Dear " + HttpUtility.HtmlEncode(nickname) + "</td></tr>";
                         body += "<tr><td>&nbsp;</td></tr>";
-                        body += "<tr><td>There is a reply to one of your posts in the <a href=\"" + discussionUrl + "\">" + myDiscussionTitle + "</a> discussion on " + logoImg + " <a href=\"" + forumUrl + "\">" + mlForumName + " Forum</a></td></tr>";
+                        body += "<tr><td>There is a reply to one of your posts in the <a href=\"" + discussionUrl + "\">" + HttpUtility.HtmlEncode(myDiscussionTitle) + "</a> discussion on " + logoImg + " <a href=\"" + forumUrl + "\">" + mlForumName + " Forum</a></td></tr>";
                         body += "<tr><td>&nbsp;</td></tr>";
                         body += "<tr><td>&nbsp;</td></tr>";
                         body += "<tr><td>";
                         body += "<span style=\"color:#666;font-size:10px;\">";
-                        body = body + "You are currently subscribing to <b>" + myDiscussionTitle + "</b> discussion on " + mlForumName + " Forum.";
+                        body = body + "You are currently subscribing to <b>" + HttpUtility.HtmlEncode(myDiscussionTitle) + "</b> discussion on " + mlForumName + " Forum.";
                         body += "<br>If you wish to unsubscribe from this discussion, just follow the above link - you can manage all your subscribtions directly on the forum menu";
                         body += "</span>";
                         body += "</td></tr>";
@@ -121,14 +121,14 @@ namespace Syvivik
 
                                 // Prepare the body
                                 string body = "<table>";
-                                body = body + "<tr><td>Dear " + subscriberNickname + "</td></tr>";
+                                body = body + "<tr><td>Dear " + HttpUtility.HtmlEncode(subscriberNickname) + "</td></tr>";
                                 body += "<tr><td>&nbsp;</td></tr>";
-                                body += "<tr><td>There is a new reply to <a href=\"" + discussionUrl + "\">" + myDiscussionTitle + "</a> on " + logoImg + " <a href=\"" + forumUrl + "\">" + mlForumName + " Forum</a></td></tr>";
+                                body += "<tr><td>There is a new reply to <a href=\"" + discussionUrl + "\">" + HttpUtility.HtmlEncode(myDiscussionTitle) + "</a> on " + logoImg + " <a href=\"" + forumUrl + "\">" + mlForumName + " Forum</a></td></tr>";
                                 body += "<tr><td>&nbsp;</td></tr>";
                                 body += "<tr><td>&nbsp;</td></tr>";
                                 body += "<tr><td>";
                                 body += "<span style=\"color:#666;font-size:10px;\">";
-                                body = body + "You are currently subscribing to <b>" + myDiscussionTitle + "</b> discussion on " + mlForumName + " Forum.";
+                                body = body + "You are currently subscribing to <b>" + HttpUtility.HtmlEncode(myDiscussionTitle) + "</b> discussion on " + mlForumName + " Forum.";
                                 body += "<br>If you wish to unsubscribe from this discussion, just follow the above link - you can manage all your subscribtions directly on the forum menu";
                                 body += "</span>";
                                 body += "</td></tr>";
@@ -180,6 +180,7 @@ namespace Syvivik
                             System.IO.Stream stream = asm.GetManifestResourceStream("Syvivik._datastore.CreateDiscussionsTables_SqlServer.sql");
                             System.IO.StreamReader sr = new System.IO.StreamReader(stream);
                             string sql = sr.ReadToEnd();
+                            sr.Close();
 
                             // Execute SQL batches separated by GO
                             batches = System.Text.RegularExpressions.Regex.Split(sql, "^\\s*GO\\s*$", (System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase));
@@ -196,6 +197,7 @@ namespace Syvivik
                             System.IO.Stream stream = asm.GetManifestResourceStream("Syvivik._datastore.CreateDiscussionsTables_MySQL.sql");
                             System.IO.StreamReader sr = new System.IO.StreamReader(stream);
                             string sql = sr.ReadToEnd();
+                            sr.Close();
 
                             // Execute SQL batches separated by GO
                             System.Collections.Generic.IEnumerable<string> batches = System.Text.RegularExpressions.Regex.Split(sql, "^\\s*GO\\s*$", (System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase));

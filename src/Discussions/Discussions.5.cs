@@ -868,7 +868,7 @@ namespace Syvivik
                 }
 
                 // create message
-                MailMessage mail = new MailMessage(SmtpUsername, pToAddress);
+                MailMessage mail = new MailMessage(this.FromAddress, pToAddress);
                 mail.Subject = pSubject;
                 mail.IsBodyHtml = pIsBodyHtml;
                 mail.Body = pBody;

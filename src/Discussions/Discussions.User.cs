@@ -107,11 +107,11 @@ namespace Syvivik {
 
 			// set values
 			imgNickpic.ImageUrl = String.IsNullOrEmpty(Nickpic) ? UserAdmin ? this.mlImageUrls.Miscellaneous.DiscussionsLogo : this.mlImageUrls.Miscellaneous.DefaultUser : Folders.GetNickpicFolderUrl(this.mlNickpicFolderUrl) + "/" + Nickpic;
-			lblNickname.Text = Nickname;
+			lblNickname.Text = HttpUtility.HtmlEncode(Nickname);
 			lblRegisterTime.Text = RegisterTime == DateTime.MinValue ? "unknown" : RegisterTime.ToString("yyyy-MMM-dd");
 			lblTopicCount.Text = TopicCount.ToString();
 			lblReplyCount.Text = ReplyCount.ToString();
-			lblUserType.Text = UserType;
+			lblUserType.Text = HttpUtility.HtmlEncode(UserType);
 			
 			// create the send personal message link
 			QueryString qsSendPM = QueryString.FromCurrent();
@@ -119,7 +119,7 @@ namespace Syvivik {
 			qsSendPM.Add(this.mlQueryStringPrefix + "pmw", intUserID.ToString());
 
 			hlSendPersonalMessage.NavigateUrl = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qsSendPM.ToString() + urlTopID;
-			hlSendPersonalMessage.Text = "PM " + Nickname;
+			hlSendPersonalMessage.Text = "PM " + HttpUtility.HtmlEncode(Nickname);
 			hlSendPersonalMessage.CssClass = this.mlCssClasses.User.SendPersonalMessageLink;
 
 			hlSendPersonalMessage.Visible = Syvivik.Discussions.Access.PMCanWrite(this.dUser, this.mlConfig);
@@ -229,13 +229,16 @@ namespace Syvivik {
 		/// </summary>
 		/// <param name="writer">The HtmlTextWriter to use</param>
 		private void WriteUserEditProfilePage(System.Web.UI.HtmlTextWriter writer) {
-			_tbProfileUsername.Text = this.dUser.Nickname;
-			_tbProfileEmail.Text = this.dUser.Email;
-			_chkProfileNotifyOnReplyToOwnPosts.Checked = this.dUser.NotifyOnReplyToOwnPosts;
-			_chkProfileNotifyOnReceivePersonalMessage.Checked = this.dUser.NotifyOnReceivePersonalMessage;
-			_chkProfileRememberUsername.Checked = this.dUser.RememberUsername;
-			_chkProfileRememberPassword.Checked = this.dUser.RememberPassword;
-			_tbProfileSignature.mlHtml = this.dUser.Signature;
+			// a post back that failed its checks keeps what the user entered
+			if (!((Page)HttpContext.Current.Handler).IsPostBack) {
+				_tbProfileUsername.Text = this.dUser.Nickname;
+				_tbProfileEmail.Text = this.dUser.Email;
+				_chkProfileNotifyOnReplyToOwnPosts.Checked = this.dUser.NotifyOnReplyToOwnPosts;
+				_chkProfileNotifyOnReceivePersonalMessage.Checked = this.dUser.NotifyOnReceivePersonalMessage;
+				_chkProfileRememberUsername.Checked = this.dUser.RememberUsername;
+				_chkProfileRememberPassword.Checked = this.dUser.RememberPassword;
+				_tbProfileSignature.mlHtml = this.dUser.Signature;
+			}
 			
 			writer.Write("<a name=\"" + this.ClientBaseID + "register\"></a>");
 			writer.Write("<table width=\"100%\" cellpadding=\"4\" cellspacing=\"0\">");
@@ -359,7 +362,7 @@ namespace Syvivik {
 				// delete it!
 				int ID = 0;
 				Int32.TryParse(sPMDelete, out ID);
-				this.dbCommand.ExecuteNonQuery("DELETE FROM Syvivik_Discussions_PersonalMessages WHERE ID = " + ID);
+				this.dbCommand.ExecuteNonQuery("DELETE FROM Syvivik_Discussions_PersonalMessages WHERE ID = " + ID + " AND TargetUserID = " + this.dUser.UserID);
 				this.dbCommand.End();
 				
 				QueryString qsForDelete = QueryString.FromCurrent();
@@ -465,11 +468,11 @@ namespace Syvivik {
 				// set values
 				imgNickpic.ImageUrl = Nickpic == "" ? UserAdmin ? this.mlImageUrls.Miscellaneous.DiscussionsLogo : this.mlImageUrls.Miscellaneous.DefaultUser : Folders.GetNickpicFolderUrl(mlNickpicFolderUrl) + "/" + Nickpic;
 				imgNickpic.CssClass = mlCssClasses.User.Nickpic;
-				lblFrom.Text = Nickname;
-				lblTimestamp.Text = Timestamp.ToString("dd-MMM-yyyy hh:mm");
+				lblFrom.Text = HttpUtility.HtmlEncode(Nickname);
+				lblTimestamp.Text = Timestamp.ToString("dd-MMM-yyyy HH:mm");
 
 				// link
-				hlTitle.Text = Title;
+				hlTitle.Text = HttpUtility.HtmlEncode(Title);
 				hlTitle.CssClass = mlCssClasses.PersonalMessages.TitleLink;
 
 				// create the personal message link
@@ -485,7 +488,7 @@ namespace Syvivik {
 				// delete button
 				_hplPMDelete.ToolTip = "Delete";
 				_hplPMDelete.ImageUrl = this.mlImageUrls.PersonalMessages.PersonalMessagesDelete;
-				_hplPMDelete.NavigateUrl = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qsForLink.ToString() + "&ml-d-pmd=" + ID;
+				_hplPMDelete.NavigateUrl = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qsForLink.ToString() + "&" + mlQueryStringPrefix + "pmd=" + ID;
 				
 				// write the whole thing
 				writer.Write("<tr>");

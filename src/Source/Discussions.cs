@@ -303,7 +303,7 @@ namespace Syvivik
                             string username = realNickname != "" ? realNickname : nicknameP != "" ? nicknameP : "Anonymous";
                             string bodyParentPost = parentPost.IsNull("Body") ? "" : (string) parentPost["Body"];
                             parentPostsMarkup = parentPostsMarkup +
-                                    @"<span class=""" + mlCssClasses.Post.ThreadsParentPostUsername + @""">" + username + @"</span>" +
+                                    @"<span class=""" + mlCssClasses.Post.ThreadsParentPostUsername + @""">" + HttpUtility.HtmlEncode(username) + @"</span>" +
                                     @"<div class=""" + mlCssClasses.Post.ThreadsParentPostBodyText + @""">" + bodyParentPost + @"</div>" +
                                     @"</div>";
                         }

@@ -329,7 +329,7 @@ namespace Syvivik
         if (dr == null)
         {
           picNickpic.ImageUrl = pDiscussions.mlImageUrls.Miscellaneous.DefaultUser;
-          lbNickname.Text = (pNickname == "" ? "Anonymous" : pNickname);
+          lbNickname.Text = (pNickname == "" ? "Anonymous" : System.Web.HttpUtility.HtmlEncode(pNickname));
           lbDashes.Text = "--------------";
           trPostsOnTopic.Visible = false;
           trPostsOnReply.Visible = false;
@@ -363,7 +363,7 @@ namespace Syvivik
           picNickpic.CssClass = pDiscussions.mlCssClasses.User.Nickpic;
           Syvivik.Discussions.Folders.GetNickpicFolderUrl(pDiscussions.mlNickpicFolderUrl);
           picNickpic.ImageUrl = (String.IsNullOrEmpty(nickpicFilename) ? (isAdmin ? pDiscussions.mlImageUrls.Miscellaneous.DiscussionsLogo : pDiscussions.mlImageUrls.Miscellaneous.DefaultUser) : Syvivik.Discussions.Folders.GetNickpicFolderUrl(pDiscussions.mlNickpicFolderUrl) + "/" + nickpicFilename);
-          lbNickname.Text = userNickname;
+          lbNickname.Text = System.Web.HttpUtility.HtmlEncode(userNickname);
           lbUserTypeLabel.Text = "User type : ";
           lbUserTypeValue.Text = userType;
           lbRegisterTimeLabel.Text = "Register : ";
@@ -377,7 +377,7 @@ namespace Syvivik
           QueryString qsPMWriteForm = Syvivik.Discussions.QueryString.FromCurrent();
           qsPMWriteForm.Add(pDiscussions.mlQueryStringPrefix + "pmw", pUserID.ToString());
           sendPersonalMessageLink.NavigateUrl = ((System.Web.UI.Page)System.Web.HttpContext.Current.Handler).Request.Url.AbsolutePath + qsPMWriteForm.ToString() + endOfLinkToLastRead;
-          sendPersonalMessageLink.Text = "PM " + userNickname;
+          sendPersonalMessageLink.Text = "PM " + System.Web.HttpUtility.HtmlEncode(userNickname);
           sendPersonalMessageLink.CssClass = pDiscussions.mlCssClasses.User.SendPersonalMessageLink;
 
           trPM.Visible = (pIncludePmTo && Discussions.Access.PMCanWrite(pDiscussions.dUser, pDiscussions.mlConfig));
@@ -587,6 +587,26 @@ namespace Syvivik
       }
 
 
+      // A secret that goes to the browser (the remembered password's cookie, the view state): encrypted and signed
+      // with the machine key, so the client cannot read it
+      internal static string Protect(string pValue)
+      {
+        if (pValue == null) return null;
+        return Convert.ToBase64String(System.Web.Security.MachineKey.Protect(Encoding.UTF8.GetBytes(pValue), "Syvivik.Discussions"));
+      }
+
+
+      // null when the value was not made by Protect (or was made with another machine key)
+      internal static string Unprotect(string pValue)
+      {
+        try
+        {
+          return Encoding.UTF8.GetString(System.Web.Security.MachineKey.Unprotect(Convert.FromBase64String(pValue), "Syvivik.Discussions"));
+        }
+        catch { return null; }
+      }
+
+
       public static void OrderDataTableRecursive(ref DataTable pdtSource, string pIDColumn, string pPIDColumn, string pSortColumn)
       {
         pdtSource.Columns.Add(new DataColumn("Level", System.Type.GetType("System.Int32")));
@@ -615,7 +635,7 @@ namespace Syvivik
 
       private static void OrderDataTableRecursiveHelper(ref DataTable pdtSource, ref DataTable pdtResult, DataRow pdrCurrent, int pRecursiveLevel, string pIDColumn, string pPIDColumn, string pSortColumn)
       {
-        Int32 ID = (Int32)pdrCurrent["ID"];
+        Int32 ID = (Int32)pdrCurrent[pIDColumn];
         DataView dvChildren = new DataView(pdtSource);
         dvChildren.RowFilter = pPIDColumn + " = " + ID;
         dvChildren.Sort = pSortColumn;

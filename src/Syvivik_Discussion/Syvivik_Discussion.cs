@@ -91,7 +91,7 @@ namespace Syvivik
                     foreach (string key in
                                 ((System.Web.UI.Page)HttpContext.Current.Handler).Request.Form.Keys)
                     {
-                        if (key.Contains("tbAnswer" + question.questionID))
+                        if (key.Contains("tbAnswer" + question.questionID + "_"))
                         {
                             string answerID = key.Substring(("tbAnswer" + question.questionID + "_").Length);
                             string answerText = HttpContext.Current.Request.Form[key];
@@ -142,7 +142,7 @@ namespace Syvivik
 
                 dbCommand.Parameters.Add(new DBCommand.Parameter("@UserID", dUser.UserID));
                 dbCommand.Parameters.Add(new DBCommand.Parameter("@Body", strPollBody));
-                dbCommand.Parameters.Add(new DBCommand.Parameter("@Email", "NULL"));
+                dbCommand.Parameters.Add(new DBCommand.Parameter("@Email", DBNull.Value));
                 dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoryID", intCategoryID));
                 dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionID", intDiscussionID));
                 dbCommand.Parameters.Add(new DBCommand.Parameter("@UniqueIdent", guidPostUniqueIdent.ToString()));
@@ -541,7 +541,7 @@ namespace Syvivik
 
                 if (dUser.RememberPassword)
                 {
-                    HttpContext.Current.Response.Cookies[mlQueryStringPrefix + "Discussions"]["Password"] = dUser.Password;
+                    HttpContext.Current.Response.Cookies[mlQueryStringPrefix + "Discussions"]["Password"] = Utils.Protect(dUser.Password);
                     HttpContext.Current.Response.Cookies[mlQueryStringPrefix + "Discussions"].Expires = DateTime.Now.AddDays(7);
                 }
 

@@ -99,7 +99,7 @@ namespace Syvivik
 
                     Label labelQuestion = new Label();
                     tcQuestion.Controls.Add(labelQuestion);
-                    labelQuestion.Text = drQuestion.IsNull("Title") ? "??" : (string)drQuestion["Title"];
+                    labelQuestion.Text = drQuestion.IsNull("Title") ? "??" : HttpUtility.HtmlEncode((string)drQuestion["Title"]);
                     labelQuestion.CssClass = this.mlCssClasses.Poll.QuestionTitle;
 
                     // -------- answers
@@ -116,7 +116,7 @@ namespace Syvivik
                         RadioButton rbtnAnswer = new RadioButton();
                         rbtnAnswer.ID = "rbtAnswer" + questionID + "_" + answerID; // do not change 'rbtAnswer' since I use it in other code above
                         tcAnswer.Controls.Add(rbtnAnswer);
-                        rbtnAnswer.Text = drvAnswer.Row.IsNull("Title") ? "??" : (string)drvAnswer["Title"];
+                        rbtnAnswer.Text = drvAnswer.Row.IsNull("Title") ? "??" : HttpUtility.HtmlEncode((string)drvAnswer["Title"]);
                         rbtnAnswer.GroupName = "pollAnswers" + questionID;
                         rbtnAnswer.CssClass = this.mlCssClasses.Poll.AnswerTitle;
 
@@ -198,7 +198,7 @@ namespace Syvivik
                 Label label = new Label();
                 tcQuestion.Controls.Add(label);
                 label.CssClass = this.mlCssClasses.Poll.QuestionTitle;
-                label.Text = drQuestion.IsNull("Title") ? "??" : (string)drQuestion["Title"];
+                label.Text = drQuestion.IsNull("Title") ? "??" : HttpUtility.HtmlEncode((string)drQuestion["Title"]);
 
                 if (dtQuestions.Rows.Count > 1)
                 {
@@ -208,7 +208,7 @@ namespace Syvivik
                 // -------- Answers
                 DataView dvAnswers = new DataView(dtAnswers, "QuestionID = " + questionID, "SortOrder", DataViewRowState.CurrentRows);
 
-                decimal usersTotalAnswerToQuestion = (decimal)(from DataRow drAnswers in dtQuestionToAnswer.Select("QuestionID = " + questionID + " AND AnswerID NOT IS NULL") select drAnswers).Count();
+                decimal usersTotalAnswerToQuestion = (decimal)(from DataRow drAnswers in dtQuestionToAnswer.Select("QuestionID = " + questionID + " AND AnswerID IS NOT NULL") select drAnswers).Count();
 
                 foreach (DataRowView drvAnswer in dvAnswers)
                 {
@@ -239,7 +239,7 @@ namespace Syvivik
                         {
                             Label labelAnswer = new Label();
                             tc1.Controls.Add(labelAnswer);
-                            labelAnswer.Text = drvAnswer.Row.IsNull("Title") ? "??" : (string)drvAnswer["Title"];
+                            labelAnswer.Text = drvAnswer.Row.IsNull("Title") ? "??" : HttpUtility.HtmlEncode((string)drvAnswer["Title"]);
                             labelAnswer.CssClass = this.mlCssClasses.Poll.AnswerTitle;
 
                             // ---- 2.b
@@ -389,12 +389,12 @@ namespace Syvivik
             _mode = (ModeEnum)ViewState["_mode"];
             _forumLayout = (ForumLayoutEnum)ViewState["_forumLayout"];
             _discussionLayout = (DiscussionLayoutEnum)ViewState["_discussionLayout"];
-            _connectionString = (string)ViewState["_connectionString"];
+            _connectionString = Utils.Unprotect((string)ViewState["_connectionString"]);
             _databaseEnum = (DatabaseEnum)ViewState["_databaseEnum"];
 
             this.mlEmail.SmtpServer = (string)ViewState["_smtpServer"];
             this.mlEmail.SmtpUsername = (string)ViewState["_smtpUsername"];
-            this.mlEmail.SmtpPassword = (string)ViewState["_smtpPassword"];
+            this.mlEmail.SmtpPassword = Utils.Unprotect((string)ViewState["_smtpPassword"]);
             this.mlEmail.SmtpPort = (int)ViewState["_smtpPort"];
 
             _nickpicFolderUrl = (string)ViewState["_nickpicFolder"];
@@ -418,11 +418,11 @@ namespace Syvivik
             ViewState["_mode"] = mlMode;
             ViewState["_forumLayout"] = mlForumLayout;
             ViewState["_discussionLayout"] = mlDiscussionLayout;
-            ViewState["_connectionString"] = mlConnectionString;
+            ViewState["_connectionString"] = Utils.Protect(mlConnectionString); // the browser must not read it
             ViewState["_databaseEnum"] = mlDatabaseEnum;
             ViewState["_smtpServer"] = this.mlEmail.SmtpServer;
             ViewState["_smtpUsername"] = mlEmail.SmtpUsername;
-            ViewState["_smtpPassword"] = mlEmail.SmtpPassword;
+            ViewState["_smtpPassword"] = Utils.Protect(mlEmail.SmtpPassword);
             ViewState["_smtpPort"] = this.mlEmail.SmtpPort;
             ViewState["_nickpicFolder"] = mlNickpicFolderUrl;
 
@@ -493,7 +493,7 @@ namespace Syvivik
                         string password = HttpContext.Current.Request.Cookies[this.mlQueryStringPrefix + "Discussions"]["Password"];
                         if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
                         {
-                            string loginMessage = dUser.Login(username, password);
+                            string loginMessage = dUser.Login(username, Utils.Unprotect(password));
                             if (loginMessage == "")
                             {
                                 HttpContext.Current.Response.Cookies[this.mlQueryStringPrefix + "Discussions"]["Username"] = username;

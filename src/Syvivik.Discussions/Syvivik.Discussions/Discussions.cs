@@ -121,8 +121,8 @@ namespace Syvivik
                                                           DiscussionsCanBeStickedByEnum.Admins;
                     }
 
-                    //_repliesCanBeAddedBy
-                    if (this.RepliesCanBeAddedBy == 0)
+                    //_repliesCanBeAddedBy (a stored rule also replaces the getter's default for Comments mode)
+                    if (this.RepliesCanBeAddedBy == 0 || !mRow.IsNull("RepliesCanBeAddedBy"))
                     {
                         string _value = mRow.IsNull("RepliesCanBeAddedBy") ? "" : (string)mRow["RepliesCanBeAddedBy"];
                         this._repliesCanBeAddedBy = _value == "" ? RepliesCanBeAddedByEnum.LoggedInUsers :

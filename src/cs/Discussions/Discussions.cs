@@ -30,7 +30,7 @@ namespace Syvivik
             sb.Append("" + sep + "." + ClientBaseID + "-divMenu {width:350px;border:solid 0px blue;}");
             sb.Append("" + sep + "." + ClientBaseID + "-tdSplit {width:20px;}");
             sb.Append("" + sep + "." + ClientBaseID + "-divHeader {font-family:Tahoma;font-size:11px;border:solid 0px green;}");
-            sb.Append("" + sep + "." + ClientBaseID + "-divDiscussion {font-family:Tahoma;border:solid 1px ff7700}");
+            sb.Append("" + sep + "." + ClientBaseID + "-divDiscussion {font-family:Tahoma;border:solid 1px #ff7700}");
             sb.Append("" + sep + "#" + ClientBaseID + "-tblMenu {font-family:Verdana, Tahoma;font-size:12px;}");
             sb.Append("" + sep + "#" + ClientBaseID + "-tblMenu tr." + ClientBaseID + "-menu-category-l1 {background:url(" + mlImageUrls.Menu.CategoryBackground_l1 + ");color:#666;font-weight:bold;}");
             sb.Append("" + sep + "#" + ClientBaseID + "-tblMenu tr." + ClientBaseID + "-menu-category-l1 td {padding:1px;border-top:solid 0px #FCA60F;border-bottom:solid 0px #FCA60F;}");
@@ -77,7 +77,7 @@ namespace Syvivik
             sb.Append("" + sep + "." + ClientBaseID + "-breadcrumb-currentCrumb {color:#666;font-size:13px;}");
             sb.Append("" + sep + "." + ClientBaseID + "-breadcrumb-splitter {color:black;font-size:12px;}");
             sb.Append("" + sep + "." + ClientBaseID + "-question-cell {padding-top:10px;}");
-            sb.Append("" + sep + "." + ClientBaseID + "-question-title {font-weight:bold;font-szie:13px;}");
+            sb.Append("" + sep + "." + ClientBaseID + "-question-title {font-weight:bold;font-size:13px;}");
             sb.Append("" + sep + "." + ClientBaseID + "-answer-title {color:blue;margin-left:20px;font-size:12px;}");
             sb.Append("" + sep + "." + ClientBaseID + "-answer-result-text {color:#666;font-size:12px;}");
             sb.Append("" + sep + "." + ClientBaseID + "-answer-result-graphic {background-color:Red;height:20px;}");
@@ -172,7 +172,7 @@ namespace Syvivik
                     if (arrVar.Length == 1)
                         ret.Add(arrVar[0], "");
                     if (arrVar.Length > 1)
-                        ret.Add(arrVar[0], arrVar[1]);
+                        ret.Add(arrVar[0], HttpUtility.UrlDecode(arrVar[1]));
                     else
                         ret.Add(arrVar[0], "");
                 }
@@ -424,7 +424,7 @@ namespace Syvivik
                 get
                 {
                     if (categoryID == -1)
-                        categoryID = ((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "cid"] == null ? 0 : Int32.Parse(((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "cid"]);
+                        Int32.TryParse(((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "cid"], out categoryID);
                     return categoryID;
                 }
             }
@@ -435,7 +435,7 @@ namespace Syvivik
                 get
                 {
                     if (discussionID == -1)
-                        discussionID = ((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "did"] == null ? 0 : Int32.Parse(((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "did"]);
+                        Int32.TryParse(((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "did"], out discussionID);
                     return discussionID;
                 }
             }
@@ -448,7 +448,7 @@ namespace Syvivik
                     if (parentPostID == -1)
                     {
                         if (_discussionsRef.mlMode == ModeEnum.Forum)
-                            parentPostID = ((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "ppid"] == null ? 0 : Int32.Parse(((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "ppid"]);
+                            Int32.TryParse(((System.Web.UI.Page)HttpContext.Current.Handler).Request.QueryString[_discussionsRef.mlQueryStringPrefix + "ppid"], out parentPostID);
                         else if (_discussionsRef.mlMode == ModeEnum.Comments)
                         {
                             string txt = HttpContext.Current.Request.Form[_discussionsRef.mlQueryStringPrefix + "parentPostID"];

@@ -30,7 +30,7 @@ namespace Syvivik
 			sql += @"SELECT pm.*, u.ID AS SourceUserID, u.Nickname AS SourceNickname, u.Nickpic AS SourceNickpic";
 			sql += @" FROM Syvivik_Discussions_PersonalMessages AS pm";
 			sql += @" LEFT JOIN Syvivik_Discussions_DUser AS u on pm.SourceUserID = u.ID";
-			sql += @" WHERE pm.ID = " + pmrId;
+			sql += @" WHERE pm.ID = " + pmrId + " AND pm.TargetUserID = " + dUser.UserID;
 			DataTable data = dbCommand.FillDataTable(sql);
 			DataRow row = data.Rows.Count > 0 ? data.Rows[0] : data.NewRow();
 			int sourceUserId = row.IsNull("SourceUserID") ? 0 : (int)row["SourceUserID"];
@@ -45,7 +45,7 @@ namespace Syvivik
 			int countStarts = Convert.ToInt32(dbCommand.ExecuteScalar(sqlStarts));
 			int countReplies = Convert.ToInt32(dbCommand.ExecuteScalar(sqlReplies));
 			// set message as viewed
-			dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_PersonalMessages SET Viewed = 1 WHERE ID = " + pmrId);
+			dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_PersonalMessages SET Viewed = 1 WHERE ID = " + pmrId + " AND TargetUserID = " + dUser.UserID);
 			dbCommand.End();
 			// get user info image for left
 			Image imgSourceUser = new Image();
@@ -54,10 +54,10 @@ namespace Syvivik
 			Literal ltlBody = new Literal();
 			HyperLink hlnkHref = new HyperLink();
 			imgSourceUser.ImageUrl = sourceNickpic == "" ? mlImageUrls.Miscellaneous.DefaultUser : Discussions.Folders.GetNickpicFolderUrl(mlNickpicFolderUrl) + "/" + sourceNickpic;
-			lblSourceNickname.Text = sourceNickname;
+			lblSourceNickname.Text = HttpUtility.HtmlEncode(sourceNickname);
 			lblTimestamp.Text = timestamp.ToString(mlDateTimeFormat);
 			ltlBody.Text = body;
-			hlnkHref.Text = "PM " + sourceNickname;
+			hlnkHref.Text = "PM " + HttpUtility.HtmlEncode(sourceNickname);
 			QueryString qs = QueryString.FromCurrent();
 			qs.Remove(mlQueryStringPrefix + "pmr");
 			qs.Add(mlQueryStringPrefix + "pmw", sourceUserId.ToString());
@@ -104,7 +104,7 @@ namespace Syvivik
 			writer.Write(@"<table width=""100%"" cellpadding=""0"" cellspacing=""0"" border=""0""><tr>");
 			writer.Write(@"<td align=""center"">");
 			Label lblPMTitle = new Label();
-			lblPMTitle.Text = title;
+			lblPMTitle.Text = HttpUtility.HtmlEncode(title);
 			lblPMTitle.RenderControl(writer);
 			writer.Write(@"</td>");
 			writer.Write(@"</tr></table>");
@@ -147,7 +147,7 @@ namespace Syvivik
 			DataRow row = data.Rows.Count > 0 ? data.Rows[0] : data.NewRow();
 			string nickname = row.IsNull("Nickname") ? "No Name" : (string)row["Nickname"];
 			Label lblNickname = new Label();
-			lblNickname.Text = nickname;
+			lblNickname.Text = HttpUtility.HtmlEncode(nickname);
 			writer.Write(@"<table width=""100%"" cellpadding=""4"" cellspacing=""0"" border=""0"">");
 			writer.Write(@"	<tr id=""trHeader"" class=""" + mlCssClasses.Header.RowBottom + @""">");
 			writer.Write(@"		<td></td>");
