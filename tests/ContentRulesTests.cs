@@ -6,7 +6,7 @@ using Xunit;
 namespace Syvivik.Tests;
 
 /// <summary>Issue 6 (part): polls, subscriptions and their mails, the Smart menu home page, sharing to Facebook;
-/// then the Access rules (src/Discussions.2.cs) and the captcha as guests, users, moderators and admins see them.</summary>
+/// then the Access rules (src/Discussions.AccessLicenseDatabase.cs) and the captcha as guests, users, moderators and admins see them.</summary>
 [Collection(SiteCollection.Name)]
 public class ContentRulesTests(Site site)
 {

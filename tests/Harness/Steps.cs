@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Syvivik.Tests;
 
-/// <summary>What users do again and again, written once. The control's own names: see src/Discussions.cs (WriteHeader).</summary>
+/// <summary>What users do again and again, written once. The control's own names: see src/Discussions.StandardForumMenu.cs (WriteHeader).</summary>
 public static class Steps
 {
     // The login controls have no ID of their own (names like ctl30): they are found by css class and alt text.
