@@ -79,9 +79,7 @@ namespace Syvivik
                 if (!url.StartsWith("/"))
                     url = "/" + url;
 
-                string path = applicationUrl + url;
-
-                return path;
+                return applicationUrl + url;
             }
         }
 
@@ -102,7 +100,6 @@ namespace Syvivik
             public Updates()
             {
                 Discussion = new DiscussionClass();
-                Discussion._discussionsRef = _discussionsRef;
                 _isInitialized = false;
             }
 
@@ -175,7 +172,6 @@ namespace Syvivik
             public ViewCount()
             {
                 Discussion = new DiscussionClass();
-                Discussion._discussionsRef = _discussionsRef;
             }
 
             public class DiscussionClass
@@ -274,24 +270,24 @@ namespace Syvivik
 
                 if (pUser.IsModerator)
                 {
-                    bool categoriesWereAdded = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
+                    bool canAddCategory = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
 
                     if (pConfig.CategoriesCanBeEditedBy != CategoriesCanBeEditedByEnum.Admins)
                     {
                         if (pIsRootCategory)
-                            return categoriesWereAdded;
+                            return canAddCategory;
 
                         return true;
                     }
                 }
                 else if (pUser.IsLoggedIn)
                 {
-                    bool categoriesWereAdded = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
+                    bool canAddCategory = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
 
                     if (pConfig.CategoriesCanBeEditedBy != CategoriesCanBeEditedByEnum.Admins && pConfig.CategoriesCanBeEditedBy != CategoriesCanBeEditedByEnum.Moderators)
                     {
                         if (pIsRootCategory)
-                            return categoriesWereAdded;
+                            return canAddCategory;
 
                         return true;
                     }
@@ -307,24 +303,24 @@ namespace Syvivik
 
                 if (pUser.IsModerator)
                 {
-                    bool categoriesWereAdded = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
+                    bool canAddCategory = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
 
                     if (pConfig.CategoriesCanBeDeletedBy != CategoriesCanBeDeletedByEnum.Admins)
                     {
                         if (pIsRootCategory)
-                            return categoriesWereAdded;
+                            return canAddCategory;
 
                         return true;
                     }
                 }
                 else if (pUser.IsLoggedIn)
                 {
-                    bool categoriesWereAdded = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
+                    bool canAddCategory = CategoryCanAdd(pUser, pConfig, pIsRootCategory);
 
                     if (pConfig.CategoriesCanBeDeletedBy != CategoriesCanBeDeletedByEnum.Admins && pConfig.CategoriesCanBeDeletedBy != CategoriesCanBeDeletedByEnum.Moderators)
                     {
                         if (pIsRootCategory)
-                            return categoriesWereAdded;
+                            return canAddCategory;
 
                         return true;
                     }
@@ -388,24 +384,24 @@ namespace Syvivik
 
                 if (pUser.IsModerator)
                 {
-                    bool discussionsWereAdded = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
+                    bool canAddDiscussion = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
 
                     if (pConfig.DiscussionsCanBeEditedBy != DiscussionsCanBeEditedByEnum.Admins)
                     {
                         if (pIsRootDiscussion)
-                            return discussionsWereAdded;
+                            return canAddDiscussion;
 
                         return true;
                     }
                 }
                 else if (pUser.IsLoggedIn)
                 {
-                    bool discussionsWereAdded = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
+                    bool canAddDiscussion = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
 
                     if (pConfig.DiscussionsCanBeEditedBy != DiscussionsCanBeEditedByEnum.Admins && pConfig.DiscussionsCanBeEditedBy != DiscussionsCanBeEditedByEnum.Moderators)
                     {
                         if (pIsRootDiscussion)
-                            return discussionsWereAdded;
+                            return canAddDiscussion;
 
                         return true;
                     }
@@ -421,24 +417,24 @@ namespace Syvivik
 
                 if (pUser.IsModerator)
                 {
-                    bool discussionsWereAdded = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);      
+                    bool canAddDiscussion = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);      
 
                     if (pConfig.DiscussionsCanBeDeletedBy != DiscussionsCanBeDeletedByEnum.Admins)
                     {
                         if (pIsRootDiscussion)
-                            return discussionsWereAdded;
+                            return canAddDiscussion;
 
                         return true;
                     }
                 }
                 else if (pUser.IsLoggedIn)
                 {
-                    bool discussionsWereAdded = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
+                    bool canAddDiscussion = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
 
                     if (pConfig.DiscussionsCanBeDeletedBy != DiscussionsCanBeDeletedByEnum.Admins && pConfig.DiscussionsCanBeDeletedBy != DiscussionsCanBeDeletedByEnum.Moderators)
                     {
                         if (pIsRootDiscussion)
-                            return discussionsWereAdded;
+                            return canAddDiscussion;
 
                         return true;
                     }
@@ -454,24 +450,24 @@ namespace Syvivik
 
                 if (pUser.IsModerator)
                 {
-                    bool discussionsWereAdded = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
+                    bool canAddDiscussion = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
 
                     if (pConfig.DiscussionsCanBeStickedBy != DiscussionsCanBeStickedByEnum.Admins)
                     {
                         if (pIsRootDiscussion)
-                            return discussionsWereAdded;
+                            return canAddDiscussion;
 
                         return true;
                     }
                 }
                 else if (pUser.IsLoggedIn)
                 {
-                    bool discussionsWereAdded = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
+                    bool canAddDiscussion = DiscussionCanAdd(pUser, pConfig, pIsRootDiscussion);
 
                     if (pConfig.DiscussionsCanBeStickedBy != DiscussionsCanBeStickedByEnum.Admins && pConfig.DiscussionsCanBeStickedBy != DiscussionsCanBeStickedByEnum.Moderators)
                     {
                         if (pIsRootDiscussion)
-                            return discussionsWereAdded;
+                            return canAddDiscussion;
 
                         return true;
                     }

@@ -98,7 +98,7 @@ namespace Syvivik
 
                             if (answerText.Trim() != "")
                             {
-                                question.AddAnser(answerID, answerText.Trim());
+                                question.AddAnswer(answerID, answerText.Trim());
                             }
                         }
 

@@ -376,7 +376,7 @@ namespace Syvivik
                         PQs.Add(pollQuestion);
                     }
                     PollQuestion.Answer newAnswer = new PollQuestion.Answer(answerID, "");
-                    newAnswer.isChoosen = true;
+                    newAnswer.isChosen = true;
                     pollQuestion.answers.Add(newAnswer);
                 }
             }
@@ -408,7 +408,7 @@ namespace Syvivik
             foreach(PollQuestion thePQ in PQs){
                 int thisQId = int.Parse(thePQ.questionID);
                 foreach(PollQuestion.Answer thisAnswer in thePQ.answers){
-                    if(thisAnswer.isChoosen){
+                    if(thisAnswer.isChosen){
                         int thisAId = int.Parse(thisAnswer.answerID);
                         string now = (mlDatabaseEnum == DatabaseEnum.MySQL) ? "NOW()" : "GETDATE()";
                         string sql = "INSERT INTO Syvivik_Discussions_Poll_QuestionAnswer (PostID, SessionID, QuestionID, AnswerID, UserID, Timestamp)";

@@ -118,7 +118,7 @@ namespace Syvivik
         else
         {
           DUser DUser = new DUser();
-          DataRow dr = (DataRow)dtblResults.Rows[0];
+          DataRow dr = dtblResults.Rows[0];
           DUser.UserID = (int)dr["ID"];
           DUser.IsAdmin= (!dr.IsNull("UserTypeID") && ((int)dr["UserTypeID"] == 1));
           DUser.IsModerator = (!dr.IsNull("UserTypeID") && ((int)dr["UserTypeID"] == 2));
@@ -149,7 +149,7 @@ namespace Syvivik
 
       public static Table GetUserInfoAsHtml(Discussions pDiscussions, int pUserID, bool pIncludePmTo, string pNickname)
       {
-        string endOfLinkToLastRead = pDiscussions.mlEnableSmartBookmarks.Value ? "#" + pDiscussions.ClientBaseID + "top" : "";
+        string strSmartBookmark = pDiscussions.mlEnableSmartBookmarks.Value ? "#" + pDiscussions.ClientBaseID + "top" : "";
 
         // table  :   rows 10
         Table tUserInfo = new Table();
@@ -321,7 +321,7 @@ namespace Syvivik
         "Syvivik_Discussions_DUser_Type AS ut ON u.UserTypeID = ut.ID" + " " +
         "WHERE u.ID = " + pUserID;
         DataTable dtblResults = pDiscussions.dbCommand.FillDataTable(sql);
-        DataRow dr = (dtblResults.Rows.Count > 0 ? (DataRow)dtblResults.Rows[0] : null);
+        DataRow dr = (dtblResults.Rows.Count > 0 ? dtblResults.Rows[0] : null);
 
 
         // when the user is not registered, create a phony register with the minimum information ie : Anonymous.
@@ -361,7 +361,6 @@ namespace Syvivik
 
           tcActivityMeter.Controls.Add(gcActivityMeter);
           picNickpic.CssClass = pDiscussions.mlCssClasses.User.Nickpic;
-          Syvivik.Discussions.Folders.GetNickpicFolderUrl(pDiscussions.mlNickpicFolderUrl);
           picNickpic.ImageUrl = (String.IsNullOrEmpty(nickpicFilename) ? (isAdmin ? pDiscussions.mlImageUrls.Miscellaneous.DiscussionsLogo : pDiscussions.mlImageUrls.Miscellaneous.DefaultUser) : Syvivik.Discussions.Folders.GetNickpicFolderUrl(pDiscussions.mlNickpicFolderUrl) + "/" + nickpicFilename);
           lbNickname.Text = System.Web.HttpUtility.HtmlEncode(userNickname);
           lbUserTypeLabel.Text = "User type : ";
@@ -376,7 +375,7 @@ namespace Syvivik
 
           QueryString qsPMWriteForm = Syvivik.Discussions.QueryString.FromCurrent();
           qsPMWriteForm.Add(pDiscussions.mlQueryStringPrefix + "pmw", pUserID.ToString());
-          sendPersonalMessageLink.NavigateUrl = ((System.Web.UI.Page)System.Web.HttpContext.Current.Handler).Request.Url.AbsolutePath + qsPMWriteForm.ToString() + endOfLinkToLastRead;
+          sendPersonalMessageLink.NavigateUrl = ((System.Web.UI.Page)System.Web.HttpContext.Current.Handler).Request.Url.AbsolutePath + qsPMWriteForm.ToString() + strSmartBookmark;
           sendPersonalMessageLink.Text = "PM " + System.Web.HttpUtility.HtmlEncode(userNickname);
           sendPersonalMessageLink.CssClass = pDiscussions.mlCssClasses.User.SendPersonalMessageLink;
 
@@ -390,7 +389,7 @@ namespace Syvivik
 
       public void Save()
       {
-        bool userAlreadyExists = (null != _discussionsRef.dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_DUser WHERE ID = " + this.UserID)) ? true : false;
+        bool userAlreadyExists = (null != _discussionsRef.dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_DUser WHERE ID = " + this.UserID));
 
         _discussionsRef.dbCommand.Parameters.Add(new DBCommand.Parameter("@Nickname", this.Nickname));
         _discussionsRef.dbCommand.Parameters.Add(new DBCommand.Parameter("@Email", this.Email ?? ""));
@@ -735,10 +734,10 @@ namespace Syvivik
       public static string GetDiscussionsFolderPath()
       {
         string dllPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-        string dllFile = dllPath.Replace(@"file:\", "");
-        string binPath = dllFile.Substring(0, dllFile.Length - 4);
-        string appPath = binPath + @"\_syvivik";
-        string discussionsPath = appPath + @"\Discussions";
+        string binPath = dllPath.Replace(@"file:\", "");
+        string appPath = binPath.Substring(0, binPath.Length - 4);
+        string syvivikPath = appPath + @"\_syvivik";
+        string discussionsPath = syvivikPath + @"\Discussions";
 
         EnsureFolderPath(discussionsPath);
 
@@ -758,17 +757,16 @@ namespace Syvivik
         questionText = pQuestionText;
       }
 
-      public void AddAnser(string pAnswerID, string pAnswerText)
+      public void AddAnswer(string pAnswerID, string pAnswerText)
       {
-        Answer a = new Answer(pAnswerID, pAnswerText);
-        answers.Add(a);
+        answers.Add(new Answer(pAnswerID, pAnswerText));
       }
 
       public class Answer
       {
         public string answerID;
         public string answerText;
-        public bool isChoosen;
+        public bool isChosen;
 
         public Answer(string pAnswerID, string pAnswerText)
         {

@@ -56,7 +56,7 @@ namespace Syvivik
                         }
 
                         Discussions.PollQuestion.Answer pollAnswer = new PollQuestion.Answer(myKeyValuePollQuestionAnswerID, "");
-                        pollAnswer.isChoosen = true;
+                        pollAnswer.isChosen = true;
                         pollQuestion.answers.Add(pollAnswer);
                     }
                 }
@@ -128,7 +128,7 @@ namespace Syvivik
                                 {
                                     if (pollQuestionAnswer.answerID == answerID.ToString())
                                     {
-                                        rbtnAnswer.Checked = pollQuestionAnswer.isChoosen;
+                                        rbtnAnswer.Checked = pollQuestionAnswer.isChosen;
                                     }
                                 }
                             }

@@ -89,11 +89,11 @@ namespace Syvivik
 
 
 				// Adding the splitter between crumbs.
-				HtmlTableCell selSplitter = new HtmlTableCell();
-				row.Cells.Add(selSplitter);
-				selSplitter.Attributes.Add("class", mlCssClasses.Breadcrumb.Splitter);	// IE7 fix
+				HtmlTableCell celSplitter = new HtmlTableCell();
+				row.Cells.Add(celSplitter);
+				celSplitter.Attributes.Add("class", mlCssClasses.Breadcrumb.Splitter);	// IE7 fix
 				Label lblSplitter = new Label();
-				selSplitter.Controls.Add(lblSplitter);
+				celSplitter.Controls.Add(lblSplitter);
 				lblSplitter.CssClass = mlCssClasses.Breadcrumb.Splitter;
 				lblSplitter.Text = "&nbsp;>&nbsp;";
 
@@ -136,22 +136,22 @@ namespace Syvivik
 			if (Params.DiscussionID > 0)
 			{
 				// Adding the splitter between crumbs.
-				HtmlTableCell selSplitter = new HtmlTableCell();
-				row.Cells.Add(selSplitter);
+				HtmlTableCell celSplitter = new HtmlTableCell();
+				row.Cells.Add(celSplitter);
 				Label lblSplitter = new Label();
-				selSplitter.Controls.Add(lblSplitter);
+				celSplitter.Controls.Add(lblSplitter);
 				lblSplitter.CssClass = mlCssClasses.Breadcrumb.Splitter;
 				lblSplitter.Text = "&nbsp;>&nbsp;";
 
-				String strDiscussionTitle = (string) dbCommand.ExecuteScalar("SELeCT Title FROM Syvivik_Discussions_Discussions WHERE ID = " + Params.DiscussionID);
+				String strDiscussionTitle = (string) dbCommand.ExecuteScalar("SELECT Title FROM Syvivik_Discussions_Discussions WHERE ID = " + Params.DiscussionID);
 
 				Label lblDiscussion = new Label();
 				lblDiscussion.CssClass = mlCssClasses.Breadcrumb.CurrentCrumb;
 				lblDiscussion.Text = HttpUtility.HtmlEncode(strDiscussionTitle);
 
-				HtmlTableCell selTitle = new HtmlTableCell();
-				row.Cells.Add(selTitle);
-				selTitle.Controls.Add(lblDiscussion);
+				HtmlTableCell celTitle = new HtmlTableCell();
+				row.Cells.Add(celTitle);
+				celTitle.Controls.Add(lblDiscussion);
 			}
 
 			// return the table
@@ -167,23 +167,22 @@ namespace Syvivik
 		{
 			String strCurrentURL = ((System.Web.UI.Page) HttpContext.Current.Handler).Request.Url.AbsoluteUri.Split("?".ToCharArray())[0];
 
-			QueryString.FromCurrent();
-			QueryString b = QueryString.FromCurrent();
-			b.Clean(mlQueryStringPrefix);
+			QueryString qs = QueryString.FromCurrent();
+			qs.Clean(mlQueryStringPrefix);
 
-			foreach (DataRowView ctrDiscussion in pdvDiscussions)
+			foreach (DataRowView drvDiscussion in pdvDiscussions)
 			{
-				DataRow drDiscussion = ctrDiscussion.Row;
+				DataRow drDiscussion = drvDiscussion.Row;
 				// Getting the discussion variables
 				int iDiscussionID = (int) drDiscussion["ID"];
 				int iCategoryID = drDiscussion.IsNull("CategoryID") ? 0 : (int) drDiscussion["CategoryID"];
 				bool bIsPoll = !drDiscussion.IsNull("IsPoll") && (bool)drDiscussion["IsPoll"];
 				String strTitle = drDiscussion.IsNull("Title") ? "no title" : (String) drDiscussion["Title"];
-				String strbyDate = (!drDiscussion.IsNull("MemberNickname")) ? (string) drDiscussion["MemberNickname"] :
+				String strCreatedByNickname = (!drDiscussion.IsNull("MemberNickname")) ? (string) drDiscussion["MemberNickname"] :
 								   (!drDiscussion.IsNull("Nickname")) ? (string) drDiscussion["Nickname"] :
 								   "anonymous";
-				String strDisplayName = !drDiscussion.IsNull("Timestamp") ? ((DateTime) drDiscussion["Timestamp"]).ToString("dd/MM/yyyy") : "";
-				String strCreatedBy = "<br />by " + HttpUtility.HtmlEncode(strbyDate) + " " + strDisplayName;
+				String strCreatedDate = !drDiscussion.IsNull("Timestamp") ? ((DateTime) drDiscussion["Timestamp"]).ToString("dd/MM/yyyy") : "";
+				String strCreatedBy = "<br />by " + HttpUtility.HtmlEncode(strCreatedByNickname) + " " + strCreatedDate;
 
 				int iViewCount = drDiscussion.IsNull("ViewCount") ? 0 : (int) drDiscussion["ViewCount"];
 				int iPostCount = drDiscussion.IsNull("PostCount") ? 0 : (int) drDiscussion["PostCount"];
@@ -194,7 +193,7 @@ namespace Syvivik
 				DateTime dtDateLastReply = drDiscussion.IsNull("LastReplyTimestamp") ? DateTime.MinValue : (DateTime) drDiscussion["LastReplyTimestamp"];
 				string strDateLastReply = dtDateLastReply == DateTime.MinValue ? "" : dtDateLastReply.ToString("dd/MM/yyyy - HH:mm");
 
-				bool bStickey = !drDiscussion.IsNull("Sticky") && (bool)drDiscussion["Sticky"];
+				bool bSticky = !drDiscussion.IsNull("Sticky") && (bool)drDiscussion["Sticky"];
 				int iNewReplyCount = drDiscussion.IsNull("NewReplyCount") ? 0 : (int) drDiscussion["NewReplyCount"];
 				bool bIsSubscribing = !drDiscussion.IsNull("IsSubscribing") && (bool) drDiscussion["IsSubscribing"];
 				// Getting the status for the discussion. Use this to decice what icon to use.
@@ -236,7 +235,7 @@ namespace Syvivik
 				// The stick hyper link
 				HyperLink hylStick = new HyperLink();
 				hylStick.CssClass = mlCssClasses.Post.StickLink;
-				hylStick.Text = (bStickey ? "unstick" : "stick");
+				hylStick.Text = (bSticky ? "unstick" : "stick");
 				hylStick.NavigateUrl = "http://";	// Do not use # as NavigateUrl - else we can't use event.PreventDefault()
 				hylStick.Attributes.Add("onclick", "ml.Discussions.stickDiscussion('" + ClientBaseID + "', " + iDiscussionID + "); return false;");
 
@@ -290,7 +289,7 @@ namespace Syvivik
 				lblLastActivity.Text = (strNicknameLastReply != "" ? strDateLastReply + "<br />By&nbsp;" + HttpUtility.HtmlEncode(strNicknameLastReply) : strDateLastReply);
 
 				// Adding the discussion ID to the hyperlink
-				b.Add(mlQueryStringPrefix + "did", iDiscussionID.ToString());
+				qs.Add(mlQueryStringPrefix + "did", iDiscussionID.ToString());
 
 				// The hyperlink for the discussion topic is created
 				LiteralControl lclTitle = new LiteralControl(HttpUtility.HtmlEncode(strTitle));
@@ -298,7 +297,7 @@ namespace Syvivik
 				// Adding the hyperlink for the title
 				HyperLink hybTitle = new HyperLink();
 				hybTitle.Controls.Add(lclTitle);
-				hybTitle.NavigateUrl = strCurrentURL + b.ToString();
+				hybTitle.NavigateUrl = strCurrentURL + qs.ToString();
 			
 				// Adding a new star if have unseen replies
 				if (dUser.IsLoggedIn && iNewReplyCount > 0)
@@ -602,8 +601,8 @@ namespace Syvivik
 
 			String strCurrentURL = ((System.Web.UI.Page) HttpContext.Current.Handler).Request.Url.AbsoluteUri.Split("?".ToCharArray())[0];
 
-			QueryString b = QueryString.FromCurrent();
-			b.Clean(mlQueryStringPrefix);
+			QueryString qs = QueryString.FromCurrent();
+			qs.Clean(mlQueryStringPrefix);
 
 			// Writing as table
 			writer.Write("<table id=\"tblCategoryPage\" class=\"" + mlCssClasses.Menu.StandardListTable + "\">");
@@ -668,7 +667,7 @@ namespace Syvivik
 				{
 					int iCategoryID = (int) drCategory["ID"];
 					int iPID = drCategory.IsNull("PID") ? 0 : (int) drCategory["PID"];
-					b.Add(mlQueryStringPrefix + "cid", iCategoryID.ToString());
+					qs.Add(mlQueryStringPrefix + "cid", iCategoryID.ToString());
 
 					// Getting the information for the last activity
 					DateTime dtDateLastReply = drCategory.IsNull("DateLastReply") ? DateTime.MinValue : (DateTime) drCategory["DateLastReply"];
@@ -740,7 +739,7 @@ namespace Syvivik
 
 
 					HyperLink hybDisplayName = new HyperLink();
-					hybDisplayName.NavigateUrl = strCurrentURL + b.ToString();
+					hybDisplayName.NavigateUrl = strCurrentURL + qs.ToString();
 
 					LiteralControl lclDisplayName = new LiteralControl(HttpUtility.HtmlEncode(strCaption));
 					hybDisplayName.Controls.Add(lclDisplayName);
