@@ -52,7 +52,7 @@ namespace Syvivik
 
                 public void Add(Parameter parameter)
                 {
-                    if ((int)databaseEnum == (int)DatabaseEnum.BuiltInCompactEdition)
+                    if (databaseEnum == DatabaseEnum.BuiltInCompactEdition)
                     {
                         ((SqlCeCommand)baseCommand)
                             .Parameters.Add(new SqlCeParameter(parameter.Name, parameter.Value) { Direction = parameter.Direction });
@@ -73,7 +73,7 @@ namespace Syvivik
 
                 public void Clear()
                 {
-                    if ((int)databaseEnum == (int) DatabaseEnum.BuiltInCompactEdition)
+                    if (databaseEnum == DatabaseEnum.BuiltInCompactEdition)
                     {
                         ((SqlCeCommand)baseCommand).Parameters.Clear();
                     }

@@ -512,7 +512,7 @@ public partial class Discussions: WebControl
             bool facebook = _chkAddNewDiscussionFacebook.Checked;
 
             // Validation
-            if (title == "") { this._valAddNewdiscussionTitle.IsValid = false; this._valAddNewdiscussionTitle.ErrorMessage = "Title cannot be empty"; }
+            if (title == "") { this._valAddNewDiscussionTitle.IsValid = false; this._valAddNewDiscussionTitle.ErrorMessage = "Title cannot be empty"; }
             if (body_text == "") { this._valAddNewDiscussionBody.IsValid = false; this._valAddNewDiscussionBody.ErrorMessage = "Body cannot be empty"; }
             if ((Access.CaptchaNeeded(dUser, mlConfig)) && (!_ccAddNewDiscussionCaptcha.mlValidate())) { this._valAddNewDiscussionCaptcha.IsValid = false; this._valAddNewDiscussionCaptcha.ErrorMessage = "Please try captcha again"; }
             if (!Page.IsValid) { return; }

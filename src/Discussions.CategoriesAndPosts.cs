@@ -70,7 +70,7 @@ namespace Syvivik
 
             Stream responseStream = null;
             StreamReader responseReader = null;
-            string backstr = "";
+            string responseText = "";
             try
             {
 
@@ -78,7 +78,7 @@ namespace Syvivik
 
                 responseStream = responseObject.GetResponseStream();
                 responseReader = new StreamReader(responseStream);
-                backstr = responseReader.ReadToEnd();
+                responseText = responseReader.ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -93,7 +93,7 @@ namespace Syvivik
                 }
             }
 
-            return backstr;
+            return responseText;
         }
 
         private string RequestResponse(string pUrl)
@@ -106,13 +106,13 @@ namespace Syvivik
             //GET RESPONSE 
             Stream responseStream = null;
             StreamReader responseReader = null;
-            string backstr = "";
+            string responseText = "";
             try
             {
                 WebResponse responseObject = request.GetResponse();
                 responseStream = responseObject.GetResponseStream();
                 responseReader = new StreamReader(responseStream);
-                backstr = responseReader.ReadToEnd();
+                responseText = responseReader.ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -127,7 +127,7 @@ namespace Syvivik
                 }
             }
 
-            return backstr;
+            return responseText;
         }
         #region "GET CATEGORIES"
 
@@ -225,15 +225,14 @@ namespace Syvivik
             foreach (DataRow drCategory in pdtCategories.Rows)
             {
                 int iCategoryID = (int)drCategory["ID"];
-                DataTable dtSubHierachyFlat = Utils.GetSubHierarchy(dtAllCategories, iCategoryID, "ID", "PID", "ID");
+                DataTable dtSubHierarchyFlat = Utils.GetSubHierarchy(dtAllCategories, iCategoryID, "ID", "PID", "ID");
 
                 string strCategoryIds = "";
-                foreach (DataRow drInner in dtSubHierachyFlat.Rows)
+                foreach (DataRow drInner in dtSubHierarchyFlat.Rows)
                 {
                     if (strCategoryIds != "")
                         strCategoryIds += ",";
-                    int iInnerCategoryID_ = (int)drInner["ID"];
-                    strCategoryIds += iInnerCategoryID_;
+                    strCategoryIds += (int)drInner["ID"];
                 }
 
                 DataRow[] drDiscussions = dtAllDiscussions.Select("CategoryID IN (" + strCategoryIds + ")");
@@ -259,23 +258,23 @@ namespace Syvivik
 
                     DataRow drDiscussionStats = dtDiscussionStats.Rows[0];
 
-                    string nicknamer = null;
+                    string nicknameLastReply = null;
                     if (!drDiscussionStats.IsNull("MemberNickname"))
                     {
-                        nicknamer = (string)drDiscussionStats["MemberNickname"];
+                        nicknameLastReply = (string)drDiscussionStats["MemberNickname"];
                     }
                     else
                     {
                         if (!drDiscussionStats.IsNull("Nickname"))
                         {
-                            nicknamer = (string)drDiscussionStats["Nickname"];
+                            nicknameLastReply = (string)drDiscussionStats["Nickname"];
                         }
                     }
 
 
                     DateTime dateLastReply = drDiscussionStats.IsNull("Timestamp") ? DateTime.MinValue : (DateTime)drDiscussionStats["Timestamp"];
 
-                    drCategory["NicknameLastReply"] = nicknamer != null ? (object)nicknamer : DBNull.Value;
+                    drCategory["NicknameLastReply"] = nicknameLastReply != null ? (object)nicknameLastReply : DBNull.Value;
                     drCategory["DateLastReply"] = dateLastReply;
                 }
 
@@ -382,23 +381,23 @@ namespace Syvivik
 
         private DataTable GetPostHierarchy(int pPostID)
         {
-            DataTable dtPostHiearchy = dbCommand.FillDataTable("SELECT * FROM Syvivik_Discussions_Posts WHERE ID = " + pPostID);
+            DataTable dtPostHierarchy = dbCommand.FillDataTable("SELECT * FROM Syvivik_Discussions_Posts WHERE ID = " + pPostID);
 
             //get all child posts of current post
-            GetPostHierarchy_recursive(dtPostHiearchy, pPostID);
+            GetPostHierarchy_recursive(dtPostHierarchy, pPostID);
             dbCommand.End();
 
-            return dtPostHiearchy;
+            return dtPostHierarchy;
         }
 
-        private void GetPostHierarchy_recursive(DataTable dtPostHiearchy, int pPostID)
+        private void GetPostHierarchy_recursive(DataTable dtPostHierarchy, int pPostID)
         {
             DataTable dtChildPosts = dbCommand.FillDataTable("SELECT * FROM Syvivik_Discussions_Posts WHERE PID = " + pPostID);
             foreach (DataRow drPost in dtChildPosts.Rows)
             {
-                dtPostHiearchy.ImportRow(drPost);
+                dtPostHierarchy.ImportRow(drPost);
                 int iPostID = (int)drPost["ID"];
-                GetPostHierarchy_recursive(dtPostHiearchy, iPostID);
+                GetPostHierarchy_recursive(dtPostHierarchy, iPostID);
             }
         }
         #endregion

@@ -118,9 +118,9 @@ namespace Syvivik
         void _btnHandlePageCommentsSave_Click(Object sender, EventArgs e)
         {
             QueryString qs = QueryString.FromCurrent();
-            string replyIDQueryString = qs[mlQueryStringPrefix+"hpce"];
-            int replyID = 0;
-            Int32.TryParse(replyIDQueryString, out replyID);
+            string discussionIDQueryString = qs[mlQueryStringPrefix+"hpce"];
+            int discussionID = 0;
+            Int32.TryParse(discussionIDQueryString, out discussionID);
             string categoryid = Page.Request.Form["category"];
             int categoryID = 0;
             Int32.TryParse(categoryid, out categoryID);
@@ -132,7 +132,7 @@ namespace Syvivik
                 _valHandlePageCommentsTitle.ErrorMessage = "Title cannot be empty";
             }
             dbCommand.Parameters.Add(new DBCommand.Parameter("@PageIdent", pageIdent));
-            object o = dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_Discussions WHERE PageIdent = @PageIdent AND ID <> " + replyID);
+            object o = dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_Discussions WHERE PageIdent = @PageIdent AND ID <> " + discussionID);
             dbCommand.Parameters.Clear();
             if (o != null)
             {
@@ -147,8 +147,8 @@ namespace Syvivik
             dbCommand.Parameters.Add(new DBCommand.Parameter("@Title", title));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@PageIdent", pageIdent));
             dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoryID", categoryID));
-            dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_Discussions SET Title = @Title, PageIdent = @PageIdent, CategoryID = @CategoryID WHERE ID = " + replyID);
-            dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_Posts SET CategoryID = @CategoryID WHERE DiscussionID = " + replyID);
+            dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_Discussions SET Title = @Title, PageIdent = @PageIdent, CategoryID = @CategoryID WHERE ID = " + discussionID);
+            dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_Posts SET CategoryID = @CategoryID WHERE DiscussionID = " + discussionID);
             dbCommand.End();
             qs.Remove(mlQueryStringPrefix+"hpce");
             string topLink = (mlEnableSmartBookmarks.Value) ? "#" + ClientBaseID + "top" : "";
@@ -310,7 +310,7 @@ namespace Syvivik
                 DUser targetUser = DUser.GetUserByID(this, userID);
                 if (targetUser.NotifyOnReceivePersonalMessage && (string.IsNullOrEmpty(targetUser.Email) == false))
                 {
-                    string threadName = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpContext.Current.Request.Url.AbsolutePath;
+                    string forumUrl = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpContext.Current.Request.Url.AbsolutePath;
                     string logoImage = "<img src=\"" + mlImageUrls.Miscellaneous.DiscussionsLogo + "\" align=\"absmiddle\" height=\"24\">";
 
                     string fromWho = (string.IsNullOrEmpty(dUser.Nickname)) ? "uknown" : dUser.Nickname;
@@ -319,7 +319,7 @@ namespace Syvivik
                     string message = "<table>";
                     message = message + "<tr><td>Dear " + HttpUtility.HtmlEncode(targetUser.Nickname) + "</td></tr>";
                     message += "<tr><td>&nbsp;</td></tr>";
-                    message = message + "<tr><td>There is a new personal message to you titled : \"<b>" + HttpUtility.HtmlEncode(title) + "</b>\" from <b>" + HttpUtility.HtmlEncode(fromWho) + "</b> on " + logoImage + " <a href=\"" + threadName + "\">" + mlForumName + " Forum</a>.</td></tr>";
+                    message = message + "<tr><td>There is a new personal message to you titled : \"<b>" + HttpUtility.HtmlEncode(title) + "</b>\" from <b>" + HttpUtility.HtmlEncode(fromWho) + "</b> on " + logoImage + " <a href=\"" + forumUrl + "\">" + mlForumName + " Forum</a>.</td></tr>";
                     message += "<tr><td>&nbsp;</td></tr>";
                     message += "<tr><td>&nbsp;</td></tr>";
                     message += "<tr><td>";

@@ -28,16 +28,16 @@ namespace Syvivik
             _btnAddNewCategoryCancel.Click += new EventHandler(_btnAddNewCategoryCancel_Click);
             this.Controls.Add(_btnAddNewCategoryCancel);
             
-            _valAddNewCategorySumary.Visible = false;
-            _valAddNewCategorySumary.ID = ClientBaseID + "_valAddNewCategorySumary";
-            this.Controls.Add(_valAddNewCategorySumary);
-            _valAddNewCategorySumary.ValidationGroup = _valAddNewCategorySumary.ID;
+            _valAddNewCategorySummary.Visible = false;
+            _valAddNewCategorySummary.ID = ClientBaseID + "_valAddNewCategorySumary";
+            this.Controls.Add(_valAddNewCategorySummary);
+            _valAddNewCategorySummary.ValidationGroup = _valAddNewCategorySummary.ID;
             
             _valAddNewCategoryTitle.ID = ClientBaseID + "_valAddNewCategoryTitle";
             _valAddNewCategoryTitle.EnableClientScript = false;
             _valAddNewCategoryTitle.Text = "***";
             this.Controls.Add(_valAddNewCategoryTitle);
-            _valAddNewCategoryTitle.ValidationGroup = _valAddNewCategorySumary.ID;
+            _valAddNewCategoryTitle.ValidationGroup = _valAddNewCategorySummary.ID;
             
             
             
@@ -67,25 +67,25 @@ namespace Syvivik
             _btnAddNewDiscussionCancel.Click += new EventHandler(_btnAddNewDiscussionCancel_Click);
             this.Controls.Add(_btnAddNewDiscussionCancel);       
             this.Controls.Add(_ccAddNewDiscussionCaptcha);
-            _valAddNewDiscussionSumary.Visible = false;
-            _valAddNewDiscussionSumary.ID = ClientBaseID + "_valAddNewDiscussionSumary";
-            _valAddNewDiscussionSumary.ValidationGroup = _valAddNewDiscussionSumary.ID;
-            this.Controls.Add(_valAddNewDiscussionSumary);
+            _valAddNewDiscussionSummary.Visible = false;
+            _valAddNewDiscussionSummary.ID = ClientBaseID + "_valAddNewDiscussionSumary";
+            _valAddNewDiscussionSummary.ValidationGroup = _valAddNewDiscussionSummary.ID;
+            this.Controls.Add(_valAddNewDiscussionSummary);
             
-            _valAddNewdiscussionTitle.ID = ClientBaseID + "_valAddNewdiscussionTitle";
-            _valAddNewdiscussionTitle.ValidationGroup = _valAddNewDiscussionSumary.ID;
-            _valAddNewdiscussionTitle.EnableClientScript = false;
-            _valAddNewdiscussionTitle.Text = "***";
-            this.Controls.Add(_valAddNewdiscussionTitle);
+            _valAddNewDiscussionTitle.ID = ClientBaseID + "_valAddNewdiscussionTitle";
+            _valAddNewDiscussionTitle.ValidationGroup = _valAddNewDiscussionSummary.ID;
+            _valAddNewDiscussionTitle.EnableClientScript = false;
+            _valAddNewDiscussionTitle.Text = "***";
+            this.Controls.Add(_valAddNewDiscussionTitle);
             
             _valAddNewDiscussionBody.ID = ClientBaseID + "_valAddNewDiscussionBody";
-            _valAddNewDiscussionBody.ValidationGroup = _valAddNewDiscussionSumary.ID;
+            _valAddNewDiscussionBody.ValidationGroup = _valAddNewDiscussionSummary.ID;
             _valAddNewDiscussionBody.EnableClientScript = false;
             _valAddNewDiscussionBody.Text = "***";
             this.Controls.Add(_valAddNewDiscussionBody);
             
             _valAddNewDiscussionCaptcha.ID = ClientBaseID + "_valAddNewDiscussionCaptcha";
-            _valAddNewDiscussionCaptcha.ValidationGroup = _valAddNewDiscussionSumary.ID;
+            _valAddNewDiscussionCaptcha.ValidationGroup = _valAddNewDiscussionSummary.ID;
             _valAddNewDiscussionCaptcha.EnableClientScript = false;
             _valAddNewDiscussionCaptcha.Text = "***";
             this.Controls.Add(_valAddNewDiscussionCaptcha);
@@ -137,32 +137,32 @@ namespace Syvivik
             _btnAddNewPollCancel.Click += new EventHandler(_btnAddNewPollCancel_Click);
             this.Controls.Add(_btnAddNewPollCancel);       
             this.Controls.Add(_ccAddNewPollCaptcha);
-            _valAddNewPollSumary.Visible = false;
-            _valAddNewPollSumary.ID = ClientBaseID + "_valAddNewPollSumary";
-            _valAddNewPollSumary.ValidationGroup = _valAddNewPollSumary.ID;
-            this.Controls.Add(_valAddNewPollSumary);
+            _valAddNewPollSummary.Visible = false;
+            _valAddNewPollSummary.ID = ClientBaseID + "_valAddNewPollSumary";
+            _valAddNewPollSummary.ValidationGroup = _valAddNewPollSummary.ID;
+            this.Controls.Add(_valAddNewPollSummary);
          
             
             _valAddNewPollTitle.ID = ClientBaseID + "_valAddNewPollTitle";
-            _valAddNewPollTitle.ValidationGroup = _valAddNewPollSumary.ID;
+            _valAddNewPollTitle.ValidationGroup = _valAddNewPollSummary.ID;
             _valAddNewPollTitle.EnableClientScript = false;
             _valAddNewPollTitle.Text = "***";
             this.Controls.Add(_valAddNewPollTitle);
             
             _valAddNewPollBody.ID = ClientBaseID + "_valAddNewPollBody";
-            _valAddNewPollBody.ValidationGroup = _valAddNewPollSumary.ID;
+            _valAddNewPollBody.ValidationGroup = _valAddNewPollSummary.ID;
             _valAddNewPollBody.EnableClientScript = false;
             _valAddNewPollBody.Text = "***";
             this.Controls.Add(_valAddNewPollBody);
             
             _valAddNewPollCaptcha.ID = ClientBaseID + "_valAddNewPollCaptcha";
-            _valAddNewPollCaptcha.ValidationGroup = _valAddNewPollSumary.ID;
+            _valAddNewPollCaptcha.ValidationGroup = _valAddNewPollSummary.ID;
             _valAddNewPollCaptcha.EnableClientScript = false;
             _valAddNewPollCaptcha.Text = "***";
             this.Controls.Add(_valAddNewPollCaptcha);
             
             _valAddNewPollPoll.ID = ClientBaseID + "_valAddNewPollPoll";
-            _valAddNewPollPoll.ValidationGroup = _valAddNewPollSumary.ID;
+            _valAddNewPollPoll.ValidationGroup = _valAddNewPollSummary.ID;
             _valAddNewPollPoll.EnableClientScript = false;
             _valAddNewPollPoll.Text = "***";
             this.Controls.Add(_valAddNewPollPoll);

@@ -68,9 +68,9 @@ namespace Syvivik
             if (mlDiscussionLayout == DiscussionLayoutEnum.Hierarchy)
                 Utils.OrderDataTableRecursive(ref dt, "ID", "PID", "Timestamp");
 
-            bool catIsDelOfSmartMenu = Access.ReplyCanDelete(dUser, mlConfig);
-            bool catIsEditOfSmartMenu = Access.ReplyCanEdit(dUser, mlConfig);
-            bool catIsReplyOfSmartMenu = Access.ReplyCanAdd(dUser, mlConfig);
+            bool replyCanDelete = Access.ReplyCanDelete(dUser, mlConfig);
+            bool replyCanEdit = Access.ReplyCanEdit(dUser, mlConfig);
+            bool replyCanAdd = Access.ReplyCanAdd(dUser, mlConfig);
 
             // Get discussion status
             string discussionStatus = (string) dbCommand.ExecuteScalar("SELECT COALESCE(Status, '') FROM Syvivik_Discussions_Discussions WHERE ID = " + discussionID) ;
@@ -79,7 +79,7 @@ namespace Syvivik
             foreach (DataRow row in dt.Rows)
             {
                 int id = (int) row["ID"];
-                bool smartMenuIsPoll = (!row.IsNull("IsPoll")) && (((bool) row["IsPoll"]) == true);
+                bool isPoll = (!row.IsNull("IsPoll")) && (((bool) row["IsPoll"]) == true);
                 bool isDiscussionStart = (!row.IsNull("IsDiscussionStart")) && (((bool) row["IsDiscussionStart"]) == true);
                 int userID = row.IsNull("UserID") ? 0 : (int) row["UserID"];
                 string nickname = row.IsNull("Nickname") ? "" : (string) row["Nickname"];
@@ -103,11 +103,11 @@ namespace Syvivik
                 hplDelete.Text = "delete";
                 hplDelete.NavigateUrl = "http://";
                 hplDelete.Attributes.Add("onclick", "ml.Discussions.deletePost('" + ClientBaseID + "', " + id + "); return false;");
-                if (catIsDelOfSmartMenu || catIsEditOfSmartMenu)
+                if (replyCanDelete || replyCanEdit)
                 {
-                    if (catIsEditOfSmartMenu)
+                    if (replyCanEdit)
                         plhControls.Controls.Add(hplEdit);
-                    if (catIsDelOfSmartMenu)
+                    if (replyCanDelete)
                     {
                         plhControls.Controls.Add(new LiteralControl("&nbsp;"));
                         plhControls.Controls.Add(hplDelete);
@@ -119,9 +119,9 @@ namespace Syvivik
                 }
 
                 // Create / Init Voting Controls
-                Image imgSupDown = new Image();
-                Label lblVotingResultPositive = new Label();
-                lblVotingResultPositive.CssClass = mlCssClasses.Post.VoteResultPositive;
+                Image imgVoteUpDown = new Image();
+                Label lblVotingResult = new Label();
+                lblVotingResult.CssClass = mlCssClasses.Post.VoteResultPositive;
                 HyperLink hplVotingVoteUp = new HyperLink();
                 hplVotingVoteUp.CssClass = mlCssClasses.Post.VoteUpLink;
                 HyperLink hplVotingVoteDown = new HyperLink();
@@ -137,15 +137,15 @@ namespace Syvivik
                 int votesDiff = votesUp - votesDown;
                 if (votesDiff >= 0)
                 {
-                    imgSupDown.ImageUrl = mlImageUrls.Discussion.VoteUp;
-                    lblVotingResultPositive.Text = votesDiff == 0 ? "0" : "+" + votesDiff;
-                    lblVotingResultPositive.CssClass = mlCssClasses.Post.VoteResultPositive;
+                    imgVoteUpDown.ImageUrl = mlImageUrls.Discussion.VoteUp;
+                    lblVotingResult.Text = votesDiff == 0 ? "0" : "+" + votesDiff;
+                    lblVotingResult.CssClass = mlCssClasses.Post.VoteResultPositive;
                 }
                 else
                 {
-                    imgSupDown.ImageUrl = mlImageUrls.Discussion.VoteDown;
-                    lblVotingResultPositive.Text = "" + votesDiff;
-                    lblVotingResultPositive.CssClass = mlCssClasses.Post.VoteResultNegative;
+                    imgVoteUpDown.ImageUrl = mlImageUrls.Discussion.VoteDown;
+                    lblVotingResult.Text = "" + votesDiff;
+                    lblVotingResult.CssClass = mlCssClasses.Post.VoteResultNegative;
                 }
                 hplVotingVoteUp.Attributes.Add("onclick", "ml.Discussions.vote('" + ClientBaseID + "', " + id + ",1); return false;");
                 hplVotingVoteDown.Attributes.Add("onclick", "ml.Discussions.vote('" + ClientBaseID + "', " + id + ",0); return false;");
@@ -172,7 +172,7 @@ namespace Syvivik
                         hplReplyLink.Text = "reply disabled";
                         hplReplyLink.ToolTip = "Discussion is closed";
                     }
-                    else if (catIsReplyOfSmartMenu)
+                    else if (replyCanAdd)
                     {
                         qsReplyLink.Clean(mlQueryStringPrefix);
                         qsReplyLink.Add(mlQueryStringPrefix + "did", Params.DiscussionID.ToString());
@@ -193,7 +193,7 @@ namespace Syvivik
                 else if (mlMode == ModeEnum.Comments)
                 {
                     hplReplyLink.NavigateUrl = "http://";
-                    if (catIsReplyOfSmartMenu)
+                    if (replyCanAdd)
                     {
                         hplReplyLink.Attributes.Add("onclick", "ml.Discussions.replyToComment('" + ClientBaseID + "'," + id + "); return false;");
                         hplReplyLink.Text = "reply";
@@ -214,8 +214,8 @@ namespace Syvivik
                 {
                     hplVotingVoteUp.Visible = false;
                     hplVotingVoteDown.Visible = false;
-                    imgSupDown.Visible = false;
-                    lblVotingResultPositive.Visible = false;
+                    imgVoteUpDown.Visible = false;
+                    lblVotingResult.Visible = false;
                 }
                 if (mlConfig.Posts.IncludeReporting == false)
                 {
@@ -261,9 +261,9 @@ namespace Syvivik
                 writer.Write(
                     @"									<tr>");
                 writer.Write(
-                    @"										<td valign=""bottom"">");  imgSupDown.RenderControl(writer); writer.Write(@"</td>");
+                    @"										<td valign=""bottom"">");  imgVoteUpDown.RenderControl(writer); writer.Write(@"</td>");
                 writer.Write(
-                    @"										<td valign=""bottom"">");  lblVotingResultPositive.RenderControl(writer); writer.Write(@"</td>");
+                    @"										<td valign=""bottom"">");  lblVotingResult.RenderControl(writer); writer.Write(@"</td>");
                 writer.Write(
                     @"										<td valign=""middle"">&nbsp;");  hplVotingVoteUp.RenderControl(writer); writer.Write(@"</td>");   
                 writer.Write(
@@ -313,7 +313,7 @@ namespace Syvivik
                 writer.Write(body);
 
 
-                if (smartMenuIsPoll)
+                if (isPoll)
                 {
                     if (isDiscussionStart)
                     {
@@ -321,15 +321,13 @@ namespace Syvivik
                         string pollResults = qs[mlQueryStringPrefix + "pvr"];
                         if (pollResults == "1")
                         {
-                            PlaceHolder pnlPollResult = GetPollResultMarkup(id);
-                            pnlPollResult.RenderControl(writer);
+                            GetPollResultMarkup(id).RenderControl(writer);
                         }
                         else
                         {
                             _valPollSummary.Visible = true;
                             _valPollSummary.RenderControl(writer);
-                            PlaceHolder pnlPollVote = GetPollVoteMarkup(id);
-                            pnlPollVote.RenderControl(writer);
+                            GetPollVoteMarkup(id).RenderControl(writer);
                             writer.Write("<br />");
                             _btnPollVote.RenderControl(writer);
                             writer.Write("&nbsp;");
@@ -393,20 +391,20 @@ namespace Syvivik
             writer.Write(@"<table width=""100%"" cellpadding=""4"" cellspacing=""0"">");
             writer.Write(@"<tr id=""trHeader"" class=""" + mlCssClasses.Header.RowBottom + @""">");
             writer.Write(@"<td id=""tdHeaderText"" align=""Center"">");
-            Label lblTextAddNewdiscussion = new Label();
-            lblTextAddNewdiscussion.Text = "Add Discussion";
-            lblTextAddNewdiscussion.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
-            lblTextAddNewdiscussion.RenderControl(writer);
+            Label lblTextAddNewDiscussion = new Label();
+            lblTextAddNewDiscussion.Text = "Add Discussion";
+            lblTextAddNewDiscussion.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
+            lblTextAddNewDiscussion.RenderControl(writer);
             writer.Write(@"</td>");
             writer.Write(@"</tr>");
             writer.Write(@"</table>");
        
-            _valAddNewDiscussionSumary.Visible = true;
-            _valAddNewDiscussionSumary.RenderControl(writer);
+            _valAddNewDiscussionSummary.Visible = true;
+            _valAddNewDiscussionSummary.RenderControl(writer);
 
             writer.Write(@"<table width=""100%"" cellpadding=""4"" cellspacing=""0"" border=""0"">");
             writer.Write(@"	<tr id=""trTitle"">");
-            writer.Write(@"		<td align=""right"">Title:&nbsp;"); _valAddNewdiscussionTitle.RenderControl(writer); writer.Write(@"</td>");
+            writer.Write(@"		<td align=""right"">Title:&nbsp;"); _valAddNewDiscussionTitle.RenderControl(writer); writer.Write(@"</td>");
             writer.Write(@"		<td width=""99%"">" ); _tbAddNewDiscussionTitle.Width = new Unit(100, UnitType.Percentage); _tbAddNewDiscussionTitle.RenderControl(writer); writer.Write(@"		</td>");
             writer.Write(@"	</tr>");
             writer.Write(@"	<tr id=""trBody"">");
@@ -449,16 +447,16 @@ namespace Syvivik
             writer.Write(@"<table width=""100%"" cellpadding=""4"" cellspacing=""0"">");
             writer.Write(@"<tr id=""trHeader"" class=""" + mlCssClasses.Header.RowBottom + @""">");
             writer.Write(@"<td id=""tdHeaderText"" align=""Center"">");
-            Label lblTextAddNewdiscussion = new Label();
-            lblTextAddNewdiscussion.Text = "Add Poll";
-            lblTextAddNewdiscussion.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
-            lblTextAddNewdiscussion.RenderControl(writer);
+            Label lblTextAddNewPoll = new Label();
+            lblTextAddNewPoll.Text = "Add Poll";
+            lblTextAddNewPoll.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
+            lblTextAddNewPoll.RenderControl(writer);
             writer.Write(@"</td>");
             writer.Write(@"</tr>");
             writer.Write(@"</table>");
 
-            _valAddNewPollSumary.Visible = true;
-            _valAddNewPollSumary.RenderControl(writer);
+            _valAddNewPollSummary.Visible = true;
+            _valAddNewPollSummary.RenderControl(writer);
 
             writer.Write(@"<table width=""100%"" cellpadding=""4"" cellspacing=""0"" border=""0"">");
             writer.Write(@"	<tr id=""trTitle"">");
@@ -513,16 +511,16 @@ namespace Syvivik
             writer.Write(@"<table width=""100%"" cellpadding=""4"" cellspacing=""0"">");
             writer.Write(@"<tr id=""trHeader"" class=""" + mlCssClasses.Header.RowBottom + @""">");
             writer.Write(@"<td id=""tdHeaderText"" align=""Center"">");
-            Label lblTextAddNewCetogory = new Label();
-            lblTextAddNewCetogory.Text = "Add Category";
-            lblTextAddNewCetogory.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
-            lblTextAddNewCetogory.RenderControl(writer);
+            Label lblTextAddNewCategory = new Label();
+            lblTextAddNewCategory.Text = "Add Category";
+            lblTextAddNewCategory.Style.Add(HtmlTextWriterStyle.FontSize, "16px");
+            lblTextAddNewCategory.RenderControl(writer);
             writer.Write(@"</td>");
             writer.Write(@"</tr>");
             writer.Write(@"</table>");
 
-            _valAddNewCategorySumary.Visible = true;
-            _valAddNewCategorySumary.RenderControl(writer);
+            _valAddNewCategorySummary.Visible = true;
+            _valAddNewCategorySummary.RenderControl(writer);
 
             writer.Write(@"<table width=""100%"" cellpadding=""4"" cellspacing=""0"" border=""0"">");
             writer.Write(@"	<tr id=""trTitle"">");

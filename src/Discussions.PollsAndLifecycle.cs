@@ -44,7 +44,7 @@ namespace Syvivik
                 {
                     if (myKey.IndexOf("pollAnswers") != -1)
                     {
-                        string myKeyValue = (string)HttpContext.Current.Request.Form[myKey];
+                        string myKeyValue = HttpContext.Current.Request.Form[myKey];
                         string myKeyValuePollQuestionID = myKeyValue.Substring("rbtAnswer".Length, myKeyValue.IndexOf("_") - "rbtAnswer".Length);
                         string myKeyValuePollQuestionAnswerID = myKeyValue.Substring(myKeyValue.IndexOf("_") + 1);
 
@@ -69,12 +69,6 @@ namespace Syvivik
             DataTable dtAnswers = dbCommand.FillDataTable(sqlAnswers);
             dbCommand.FillDataTable(sqlCoverage);
             dbCommand.End();
-
-
-
-            Button btn = new Button();
-            btn.Text = "Vote";
-
 
             // --------
             PlaceHolder ph = new PlaceHolder();
@@ -146,8 +140,8 @@ namespace Syvivik
                     else
                     {
                         int questionID = (int)dtQuestions.Rows[0]["ID"];
-                        bool showResults = this.PollUserHaveAlreadyVoted(dUser, questionID);
-                        if (showResults)
+                        bool hasAlreadyVoted = this.PollUserHaveAlreadyVoted(dUser, questionID);
+                        if (hasAlreadyVoted)
                         {
                             label.Text = "You have already voted on this poll, you can only vote once";
                         }
@@ -157,7 +151,7 @@ namespace Syvivik
                     if (label.Text != "")
                     {
                         label.Text = "<br /><br />" + label.Text;
-                    };
+                    }
                 }
             }
 
@@ -208,7 +202,7 @@ namespace Syvivik
                 // -------- Answers
                 DataView dvAnswers = new DataView(dtAnswers, "QuestionID = " + questionID, "SortOrder", DataViewRowState.CurrentRows);
 
-                decimal usersTotalAnswerToQuestion = (decimal)(from DataRow drAnswers in dtQuestionToAnswer.Select("QuestionID = " + questionID + " AND AnswerID IS NOT NULL") select drAnswers).Count();
+                decimal usersTotalAnswerToQuestion = (from DataRow drAnswers in dtQuestionToAnswer.Select("QuestionID = " + questionID + " AND AnswerID IS NOT NULL") select drAnswers).Count();
 
                 foreach (DataRowView drvAnswer in dvAnswers)
                 {
@@ -221,10 +215,10 @@ namespace Syvivik
                     TableRow trAnswer = new TableRow();
                     table.Rows.Add(trAnswer);
 
-                    TableCell tc1 = new TableCell();
-                    trAnswer.Cells.Add(tc1);
-                    tc1.HorizontalAlign = HorizontalAlign.Left;
-                    tc1.Style.Add(HtmlTextWriterStyle.PaddingLeft, "40px");
+                    TableCell tcAnswerTitle = new TableCell();
+                    trAnswer.Cells.Add(tcAnswerTitle);
+                    tcAnswerTitle.HorizontalAlign = HorizontalAlign.Left;
+                    tcAnswerTitle.Style.Add(HtmlTextWriterStyle.PaddingLeft, "40px");
 
                     // ---- 2.a
                     TableCell tcAnswerGraphic = new TableCell();
@@ -238,7 +232,7 @@ namespace Syvivik
                     {
                         {
                             Label labelAnswer = new Label();
-                            tc1.Controls.Add(labelAnswer);
+                            tcAnswerTitle.Controls.Add(labelAnswer);
                             labelAnswer.Text = drvAnswer.Row.IsNull("Title") ? "??" : HttpUtility.HtmlEncode((string)drvAnswer["Title"]);
                             labelAnswer.CssClass = this.mlCssClasses.Poll.AnswerTitle;
 
@@ -269,13 +263,11 @@ namespace Syvivik
         {
             if (pUser.IsLoggedIn)
             {
-                object dt_id = dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_Poll_QuestionAnswer WHERE UserID = " + pUser.UserID + " AND QuestionID = " + pQuestionID);
-                return dt_id != null;
+                return dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_Poll_QuestionAnswer WHERE UserID = " + pUser.UserID + " AND QuestionID = " + pQuestionID) != null;
             }
             else
             {
-                object dt_id = dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_Poll_QuestionAnswer WHERE SessionID = '" + HttpContext.Current.Session.SessionID + "' AND QuestionID = " + pQuestionID);
-                return dt_id != null;
+                return dbCommand.ExecuteScalar("SELECT ID FROM Syvivik_Discussions_Poll_QuestionAnswer WHERE SessionID = '" + HttpContext.Current.Session.SessionID + "' AND QuestionID = " + pQuestionID) != null;
             }
         }
 
@@ -450,12 +442,12 @@ namespace Syvivik
                 aj_HandleAjaxRequest();
 
 
-                int noFileSize = 10 * 1024;
-                if (_tbAddNewDiscussionBody.mlMediaMaxFileSize == noFileSize) { _tbAddNewDiscussionBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
-                if (_tbAddNewPollBody.mlMediaMaxFileSize == noFileSize) { _tbAddNewPollBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
-                if (_tbAddNewReplyBody.mlMediaMaxFileSize == noFileSize) { _tbAddNewReplyBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; _tbEditPostBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
-                if (_tbPMBody.mlMediaMaxFileSize == noFileSize) { _tbPMBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
-                if (_tbProfileSignature.mlMediaMaxFileSize == noFileSize) { _tbProfileSignature.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
+                int defaultMediaMaxFileSize = 10 * 1024;
+                if (_tbAddNewDiscussionBody.mlMediaMaxFileSize == defaultMediaMaxFileSize) { _tbAddNewDiscussionBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
+                if (_tbAddNewPollBody.mlMediaMaxFileSize == defaultMediaMaxFileSize) { _tbAddNewPollBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
+                if (_tbAddNewReplyBody.mlMediaMaxFileSize == defaultMediaMaxFileSize) { _tbAddNewReplyBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; _tbEditPostBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
+                if (_tbPMBody.mlMediaMaxFileSize == defaultMediaMaxFileSize) { _tbPMBody.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
+                if (_tbProfileSignature.mlMediaMaxFileSize == defaultMediaMaxFileSize) { _tbProfileSignature.mlMediaMaxFileSize = this.mlConfig.MaxUploadFileSize.Value * 1024; }
 
 
                 this.InitializeUser();
@@ -543,8 +535,8 @@ namespace Syvivik
             if (dUser.IsAdmin)
             {
                 string sql_sticky = "SELECT COALESCE(Sticky, 0) FROM Syvivik_Discussions_Discussions WHERE ID = " + pDiscussionIDToToggle;
-                int dt_sticky = (int)dbCommand.ExecuteScalar(sql_sticky);
-                string sql = "UPDATE Syvivik_Discussions_Discussions SET Sticky = " + (dt_sticky == 0 ? 1 : 0) + " WHERE ID = " + pDiscussionIDToToggle;
+                int sticky = (int)dbCommand.ExecuteScalar(sql_sticky);
+                string sql = "UPDATE Syvivik_Discussions_Discussions SET Sticky = " + (sticky == 0 ? 1 : 0) + " WHERE ID = " + pDiscussionIDToToggle;
                 dbCommand.ExecuteNonQuery(sql);
                 dbCommand.End();
             }
@@ -583,8 +575,8 @@ namespace Syvivik
             // ------------------------------------------------- Delete Category
             if (System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "dcid"] != null)
             {
-                int pCategoryID = int.Parse(System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "dcid"]);
-                string xml = this.aj_DeleteCategory(pCategoryID);
+                int categoryID = int.Parse(System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "dcid"]);
+                string xml = this.aj_DeleteCategory(categoryID);
 
 
                 Page.Visible = false;
@@ -597,8 +589,8 @@ namespace Syvivik
             // ------------------------------------------------- Delete Discussion
             if (System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "ddid"] != null)
             {
-                int pDiscussionID = int.Parse(System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "ddid"]);
-                string xml = this.aj_DeleteDiscussion(pDiscussionID);
+                int discussionID = int.Parse(System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "ddid"]);
+                string xml = this.aj_DeleteDiscussion(discussionID);
 
 
                 Page.Visible = false;
@@ -611,8 +603,8 @@ namespace Syvivik
             // ------------------------------------------------- Stick Discussion
             if (System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "sdid"] != null)
             {
-                int pDiscussionID = int.Parse(System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "sdid"]);
-                string xml = this.aj_StickDiscussion(pDiscussionID);
+                int discussionID = int.Parse(System.Web.HttpContext.Current.Request.QueryString[this.mlQueryStringPrefix + "sdid"]);
+                string xml = this.aj_StickDiscussion(discussionID);
 
 
                 Page.Visible = false;

@@ -21,7 +21,7 @@ namespace Syvivik
   private TextBox _tbAddNewCategoryDescription = new TextBox();
   private Button _btnAddNewCategorySave = new Button();
   private Button _btnAddNewCategoryCancel = new Button();
-  private ValidationSummary _valAddNewCategorySumary = new ValidationSummary();
+  private ValidationSummary _valAddNewCategorySummary = new ValidationSummary();
   private CustomValidator _valAddNewCategoryTitle = new CustomValidator();
   private TextBox _tbAddNewDiscussionTitle = new TextBox();
   private RichTextBox _tbAddNewDiscussionBody = new RichTextBox();
@@ -29,8 +29,8 @@ namespace Syvivik
   private Button _btnAddNewDiscussionSave = new Button();
   private Button _btnAddNewDiscussionCancel = new Button();
   private FlexCaptcha _ccAddNewDiscussionCaptcha = new FlexCaptcha();
-  private ValidationSummary _valAddNewDiscussionSumary = new ValidationSummary();
-  private CustomValidator _valAddNewdiscussionTitle = new CustomValidator();
+  private ValidationSummary _valAddNewDiscussionSummary = new ValidationSummary();
+  private CustomValidator _valAddNewDiscussionTitle = new CustomValidator();
   private CustomValidator _valAddNewDiscussionBody = new CustomValidator();
   private CustomValidator _valAddNewDiscussionCaptcha = new CustomValidator();
   private TextBox _tbEditDiscussionTitle = new TextBox();
@@ -58,7 +58,7 @@ namespace Syvivik
   private Button _btnAddNewPollSave = new Button();
   private Button _btnAddNewPollCancel = new Button();
   private FlexCaptcha _ccAddNewPollCaptcha = new FlexCaptcha();
-  private ValidationSummary _valAddNewPollSumary = new ValidationSummary();
+  private ValidationSummary _valAddNewPollSummary = new ValidationSummary();
   private CustomValidator _valAddNewPollTitle = new CustomValidator();
   private CustomValidator _valAddNewPollBody = new CustomValidator();
   private CustomValidator _valAddNewPollCaptcha = new CustomValidator();
