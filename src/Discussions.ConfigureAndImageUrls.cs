@@ -29,7 +29,7 @@ namespace Syvivik
                     DataRow mRow = mConfig.Rows[0];
 
                     //_rootCategoriesCanBeAddedBy
-                    if (this.RootCategoriesCanBeAddedBy == 0)
+                    if (this.RootCategoriesCanBeAddedBy == RootCategoriesCanBeAddedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("RootCategoriesCanBeAddedBy") ? "" : (string)mRow["RootCategoriesCanBeAddedBy"];
                         this._rootCategoriesCanBeAddedBy = _value == "" ? RootCategoriesCanBeAddedByEnum.Admins :
@@ -39,7 +39,7 @@ namespace Syvivik
                     }
 
                     //_categoriesCanBeAddedBy
-                    if (this.CategoriesCanBeAddedBy == 0)
+                    if (this.CategoriesCanBeAddedBy == CategoriesCanBeAddedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("CategoriesCanBeAddedBy") ? "" : (string)mRow["CategoriesCanBeAddedBy"];
                         this._categoriesCanBeAddedBy = _value == "" ? CategoriesCanBeAddedByEnum.LoggedInUsers :
@@ -50,7 +50,7 @@ namespace Syvivik
                     }
 
                     //_categoriesCanBeEditedBy
-                    if (this.CategoriesCanBeEditedBy == 0)
+                    if (this.CategoriesCanBeEditedBy == CategoriesCanBeEditedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("CategoriesCanBeEditedBy") ? "" : (string)mRow["CategoriesCanBeEditedBy"];
                         this._categoriesCanBeEditedBy = _value == "" ? CategoriesCanBeEditedByEnum.Moderators :
@@ -60,7 +60,7 @@ namespace Syvivik
                     }
 
                     //_categoriesCanBeDeletedBy
-                    if (this.CategoriesCanBeDeletedBy == 0)
+                    if (this.CategoriesCanBeDeletedBy == CategoriesCanBeDeletedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("CategoriesCanBeDeletedBy") ? "" : (string)mRow["CategoriesCanBeDeletedBy"];
                         this._categoriesCanBeDeletedBy = _value == "" ? CategoriesCanBeDeletedByEnum.Moderators :
@@ -70,7 +70,7 @@ namespace Syvivik
                     }
 
                     //_rootDiscussionsCanBeAddedBy
-                    if (this.RootDiscussionsCanBeAddedBy == 0)
+                    if (this.RootDiscussionsCanBeAddedBy == RootDiscussionsCanBeAddedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("RootDiscussionsCanBeAddedBy") ? "" : (string)mRow["RootDiscussionsCanBeAddedBy"];
                         this._rootDiscussionsCanBeAddedBy = _value == "" ? RootDiscussionsCanBeAddedByEnum.Admins :
@@ -81,7 +81,7 @@ namespace Syvivik
                     }
 
                     //_discussionsCanBeAddedBy
-                    if (this.DiscussionsCanBeAddedBy == 0)
+                    if (this.DiscussionsCanBeAddedBy == DiscussionsCanBeAddedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("DiscussionsCanBeAddedBy") ? "" : (string)mRow["DiscussionsCanBeAddedBy"];
                         this._discussionsCanBeAddedBy = _value == "" ? DiscussionsCanBeAddedByEnum.LoggedInUsers :
@@ -92,7 +92,7 @@ namespace Syvivik
                     }
 
                     //_discussionsCanBeEditedBy
-                    if (this.DiscussionsCanBeEditedBy == 0)
+                    if (this.DiscussionsCanBeEditedBy == DiscussionsCanBeEditedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("DiscussionsCanBeEditedBy") ? "" : (string)mRow["DiscussionsCanBeEditedBy"];
                         this._discussionsCanBeEditedBy = _value == "" ? DiscussionsCanBeEditedByEnum.Moderators :
@@ -102,7 +102,7 @@ namespace Syvivik
                     }
 
                     //_discussionsCanBeDeletedBy
-                    if (this.DiscussionsCanBeDeletedBy == 0)
+                    if (this.DiscussionsCanBeDeletedBy == DiscussionsCanBeDeletedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("DiscussionsCanBeDeletedBy") ? "" : (string)mRow["DiscussionsCanBeDeletedBy"];
                         this._discussionsCanBeDeletedBy = _value == "" ? DiscussionsCanBeDeletedByEnum.Moderators :
@@ -112,7 +112,7 @@ namespace Syvivik
                     }
 
                     //_discussionsCanBeStickedBy
-                    if (this.DiscussionsCanBeStickedBy == 0)
+                    if (this.DiscussionsCanBeStickedBy == DiscussionsCanBeStickedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("DiscussionsCanBeStickedBy") ? "" : (string)mRow["DiscussionsCanBeStickedBy"];
                         this._discussionsCanBeStickedBy = _value == "" ? DiscussionsCanBeStickedByEnum.Moderators :
@@ -122,7 +122,7 @@ namespace Syvivik
                     }
 
                     //_repliesCanBeAddedBy (a stored rule also replaces the getter's default for Comments mode)
-                    if (this.RepliesCanBeAddedBy == 0 || !mRow.IsNull("RepliesCanBeAddedBy"))
+                    if (this.RepliesCanBeAddedBy == RepliesCanBeAddedByEnum.NotSet || !mRow.IsNull("RepliesCanBeAddedBy"))
                     {
                         string _value = mRow.IsNull("RepliesCanBeAddedBy") ? "" : (string)mRow["RepliesCanBeAddedBy"];
                         this._repliesCanBeAddedBy = _value == "" ? RepliesCanBeAddedByEnum.LoggedInUsers :
@@ -133,7 +133,7 @@ namespace Syvivik
                     }
 
                     //_repliesCanBeEditedBy
-                    if (this.RepliesCanBeEditedBy == 0)
+                    if (this.RepliesCanBeEditedBy == RepliesCanBeEditedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("RepliesCanBeEditedBy") ? "" : (string)mRow["RepliesCanBeEditedBy"];
                         this._repliesCanBeEditedBy = _value == "" ? RepliesCanBeEditedByEnum.Moderators :
@@ -143,7 +143,7 @@ namespace Syvivik
                     }
 
                     //_repliesCanBeDeletedBy
-                    if (this.RepliesCanBeDeletedBy == 0)
+                    if (this.RepliesCanBeDeletedBy == RepliesCanBeDeletedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("RepliesCanBeDeletedBy") ? "" : (string)mRow["RepliesCanBeDeletedBy"];
                         this._repliesCanBeDeletedBy = _value == "" ? RepliesCanBeDeletedByEnum.Moderators :
@@ -153,7 +153,7 @@ namespace Syvivik
                     }
 
                     //_repliesCanBeReportedBy
-                    if (this.RepliesCanBeReportedBy == 0)
+                    if (this.RepliesCanBeReportedBy == RepliesCanBeReportedByEnum.NotSet)
                     {
                         string _value = mRow.IsNull("RepliesCanBeReportedBy") ? "" : (string)mRow["RepliesCanBeReportedBy"];
                         this._repliesCanBeReportedBy = _value == "" ? RepliesCanBeReportedByEnum.LoggedInUsers :
@@ -164,7 +164,7 @@ namespace Syvivik
                     }
 
                     //_captchaIsOnFor
-                    if (this.CaptchaIsOnFor == 0)
+                    if (this.CaptchaIsOnFor == CaptchaIsOnForEnum.NotSet)
                     {
                         string _value = mRow.IsNull("CaptchaIsOnFor") ? "" : (string)mRow["CaptchaIsOnFor"];
                         this._captchaIsOnFor = _value == "" ? CaptchaIsOnForEnum.LoggedInUsers :
@@ -299,7 +299,7 @@ namespace Syvivik
             {
                 get
                 {
-                    if (this._repliesCanBeAddedBy == 0 && this._discussionsRef.mlMode == ModeEnum.Comments)
+                    if (this._repliesCanBeAddedBy == RepliesCanBeAddedByEnum.NotSet && this._discussionsRef.mlMode == ModeEnum.Comments)
                         this._repliesCanBeAddedBy = RepliesCanBeAddedByEnum.Guests;
                     return this._repliesCanBeAddedBy;
                 }

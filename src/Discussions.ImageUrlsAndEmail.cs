@@ -872,7 +872,6 @@ namespace Syvivik
                 mail.Subject = pSubject;
                 mail.IsBodyHtml = pIsBodyHtml;
                 mail.Body = pBody;
-                mail.From = new MailAddress(this.FromAddress);
 
                 string pwd = String.IsNullOrEmpty(SmtpPassword) ? "YOUR_SMTP_PASSWORD" : SmtpPassword;
                 if (pAsync)
@@ -922,9 +921,7 @@ namespace Syvivik
 
             internal static string GetSubject_LostPassword()
             {
-                string subject = "Your password sent from ForumSite.example";
-
-                return subject;
+                return "Your password sent from ForumSite.example";
             }
 
 

@@ -1,6 +1,6 @@
 using System.Web.UI;
 
-// Every image the control asks for by name with GetWebResourceUrl, served by WebResource.axd
+// Every image and script the control asks for by name with GetWebResourceUrl, served by WebResource.axd
 
 [assembly: WebResource("Syvivik._images.DefaultUser.png", "image/png")]
 [assembly: WebResource("Syvivik._images.breadcrumb_bg.png", "image/png")]
