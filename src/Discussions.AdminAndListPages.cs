@@ -17,8 +17,8 @@ namespace Syvivik
 
             object oParentCategoryID = this.dbCommand.ExecuteScalar("SELECT COALESCE(PID, 0) FROM Syvivik_Discussions_Categories WHERE ID = " + iCategoryID);
             int parentCategoryID = (oParentCategoryID == null) ? 0 : Convert.ToInt32(oParentCategoryID);
-            bool isNewCategory = parentCategoryID == 0;
-            if (!Access.CategoryCanEdit(this.dUser, this.mlConfig, isNewCategory))
+            bool isRootCategory = parentCategoryID == 0;
+            if (!Access.CategoryCanEdit(this.dUser, this.mlConfig, isRootCategory))
             {
                 writer.Write("<span style=\"color:Red;\">You don't have access to edit this category</span>");
                 return;
@@ -36,15 +36,15 @@ namespace Syvivik
             writer.Write("</tr>");
             writer.Write("</table>");
 
-            DataTable tHeader = this.dbCommand.FillDataTable("SELECT * FROM Syvivik_Discussions_Categories WHERE ID = " + iCategoryID);
+            DataTable tCategory = this.dbCommand.FillDataTable("SELECT * FROM Syvivik_Discussions_Categories WHERE ID = " + iCategoryID);
 
-            if (tHeader.Rows.Count > 0)
+            if (tCategory.Rows.Count > 0)
             {
-                DataRow rHeader = tHeader.Rows[0];
+                DataRow rCategory = tCategory.Rows[0];
 
-                string title = (rHeader.IsNull("Title")) ? "" : (string)rHeader["Title"];
+                string title = (rCategory.IsNull("Title")) ? "" : (string)rCategory["Title"];
 
-                string description = (rHeader.IsNull("Description")) ? "" : (string)rHeader["Description"];
+                string description = (rCategory.IsNull("Description")) ? "" : (string)rCategory["Description"];
 
 
                 this._valEditCategorySummary.Visible = true;
@@ -70,11 +70,11 @@ namespace Syvivik
                 this._tbEditCategoryDescription.RenderControl(writer);
                 writer.Write("\t\t</td>");
                 writer.Write("\t</tr>");
-                string sParentChecked = (parentCategoryID == 0) ? "checked=\"checked\"": "";
+                string sRootChecked = (parentCategoryID == 0) ? "checked=\"checked\"": "";
                 writer.Write("<tr><td>");
                 this._valEditCategoryInvalidParentCategory.RenderControl(writer);
                 writer.Write("</td><td>");
-                writer.Write("<input type=\"radio\" name=\"category\" value=\"0\"" + sParentChecked + ">");
+                writer.Write("<input type=\"radio\" name=\"category\" value=\"0\"" + sRootChecked + ">");
                 writer.Write("Root");
                 writer.Write("</td></tr>");
 
@@ -323,9 +323,9 @@ namespace Syvivik
             writer.Write("Detached <span style=\"font-size:11px;color:#666;\">(comment track will not participate in the forum)</span>");
             writer.Write("\t\t</td>");
             writer.Write("\t</tr>");
-            string sParentChecked = (categoryID == 0) ? "checked=\"checked\"" : "";
+            string sRootChecked = (categoryID == 0) ? "checked=\"checked\"" : "";
             writer.Write("<tr><td></td><td>");
-            writer.Write("<input type=\"radio\" name=\"category\" value=\"0\"" + sParentChecked + ">");
+            writer.Write("<input type=\"radio\" name=\"category\" value=\"0\"" + sRootChecked + ">");
             writer.Write("Root");
             writer.Write("</td></tr>");
 

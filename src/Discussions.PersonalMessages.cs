@@ -18,11 +18,11 @@ namespace Syvivik
 {
 	public partial class Discussions : WebControl
 	{
-		#region temp
+		#region Personal messages
 
 		private void WritePersonalMessagesRead(HtmlTextWriter writer)
 		{
-			string clientBaseId = mlEnableSmartBookmarks.Value ? "#" + ClientBaseID + "top" : "";
+			string urlTopID = mlEnableSmartBookmarks.Value ? "#" + ClientBaseID + "top" : "";
 			string pmr = ((Page)HttpContext.Current.Handler).Request.QueryString[mlQueryStringPrefix + "pmr"];
 			int pmrId = 0;
 			int.TryParse(pmr, out pmrId);
@@ -52,16 +52,16 @@ namespace Syvivik
 			Label lblSourceNickname = new Label();
 			Label lblTimestamp = new Label();
 			Literal ltlBody = new Literal();
-			HyperLink hlnkHref = new HyperLink();
+			HyperLink hlSendPersonalMessage = new HyperLink();
 			imgSourceUser.ImageUrl = sourceNickpic == "" ? mlImageUrls.Miscellaneous.DefaultUser : Discussions.Folders.GetNickpicFolderUrl(mlNickpicFolderUrl) + "/" + sourceNickpic;
 			lblSourceNickname.Text = HttpUtility.HtmlEncode(sourceNickname);
 			lblTimestamp.Text = timestamp.ToString(mlDateTimeFormat);
 			ltlBody.Text = body;
-			hlnkHref.Text = "PM " + HttpUtility.HtmlEncode(sourceNickname);
+			hlSendPersonalMessage.Text = "PM " + HttpUtility.HtmlEncode(sourceNickname);
 			QueryString qs = QueryString.FromCurrent();
 			qs.Remove(mlQueryStringPrefix + "pmr");
 			qs.Add(mlQueryStringPrefix + "pmw", sourceUserId.ToString());
-			hlnkHref.NavigateUrl = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qs.ToString() + clientBaseId;
+			hlSendPersonalMessage.NavigateUrl = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qs.ToString() + urlTopID;
 			//---------------------------
 			//         HTML
 			//---------------------------
@@ -82,7 +82,7 @@ namespace Syvivik
 			qs = QueryString.FromCurrent();
 			qs.Remove(mlQueryStringPrefix + "pmr");
 			qs.Add(mlQueryStringPrefix + "pml", "1");
-			back.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + qs.ToString() + clientBaseId;
+			back.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + qs.ToString() + urlTopID;
 			back.RenderControl(writer);
 			writer.Write(@"</td>");
 			// topbar - middle
@@ -186,6 +186,6 @@ namespace Syvivik
 			writer.Write(@"</table>");
 		}
 
-		#endregion temp
+		#endregion Personal messages
 	}
 }

@@ -67,8 +67,7 @@ namespace Syvivik {
                                         linkForum.CssClass = this.Params.DiscussionID == 0 ? mlCssClasses.Menu.HomeLink_selected : mlCssClasses.Menu.HomeLink;
                                         QueryString qs = QueryString.FromCurrent();
                                         qs.Clean(mlQueryStringPrefix);
-                                        string url = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qs.ToString();
-                                        linkForum.NavigateUrl = url;
+                                        linkForum.NavigateUrl = ((Page)HttpContext.Current.Handler).Request.Url.AbsolutePath + qs.ToString();
                                         linkForum.RenderControl(writer);
                                         writer.RenderEndTag();
                                         writer.AddAttribute(HtmlTextWriterAttribute.Class, mlCssClasses.Menu.TopicCountColumn);
@@ -120,7 +119,7 @@ namespace Syvivik {
 
                                     ArrayList parentIDs = new ArrayList();
                                     {
-                                        DataView stickyDiscussions = new DataView(discussions, "CategoryID = " + 0 + " AND ISNULL(Sticky, 0) = 1", "ID", DataViewRowState.CurrentRows);
+                                        DataView stickyDiscussions = new DataView(discussions, "CategoryID = 0 AND ISNULL(Sticky, 0) = 1", "ID", DataViewRowState.CurrentRows);
                                         WriteSmartForumMenu_writeDiscussionList(writer, stickyDiscussions, 0, 0, maxLevel, "0");
 
                                         foreach (DataRowView rCategory in rootCategories) {
@@ -128,7 +127,7 @@ namespace Syvivik {
                                             WriteSmartForumMenu_writeCategory(writer, categories, discussions, categoryID, parentIDs, maxLevel);
                                         }
 
-                                        DataView unstickyDiscussions = new DataView(discussions, "CategoryID = " + 0 + " AND ISNULL(Sticky, 0) = 0", "ID", DataViewRowState.CurrentRows);
+                                        DataView unstickyDiscussions = new DataView(discussions, "CategoryID = 0 AND ISNULL(Sticky, 0) = 0", "ID", DataViewRowState.CurrentRows);
                                         WriteSmartForumMenu_writeDiscussionList(writer, unstickyDiscussions, 0, 0, maxLevel, "0");
                                     }
                                 }
@@ -339,7 +338,6 @@ namespace Syvivik {
                 DataTable dt = GetPost(postID);
                 if (dt.Rows.Count > 0) {
                     DataRow r = dt.Rows[0];
-                    bool startPost = r.IsNull("IsDiscussionStart") ? false : (bool)r["IsDiscussionStart"];
                     string body = r.IsNull("Body") ? "" : (string)r["Body"];
 
                     {

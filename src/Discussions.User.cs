@@ -21,13 +21,13 @@ namespace Syvivik {
 			writer.Write("<tr>");
 			writer.Write("<td width=\"100\">");
 			// back link
-			Image hlBackImage = new Image();
-			hlBackImage.ImageUrl = this.mlImageUrls.Miscellaneous.BackButton;
-			hlBackImage.Attributes.Add("onmouseover", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton_hover + "'");
-			hlBackImage.Attributes.Add("onmouseout", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton + "'");
+			Image imgBack = new Image();
+			imgBack.ImageUrl = this.mlImageUrls.Miscellaneous.BackButton;
+			imgBack.Attributes.Add("onmouseover", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton_hover + "'");
+			imgBack.Attributes.Add("onmouseout", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton + "'");
 
 			HyperLink hlBack = new HyperLink();
-			hlBack.Controls.Add(hlBackImage);
+			hlBack.Controls.Add(imgBack);
 						
 			QueryString qsUrlBack = QueryString.FromCurrent();
 			qsUrlBack.Remove(this.mlQueryStringPrefix + "upp");
@@ -66,10 +66,10 @@ namespace Syvivik {
 			writer.Write("</table>");
 			
 			// load user info
-			QueryString qsAdminPanel = QueryString.FromCurrent();
-			String requestUP = qsAdminPanel[this.mlQueryStringPrefix + "upp"];
+			QueryString qs = QueryString.FromCurrent();
+			String sUserID = qs[this.mlQueryStringPrefix + "upp"];
 			int intUserID = 0;
-			Int32.TryParse(requestUP, out intUserID);
+			Int32.TryParse(sUserID, out intUserID);
 			DataTable dtResult = this.dbCommand.FillDataTable("SELECT u.*, ut.Title AS UserType FROM Syvivik_Discussions_DUser AS u INNER JOIN Syvivik_Discussions_DUser_Type AS ut ON u.UserTypeID = ut.ID WHERE u.ID = " + intUserID);
 			DataRow drUser = dtResult.Rows.Count > 0 ? dtResult.Rows[0] : null;
 			this.dbCommand.End();
@@ -158,12 +158,12 @@ namespace Syvivik {
 			}
 
 			// set created placeholder
-			PlaceHolder phUPT = new PlaceHolder();
-			phUPT.Controls.Add(hlUTStandard);
-			phUPT.Controls.Add(new LiteralControl("&nbsp;"));
-			phUPT.Controls.Add(hlUTModerator);
-			phUPT.Controls.Add(new LiteralControl("&nbsp;"));
-			phUPT.Controls.Add(hlUTAdmin);
+			PlaceHolder phChangeUserType = new PlaceHolder();
+			phChangeUserType.Controls.Add(hlUTStandard);
+			phChangeUserType.Controls.Add(new LiteralControl("&nbsp;"));
+			phChangeUserType.Controls.Add(hlUTModerator);
+			phChangeUserType.Controls.Add(new LiteralControl("&nbsp;"));
+			phChangeUserType.Controls.Add(hlUTAdmin);
 			
 			// render the part!
 			writer.Write("<table cellpadding=\"4\" cellspacing=\"0\">");
@@ -213,7 +213,7 @@ namespace Syvivik {
 				} else {
 					writer.Write("<tr><td colspan=\"2\">&nbsp;</td></tr>");
 					writer.Write("<tr><td>Change to</td><td>");
-					phUPT.RenderControl(writer);
+					phChangeUserType.RenderControl(writer);
 					writer.Write("</td></tr>");
 				}
 			}
@@ -389,13 +389,13 @@ namespace Syvivik {
 			writer.Write("<td width=\"100\">");
 
 			// back to main
-			Image hlBackImage = new Image();
-			hlBackImage.ImageUrl = this.mlImageUrls.Miscellaneous.BackButton;
-			hlBackImage.Attributes.Add("onmouseover", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton_hover + "'");
-			hlBackImage.Attributes.Add("onmouseout", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton + "'");
+			Image imgBack = new Image();
+			imgBack.ImageUrl = this.mlImageUrls.Miscellaneous.BackButton;
+			imgBack.Attributes.Add("onmouseover", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton_hover + "'");
+			imgBack.Attributes.Add("onmouseout", "this.src='" + this.mlImageUrls.Miscellaneous.BackButton + "'");
 
 			HyperLink hlBack = new HyperLink();
-			hlBack.Controls.Add(hlBackImage);
+			hlBack.Controls.Add(imgBack);
 			QueryString qsUrlBack = QueryString.FromCurrent();
 			qsUrlBack.Remove(this.mlQueryStringPrefix + "pml");
 			hlBack.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + qsUrlBack.ToString() + urlTopID;
@@ -441,13 +441,9 @@ namespace Syvivik {
 			
 			QueryString qsForLink = QueryString.FromCurrent();
 			foreach (DataRow row in personalMessages.Rows) {
-				bool viewed = !(bool)row["Viewed"];
-				if (viewed) ++unviewedMessageCount;
-
 				int UserTypeID = row.IsNull("SourceUserTypeID") ? 0 : (int)row["SourceUserTypeID"];
 				bool UserAdmin = UserTypeID == 1;
 
-				// shortcut for now
 				String Nickname = row.IsNull("SourceNickname") ? "Anonymous" : (String)row["SourceNickname"];
 				String Nickpic = row.IsNull("SourceNickpic") ? "" : (String)row["SourceNickpic"];
 
