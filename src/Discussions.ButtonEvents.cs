@@ -225,14 +225,14 @@ namespace Syvivik
         {
             Discussions.QueryString qs = Discussions.QueryString.FromCurrent();
 
-            int intCategoryID = 0;
             int intDiscussionID = 0;
+            int intPostID = 0;
 
             if (HttpContext.Current.Session[mlQueryStringPrefix + "AddNewReplyAlreadySaved"] != null)
             {
                 string[] str_ids = HttpContext.Current.Session[mlQueryStringPrefix + "AddNewReplyAlreadySaved"].ToString().Split(',');
-                intCategoryID = int.Parse(str_ids[0]);
-                intDiscussionID = int.Parse(str_ids[1]);
+                intDiscussionID = int.Parse(str_ids[0]);
+                intPostID = int.Parse(str_ids[1]);
                 HttpContext.Current.Session.Remove(mlQueryStringPrefix + "AddNewReplyAlreadySaved");
             }
 
@@ -242,9 +242,9 @@ namespace Syvivik
             string url = HttpContext.Current.Request.Url.AbsolutePath + qs.ToString() + urlBookmark;
             HttpContext.Current.Response.Redirect(url, false);
 
-            if (intCategoryID != 0)
+            if (intDiscussionID != 0)
             {
-                NotifyUsers(intCategoryID, intDiscussionID);
+                NotifyUsers(intDiscussionID, intPostID);
             }
         }
 
@@ -321,9 +321,7 @@ namespace Syvivik
                     {
                         blnStartDiscussion = true;
 
-                        Guid uniqueIdent = System.Guid.NewGuid();
-
-                        string strUniqueIdent = uniqueIdent.ToString();
+                        string strUniqueIdent = System.Guid.NewGuid().ToString();
 
                         FileInfo aspxFile = new FileInfo(HttpContext.Current.Server.MapPath(HttpContext.Current.Request.Url.AbsolutePath));
                         string strTitle = aspxFile.Name;
@@ -332,7 +330,7 @@ namespace Syvivik
                             strTitle = strTitle.Substring(0, strTitle.IndexOf('.'));
                         }
 
-                        dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoryID", (int)-1));
+                        dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoryID", -1));
                         dbCommand.Parameters.Add(new DBCommand.Parameter("@UniqueIdent", strUniqueIdent));
                         dbCommand.Parameters.Add(new DBCommand.Parameter("@Title", strTitle));
 
@@ -441,12 +439,10 @@ namespace Syvivik
             DataTable dtPost = GetPost(intPostID);
             if (dtPost.Rows.Count > 0)
             {
-                DataRow rowPost = dtPost.Rows[0];
+                string strPostBody = _tbEditPostBody.mlHtml;
+                string strPostBodyText = _tbEditPostBody.mlHtmlToText();
 
-                string normalText = _tbEditPostBody.mlHtml;
-                string normalTextPlain = _tbEditPostBody.mlHtmlToText();
-
-                if (normalTextPlain == "")
+                if (strPostBodyText == "")
                 {
                     _valEditPostBody.IsValid = false;
                     _valEditPostBody.ErrorMessage = "Body cannot be empty";
@@ -458,7 +454,7 @@ namespace Syvivik
                 }
 
                 dbCommand.Parameters.Add(new DBCommand.Parameter("@ID", intPostID));
-                dbCommand.Parameters.Add(new DBCommand.Parameter("@Body", normalText));
+                dbCommand.Parameters.Add(new DBCommand.Parameter("@Body", strPostBody));
                 dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_Posts SET Body = @Body WHERE ID = @ID");
                 dbCommand.End();
             }
@@ -644,9 +640,6 @@ namespace Syvivik
             dUser.Save();
 
             dUser.Login(strUsername, strPassword);
-
-            string stringNickpic = "";
-
             if (_fuProfileNickpic.HasFile)
             {
                 string strNickpicFolderPath = Discussions.Folders.GetNickpicFolderPath(mlNickpicFolderUrl);
@@ -663,7 +656,6 @@ namespace Syvivik
                 String strFilename = _fuProfileNickpic.FileName;
 
                 String strNickpic = dUser.UserID + "_nickpic_" + DateTime.Now.ToString("yyyYMMddhhmmss") + "." + strFilename.Substring(strFilename.LastIndexOf('.') + 1).ToLower();
-                stringNickpic = strNickpic;
 
                 String strFullpath = strNickpicFolderPath + Path.DirectorySeparatorChar + strNickpic;
 

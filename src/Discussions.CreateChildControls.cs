@@ -578,7 +578,6 @@ namespace Syvivik
             _tbPMBody.mlWidth = 700;
             _tbPMBody.mlHeight = 250;
             _tbPMBody.mlHeightMaximum = 900;
-            _tbPMBody.mlCounters.MaxChars = 300;
             _tbPMBody.mlCounters.MaxChars = 1000;
             _tbPMBody.mlCounters.ShowCharCount = true;
             _tbPMBody.mlCounters.ShowWordCount = true;

@@ -167,10 +167,7 @@ namespace Syvivik
                 string[] arr2 = arr[1].Split("&".ToCharArray());
                 foreach (string s in arr2)
                 {
-                    string tmp = s;
-                    string[] arrVar = tmp.Split("=".ToCharArray());
-                    if (arrVar.Length == 1)
-                        ret.Add(arrVar[0], "");
+                    string[] arrVar = s.Split("=".ToCharArray());
                     if (arrVar.Length > 1)
                         ret.Add(arrVar[0], HttpUtility.UrlDecode(arrVar[1]));
                     else
@@ -207,11 +204,11 @@ namespace Syvivik
             /// </summary>
             public void Clean(string pPrefix)
             {
-                var _list = new ArrayList();
+                var list = new ArrayList();
                 foreach (string key in AllKeys)
-                    if (key.ToLower().StartsWith(pPrefix) && !_list.Contains(key))
-                        _list.Add(key);
-                foreach (string key in _list)
+                    if (key.ToLower().StartsWith(pPrefix) && !list.Contains(key))
+                        list.Add(key);
+                foreach (string key in list)
                     Remove(key);
             }
 
@@ -613,8 +610,7 @@ namespace Syvivik
             sql += " WHERE pm.TargetUserID = " + pUserID;
             sql += " ORDER BY Timestamp DESC";
 
-            DataTable dt = dbCommand.FillDataTable(sql);
-            return dt;
+            return dbCommand.FillDataTable(sql);
         }
 
         public EmailClass mlEmail
