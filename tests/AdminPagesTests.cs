@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Syvivik.Tests;
 
-/// <summary>Issue 5: the admin configuration (acp), edit discussion (aed) and search (st) pages.</summary>
+/// <summary>The admin configuration (acp), edit discussion (aed) and search (st) pages.</summary>
 [Collection(SiteCollection.Name)]
 public class AdminPagesTests(Site site)
 {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Syvivik.Tests;
 
 /// <summary>
-/// Issue 4: the client script ml.Discussions (src/_scripts/Discussions.js) in Debian's chromium, headless, through the
+/// The client script ml.Discussions (src/_scripts/Discussions.js) in Debian's chromium, headless, through the
 /// example site: the jobs only a browser runs (Smart menu branches, subscribing, deleting a post, the poll editor,
 /// replying to a comment). The data they need is put in with Site.Sql; names are unique so runs do not meet.
 /// </summary>
@@ -43,15 +43,15 @@ public class BrowserTests(Site site)
             "var inc = s.findIndex(function (e) { return /WebResource\\.axd/.test(e.src); });" +
             "var init = s.findIndex(function (e) { return /ml\\.Discussions\\.initialize\\(/.test(e.text); });" +
             "return inc >= 0 && inc < init && typeof ml.Discussions.ToggleMenuItem === 'function';"));
-        IWebElement Row(string path) => c.D.FindElement(By.Id("Discussions1-trMenu-" + path));
-        string Toggle(string id) => c.D.FindElement(By.Id("Discussions1-imgToggle-" + id)).GetAttribute("src");
+        IWebElement Row(string path) => c.Driver.FindElement(By.Id("Discussions1-trMenu-" + path));
+        string Toggle(string id) => c.Driver.FindElement(By.Id("Discussions1-imgToggle-" + id)).GetAttribute("src");
         var (subRow, discRow) = ($"{top}-{sub}", $"{top}-{sub}-d{did}");
         var (open, closed) = (Toggle(top), Toggle(sub)); // level 2 starts collapsed (AutoCollapseLevel 2)
         Assert.NotEqual(open, closed);
         Assert.True(Row(subRow).Displayed);
         Assert.False(Row(discRow).Displayed);
 
-        c.D.FindElement(By.Id("Discussions1-imgToggle-" + sub)).Click();
+        c.Driver.FindElement(By.Id("Discussions1-imgToggle-" + sub)).Click();
         Assert.True(Row(discRow).Displayed);
         Assert.Equal(open, Toggle(sub));
 
@@ -59,9 +59,9 @@ public class BrowserTests(Site site)
         Assert.False(Row(subRow).Displayed);
         Assert.False(Row(discRow).Displayed);
         Assert.Equal(closed, Toggle(top));
-        Assert.Equal(site.Url, c.D.Url); // href="" + return false: no navigation
+        Assert.Equal(site.Url, c.Driver.Url); // href="" + return false: no navigation
 
-        c.D.FindElement(By.Id("Discussions1-imgToggle-" + top)).Click();
+        c.Driver.FindElement(By.Id("Discussions1-imgToggle-" + top)).Click();
         Assert.True(Row(subRow).Displayed && Row(discRow).Displayed);
         c.NoScriptErrors();
     }
@@ -75,12 +75,12 @@ public class BrowserTests(Site site)
         using var c = new Chromium(site);
         c.Login();
         c.Open("Default.aspx?ml-d-cid=" + cid);
-        c.D.FindElement(By.CssSelector($"#Discussions1-trMenu-{cid} a[onclick*=smartMenuCategoryAdminOverlay]")).Click();
-        c.D.FindElement(By.LinkText("delete")).Click();
+        c.Driver.FindElement(By.CssSelector($"#Discussions1-trMenu-{cid} a[onclick*=smartMenuCategoryAdminOverlay]")).Click();
+        c.Driver.FindElement(By.LinkText("delete")).Click();
         Assert.StartsWith("Delete this category", c.Accept());
         Assert.Equal("Category deleted", c.Accept());
         c.Until(d => d.FindElements(By.Id("Discussions1-trMenu-" + cid)).Count == 0); // reloaded
-        Assert.Contains(other, c.D.PageSource); // the rest of the forum shows
+        Assert.Contains(other, c.Driver.PageSource); // the rest of the forum shows
         Assert.Equal("0", site.Sql($"SELECT COUNT(*) FROM Syvivik_Discussions_Categories WHERE ID = {cid}"));
         c.NoScriptErrors();
     }
@@ -92,7 +92,7 @@ public class BrowserTests(Site site)
         var did = Discussion(0, title);
         using var c = new Chromium(site);
         c.Login();
-        var box = c.D.FindElement(By.CssSelector($"#Discussions1-trMenu-0-d{did} input[type=checkbox]"));
+        var box = c.Driver.FindElement(By.CssSelector($"#Discussions1-trMenu-0-d{did} input[type=checkbox]"));
         box.Click();
         Assert.StartsWith($"You are now subscribed to '{title}'.", c.Accept());
         Assert.True(box.Selected);
@@ -116,12 +116,12 @@ public class BrowserTests(Site site)
         c.Login();
         c.Open($"Default.aspx?ml-d-did={did}");
         var post = By.Id("Discussions1-post-" + pid);
-        c.D.FindElement(post).FindElement(By.LinkText("delete")).Click();
+        c.Driver.FindElement(post).FindElement(By.LinkText("delete")).Click();
         Assert.Equal("Delete this post and its replies?", c.Accept());
         Assert.Equal("Post and it's child posts were deleted", c.Accept());
         c.Until(d => d.FindElements(post).Count == 0); // reloaded
-        Assert.DoesNotContain(body, c.D.PageSource);
-        Assert.EndsWith($"ml-d-did={did}", c.D.Url);
+        Assert.DoesNotContain(body, c.Driver.PageSource);
+        Assert.EndsWith($"ml-d-did={did}", c.Driver.Url);
         Assert.Equal("0\t1", site.Sql($"SELECT SUM(ID = {pid}), COUNT(*) FROM Syvivik_Discussions_Posts WHERE DiscussionID = {did}"));
         c.NoScriptErrors();
     }
@@ -132,9 +132,9 @@ public class BrowserTests(Site site)
         var title = Unique("Poll");
         using var c = new Chromium(site);
         c.Login();
-        c.D.FindElement(By.CssSelector("img[title='New Poll']")).Click(); // header action
-        c.D.FindElement(By.CssSelector("input[value='Add Question']")).Click(); // the first question is there already
-        var questions = c.D.FindElements(By.CssSelector("#tblPollQuestion tr"));
+        c.Driver.FindElement(By.CssSelector("img[title='New Poll']")).Click(); // header action
+        c.Driver.FindElement(By.CssSelector("input[value='Add Question']")).Click(); // the first question is there already
+        var questions = c.Driver.FindElements(By.CssSelector("#tblPollQuestion tr"));
         Assert.Equal(2, questions.Count);
         questions[1].FindElement(By.CssSelector("input[value='Add Answer']")).Click();
         string[][] poll = [["Colour?", "Red", "Blue"], ["Size?", "S", "M", "L"]];
@@ -144,12 +144,12 @@ public class BrowserTests(Site site)
             Assert.Equal(poll[q].Length, inputs.Count);
             for (var i = 0; i < inputs.Count; i++) inputs[i].SendKeys(poll[q][i]);
         }
-        c.D.FindElement(By.CssSelector("#trTitle input")).SendKeys(title);
-        c.D.FindElement(By.CssSelector("#trBody textarea")).SendKeys("Please vote");
-        c.D.FindElement(By.CssSelector("#trSaveCancel input[value='Save']")).Click();
+        c.Driver.FindElement(By.CssSelector("#trTitle input")).SendKeys(title);
+        c.Driver.FindElement(By.CssSelector("#trBody textarea")).SendKeys("Please vote");
+        c.Driver.FindElement(By.CssSelector("#trSaveCancel input[value='Save']")).Click();
 
         c.Until(d => d.Url.Contains("ml-d-did="));
-        Assert.Contains("Colour?", c.D.PageSource);
+        Assert.Contains("Colour?", c.Driver.PageSource);
         Assert.Equal("Colour?\tRed\nColour?\tBlue\nSize?\tS\nSize?\tM\nSize?\tL", site.Sql(
             "SELECT q.Title, a.Title FROM Syvivik_Discussions_Discussions d JOIN Syvivik_Discussions_Posts p ON p.DiscussionID = d.ID " +
             "JOIN Syvivik_Discussions_Poll_Questions q ON q.PostID = p.ID JOIN Syvivik_Discussions_Poll_Answers a ON a.QuestionID = q.ID " +
@@ -166,19 +166,19 @@ public class BrowserTests(Site site)
         c.Open("Comments.aspx");
         void Write(string body)
         {
-            c.D.FindElement(By.Id("Comments1_tbAddNewReplyBody")).SendKeys(body);
-            c.D.FindElement(By.CssSelector("#Comments1divReplyPost input[value='Save']")).Click();
+            c.Driver.FindElement(By.Id("Comments1_tbAddNewReplyBody")).SendKeys(body);
+            c.Driver.FindElement(By.CssSelector("#Comments1divReplyPost input[value='Save']")).Click();
         }
         Write(top);
         var parent = c.Until(_ => Found($"SELECT ID FROM Syvivik_Discussions_Posts WHERE Body = '{top}'"));
 
-        c.D.FindElement(By.Id("Comments1-post-" + parent)).FindElement(By.LinkText("reply")).Click();
+        c.Driver.FindElement(By.Id("Comments1-post-" + parent)).FindElement(By.LinkText("reply")).Click();
         Assert.Equal("Comments1-post-" + parent, c.Js("return document.getElementById('Comments1divReplyPost').parentNode.id"));
         Assert.Equal(parent, c.Js("return document.getElementsByName('ml-d-parentPostID')[0].value"));
         Write(answer);
 
         var child = c.Until(_ => Found($"SELECT ID FROM Syvivik_Discussions_Posts WHERE Body = '{answer}' AND PID = {parent}"));
-        var posts = c.D.FindElements(By.CssSelector("td[id^='Comments1-post-']")).Select(e => e.GetAttribute("id")).ToList();
+        var posts = c.Driver.FindElements(By.CssSelector("td[id^='Comments1-post-']")).Select(e => e.GetAttribute("id")).ToList();
         Assert.Equal(posts.IndexOf("Comments1-post-" + parent) + 1, posts.IndexOf("Comments1-post-" + child)); // shown right under it
         c.NoScriptErrors();
     }
@@ -186,7 +186,7 @@ public class BrowserTests(Site site)
     /// <summary>Debian's chromium through Debian's chromedriver, both named explicitly (nothing is downloaded), headless, fresh profile.</summary>
     sealed class Chromium : IDisposable
     {
-        public readonly ChromeDriver D;
+        public readonly ChromeDriver Driver;
         readonly Site _site;
         readonly DirectoryInfo _profile = Directory.CreateTempSubdirectory("syvivik-chromium-");
 
@@ -199,15 +199,15 @@ public class BrowserTests(Site site)
             options.AddArguments("--headless", "--no-sandbox", "--disable-gpu", "--disable-background-networking",
                 "--disable-component-update", "--no-first-run", "--user-data-dir=" + _profile.FullName);
             options.SetLoggingPreference(LogType.Browser, LogLevel.All);
-            D = new ChromeDriver(service, options, TimeSpan.FromSeconds(60));
+            Driver = new ChromeDriver(service, options, TimeSpan.FromSeconds(60));
         }
 
-        public void Open(string path) => D.Navigate().GoToUrl(_site.Url + path);
+        public void Open(string path) => Driver.Navigate().GoToUrl(_site.Url + path);
 
-        public object Js(string script) => D.ExecuteScript(script);
+        public object Js(string script) => Driver.ExecuteScript(script);
 
         public T Until<T>(Func<IWebDriver, T> condition) =>
-            new WebDriverWait(D, TimeSpan.FromSeconds(20)) { PollingInterval = TimeSpan.FromMilliseconds(100) }.Until(condition);
+            new WebDriverWait(Driver, TimeSpan.FromSeconds(20)) { PollingInterval = TimeSpan.FromMilliseconds(100) }.Until(condition);
 
         /// <summary>Waits for an alert() or confirm(), accepts it and returns its text.</summary>
         public string Accept()
@@ -222,21 +222,21 @@ public class BrowserTests(Site site)
         public void Login()
         {
             Open("");
-            D.FindElement(By.CssSelector($"input[class$='{Steps.Username}']")).SendKeys("admin");
-            D.FindElement(By.CssSelector($"input[class$='{Steps.Password}']")).SendKeys("admin");
-            D.FindElement(By.Id("btnLogin")).Click();
+            Driver.FindElement(By.CssSelector($"input[class$='{Steps.Username}']")).SendKeys("admin");
+            Driver.FindElement(By.CssSelector($"input[class$='{Steps.Password}']")).SendKeys("admin");
+            Driver.FindElement(By.Id("btnLogin")).Click();
             Until(d => d.FindElements(By.CssSelector($"input[alt='{Steps.LogoutButton}']")).Count > 0);
         }
 
         /// <summary>No script error in the console since the last look (the site has no favicon: that 404 is not one).</summary>
         public void NoScriptErrors() =>
-            Assert.Empty(D.Manage().Logs.GetLog(LogType.Browser)
+            Assert.Empty(Driver.Manage().Logs.GetLog(LogType.Browser)
                 .Where(e => e.Level == LogLevel.Severe && !e.Message.Contains("favicon.ico")).Select(e => e.Message));
 
         public void Dispose()
         {
-            D.Quit();
-            D.Dispose();
+            Driver.Quit();
+            Driver.Dispose();
             try { _profile.Delete(true); } catch (IOException) { }
         }
     }

@@ -5,7 +5,7 @@ using Xunit;
 namespace Syvivik.Tests;
 
 /// <summary>
-/// Issue 8: the forum on its default database, the built-in Compact Edition (example/CompactEdition.aspx sets no
+/// The forum on its default database, the built-in Compact Edition (example/CompactEdition.aspx sets no
 /// database). The control copies its embedded Syvivik.Discussions.sdf to _syvivik/Discussions under the site and
 /// works on that file through the SqlServerCe stand-in (stubs/SqlServerCe.cs, SQLite underneath).
 /// </summary>

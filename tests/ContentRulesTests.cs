@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Syvivik.Tests;
 
-/// <summary>Issue 6 (part): polls, subscriptions and their mails, the Smart menu home page, sharing to Facebook;
+/// <summary>Polls, subscriptions and their mails, the Smart menu home page, sharing to Facebook;
 /// then the Access rules (src/Discussions.AccessLicenseDatabase.cs) and the captcha as guests, users, moderators and admins see them.</summary>
 [Collection(SiteCollection.Name)]
 public class ContentRulesTests(Site site)
@@ -16,7 +16,7 @@ public class ContentRulesTests(Site site)
 
     string AddUser(int type)
     {
-        var name = "i6b" + Guid.NewGuid().ToString("N")[..6];
+        var name = "rules" + Guid.NewGuid().ToString("N")[..6];
         site.Sql($"INSERT INTO Syvivik_Discussions_DUser (UserTypeID, Nickname, Password, Email, IsApproved) VALUES ({type}, '{name}', 'pw', '{name}@mail.example', 1)");
         return name;
     }
@@ -83,7 +83,7 @@ public class ContentRulesTests(Site site)
         Assert.Matches("_tbAddNewPollBody\"[^>]*style=\"width:100%;", page.Html);
         var poll = admin.Post("Save", new Dictionary<string, string>
         {
-            [FieldIn(page, "trTitle")] = "Poll i6b", ["tbAddNewPollBody"] = "<p>Pick</p>",
+            [FieldIn(page, "trTitle")] = "Poll rules", ["tbAddNewPollBody"] = "<p>Pick</p>",
             ["tbPollQuestion1"] = "Colour?", ["tbAnswer1_1"] = "Red", ["tbAnswer1_2"] = "Blue",
             ["tbPollQuestion2"] = "Size?", ["tbAnswer2_1"] = "Small", ["tbAnswer2_2"] = "Large",
         });
@@ -115,17 +115,17 @@ public class ContentRulesTests(Site site)
         using var admin = As("admin");
         var page = admin.Get("?ml-d-anp=1");
         var title = FieldIn(page, "trTitle");
-        var failed = admin.Post("Save", new Dictionary<string, string> { [title] = "Bad poll i6b", ["tbAddNewPollBody"] = "<p>x</p>" });
+        var failed = admin.Post("Save", new Dictionary<string, string> { [title] = "Bad poll rules", ["tbAddNewPollBody"] = "<p>x</p>" });
         Assert.Contains("Please add at least 1 question", failed.Text);
         failed = admin.Post("Save", new Dictionary<string, string>
-        { [title] = "Bad poll i6b", ["tbAddNewPollBody"] = "<p>x</p>", ["tbPollQuestion1"] = "One?", ["tbAnswer1_1"] = "Only" });
+        { [title] = "Bad poll rules", ["tbAddNewPollBody"] = "<p>x</p>", ["tbPollQuestion1"] = "One?", ["tbAnswer1_1"] = "Only" });
         Assert.Contains("Each question must have at least 2 answers", failed.Text);
         Assert.Contains("ml.Discussions.poll_loadQuestion(\"One?\", [\"Only\"]);", failed.Html); // the form is built again
-        Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM Syvivik_Discussions_Discussions WHERE Title = 'Bad poll i6b'"));
+        Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM Syvivik_Discussions_Discussions WHERE Title = 'Bad poll rules'"));
 
         var did = Regex.Match(admin.Post("Save", new Dictionary<string, string>
         {
-            [title] = "Rules poll i6b", ["tbAddNewPollBody"] = "<p>x</p>", ["tbPollQuestion1"] = "A?", ["tbAnswer1_1"] = "A1", ["tbAnswer1_2"] = "A2",
+            [title] = "Rules poll rules", ["tbAddNewPollBody"] = "<p>x</p>", ["tbPollQuestion1"] = "A?", ["tbAnswer1_1"] = "A1", ["tbAnswer1_2"] = "A2",
             ["tbPollQuestion2"] = "B?", ["tbAnswer2_1"] = "B1", ["tbAnswer2_2"] = "B2",
         }).Url.Query, @"ml-d-did=(\d+)").Groups[1].Value;
         var votes = $"SELECT COUNT(*) FROM Syvivik_Discussions_Poll_QuestionAnswer v JOIN Syvivik_Discussions_Posts p ON p.ID = v.PostID WHERE p.DiscussionID = {did}";
@@ -232,9 +232,9 @@ public class ContentRulesTests(Site site)
             var page = admin.Click("Edit Smart Menu Home page");
             Assert.Contains("Edit Smart Menu Home page", page.Text);
             var home = admin.Post("Save", new Dictionary<string, string>
-            { [page.Form.Fields.Single(f => f.Tag == "textarea").Name] = "<h2>Welcome to i6b</h2>" });
-            Assert.Contains("<td><h2>Welcome to i6b</h2></td>", home.Html); // back on the home pane
-            Assert.Equal("<h2>Welcome to i6b</h2>", site.Sql("SELECT SmartMenuHomePage FROM Syvivik_Discussions_Configure"));
+            { [page.Form.Fields.Single(f => f.Tag == "textarea").Name] = "<h2>Welcome to rules</h2>" });
+            Assert.Contains("<td><h2>Welcome to rules</h2></td>", home.Html); // back on the home pane
+            Assert.Equal("<h2>Welcome to rules</h2>", site.Sql("SELECT SmartMenuHomePage FROM Syvivik_Discussions_Configure"));
         }
         finally { site.Sql("UPDATE Syvivik_Discussions_Configure SET SmartMenuHomePage = NULL"); }
     }
@@ -245,11 +245,11 @@ public class ContentRulesTests(Site site)
         using var admin = As("admin");
         var page = admin.Get("?ml-d-and=1");
         var to = PostNoRedirect(admin, "Save", new Dictionary<string, string>
-        { [FieldIn(page, "trTitle")] = "Shared i6b", ["tbAddNewDiscussionBody"] = "<p>Look <b>here</b></p>", [FieldIn(page, "trFacebook")] = "on" });
+        { [FieldIn(page, "trTitle")] = "Shared rules", ["tbAddNewDiscussionBody"] = "<p>Look <b>here</b></p>", [FieldIn(page, "trFacebook")] = "on" });
         var ids = site.Sql("SELECT DiscussionID, ID FROM Syvivik_Discussions_Posts WHERE Body = '<p>Look <b>here</b></p>'").Split('\t');
         var (did, pid) = (ids[0], ids[1]);
         Assert.Equal("http://syvivik.example/discussions/support/facebook.aspx", to.GetLeftPart(UriPartial.Path));
-        Assert.Equal(("Shared i6b", "Look here"), (Query(to, "fbCaption"), Query(to, "fbMessage")));
+        Assert.Equal(("Shared rules", "Look here"), (Query(to, "fbCaption"), Query(to, "fbMessage")));
         Assert.Equal($"{site.Url}Default.aspx?ml-d-did={did}&ml-d-mpids={pid}", Query(to, "fbLink"));
         Assert.Equal($"{site.Url}Default.aspx?ml-d-did={did}", Query(to, "urlClientCallingPage"));
 
@@ -257,7 +257,7 @@ public class ContentRulesTests(Site site)
         page = user.Get($"?ml-d-did={did}&ml-d-anr=1");
         to = PostNoRedirect(user, "Save", new Dictionary<string, string> { ["tbAddNewReplyBody"] = "<p>Shared reply</p>", [FieldIn(page, "trFacebook")] = "on" });
         var reply = site.Sql($"SELECT ID FROM Syvivik_Discussions_Posts WHERE DiscussionID = {did} AND Body = '<p>Shared reply</p>'");
-        Assert.Equal(("Shared i6b", "Shared reply"), (Query(to, "fbCaption"), Query(to, "fbMessage")));
+        Assert.Equal(("Shared rules", "Shared reply"), (Query(to, "fbCaption"), Query(to, "fbMessage")));
         Assert.Equal($"{site.Url}Default.aspx?ml-d-did={did}&ml-d-mpids={reply}", Query(to, "fbLink"));
 
         using var own = site.NewBrowser(); // example/FacebookApp.aspx: the same forum with mlFacebookAppID/Secret set
@@ -265,10 +265,10 @@ public class ContentRulesTests(Site site)
         page = own.Get("FacebookApp.aspx?ml-d-anp=1");
         to = PostNoRedirect(own, "Save", new Dictionary<string, string>
         {
-            [FieldIn(page, "trTitle")] = "Shared poll i6b", ["tbAddNewPollBody"] = "<p>Vote</p>", [FieldIn(page, "trFacebook")] = "on",
+            [FieldIn(page, "trTitle")] = "Shared poll rules", ["tbAddNewPollBody"] = "<p>Vote</p>", [FieldIn(page, "trFacebook")] = "on",
             ["tbPollQuestion1"] = "Q?", ["tbAnswer1_1"] = "Yes", ["tbAnswer1_2"] = "No",
         });
-        did = site.Sql("SELECT ID FROM Syvivik_Discussions_Discussions WHERE Title = 'Shared poll i6b'");
+        did = site.Sql("SELECT ID FROM Syvivik_Discussions_Discussions WHERE Title = 'Shared poll rules'");
         Assert.Equal("https://graph.facebook.com/oauth/authorize", to.GetLeftPart(UriPartial.Path));
         Assert.Equal(("123456789", "publish_stream"), (Query(to, "client_id"), Query(to, "scope")));
         Assert.Equal($"{site.Url}FacebookApp.aspx?ml-d-did={did}", Query(to, "redirect_uri"));
@@ -295,8 +295,8 @@ public class ContentRulesTests(Site site)
     [Fact]
     public void AccessRules_DefaultConfig_AndAfterTheConfigRowsChange()
     {
-        var cid = site.Sql("INSERT INTO Syvivik_Discussions_Categories (PID, Title) VALUES (0, 'Access i6b'); SELECT LAST_INSERT_ID();");
-        var (did, _) = AddDiscussion(cid, "Access topic i6b");
+        var cid = site.Sql("INSERT INTO Syvivik_Discussions_Categories (PID, Title) VALUES (0, 'Access rules'); SELECT LAST_INSERT_ID();");
+        var (did, _) = AddDiscussion(cid, "Access topic rules");
         AssertActions(cid, did,
             "||",
             "|anc and anp|anr",
@@ -324,15 +324,15 @@ public class ContentRulesTests(Site site)
     [Fact]
     public void Captcha_IsAskedUpToTheLevelCaptchaIsOnFor_AndAWrongAnswerSavesNothing()
     {
-        var (did, _) = AddDiscussion("0", "Captcha topic i6b");
+        var (did, _) = AddDiscussion("0", "Captcha topic rules");
         var reply = $"?ml-d-did={did}&ml-d-anr=1";
         var browsers = new[] { null, Users[0], Users[2], "admin" }.Select(As).ToList();
         try
         {
             browsers[1].Get(reply); // the user, by default (LoggedInUsers) asked
-            var failed = browsers[1].Post("Save", new Dictionary<string, string> { ["tbAddNewReplyBody"] = "<p>no captcha i6b</p>", ["answer"] = "WRONG" });
+            var failed = browsers[1].Post("Save", new Dictionary<string, string> { ["tbAddNewReplyBody"] = "<p>no captcha rules</p>", ["answer"] = "WRONG" });
             Assert.Contains("Please try captcha again", failed.Text);
-            Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM Syvivik_Discussions_Posts WHERE Body = '<p>no captcha i6b</p>'"));
+            Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM Syvivik_Discussions_Posts WHERE Body = '<p>no captcha rules</p>'"));
             Config("RepliesCanBeAddedBy = 'Guests'"); // so that the guest gets the reply form too
             foreach (var (level, expected) in new[] { ("'Never'", "----"), ("'Guests'", "G---"), ("'LoggedInUsers'", "GU--"), ("'Moderators'", "GUM-"), ("'Admins'", "GUMA") })
             {

@@ -4,7 +4,7 @@ using Xunit;
 namespace Syvivik.Tests;
 
 /// <summary>
-/// Issue 6 (part): categories, discussions, replies, votes and reports. Default.aspx: Smart layout, Hierarchy
+/// Categories, discussions, replies, votes and reports. Default.aspx: Smart layout, Hierarchy
 /// discussions; Standard.aspx: Standard layout, Flat ones. Ajax actions: the GETs Discussions.js sends.
 /// </summary>
 [Collection(SiteCollection.Name)]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Syvivik.Tests;
 
-/// <summary>Issue 7: personal messages (pmw, pml, pmr, pmd) and the Comments mode (Comments.aspx, hpcl, hpce).</summary>
+/// <summary>Personal messages (pmw, pml, pmr, pmd) and the Comments mode (Comments.aspx, hpcl, hpce).</summary>
 [Collection(SiteCollection.Name)]
 public class MessagesCommentsTests(Site site)
 {

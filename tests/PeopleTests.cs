@@ -5,7 +5,7 @@ using Xunit;
 namespace Syvivik.Tests;
 
 /// <summary>
-/// Issue 7, people: registration and profile (uepp), avatar, remember me, user profile (upp) and list (ulp), the
+/// Registration and profile (uepp), avatar, remember me, user profile (upp) and list (ulp), the
 /// admin's change of a user's type (ajax cut), the trial licence over time (LicenseDaysLeft).
 /// </summary>
 [Collection(SiteCollection.Name)]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Syvivik.Tests;
 
-/// <summary>Issue 3: the forum runs in its host on MariaDB; its home page, the login, the trial licence.</summary>
+/// <summary>The forum runs in its host on MariaDB; its home page, the login, the trial licence.</summary>
 [Collection(SiteCollection.Name)]
 public class StartTests(Site site)
 {

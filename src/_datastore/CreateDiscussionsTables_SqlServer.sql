@@ -1,5 +1,5 @@
 -- Syvivik.Discussions schema for SQL Server (DatabaseEnum.SqlServer).
--- Run by the dbCommand getter (Discussions/Discussions.4.cs) when the table Syvivik_Discussions_Categories does not
+-- Run by the dbCommand getter (Discussions.Properties.cs) when the table Syvivik_Discussions_Categories does not
 -- exist; it splits this file on GO lines. The SQL Server branch inserts no rows itself, so the last batch does.
 -- INT -> Int32, BIT -> Boolean, DATETIME -> DateTime, NVARCHAR -> String, as the code casts them.
 -- Use a case-insensitive collation (the code writes BODY for Body and Table_Name for TABLE_NAME).
@@ -144,7 +144,7 @@ CREATE TABLE Syvivik_Discussions_Votes (
   Timestamp DATETIME NULL
 )
 GO
--- Default rows, the same the MySQL branch inserts in code (Discussions.4.cs): one Configure row with every
+-- Default rows, the same the MySQL branch inserts in code (Discussions.Properties.cs): one Configure row with every
 -- setting NULL (the code's defaults), the three user types and the admin user (admin / admin: change it).
 INSERT INTO Syvivik_Discussions_Configure (SmartMenuHomePage) VALUES (NULL)
 INSERT INTO Syvivik_Discussions_DUser_Type (ID, Title) VALUES (1, 'Admin')

@@ -2,8 +2,9 @@
  * ml.Discussions: client script of the Syvivik.Discussions server control.
  * Embedded as the web resource "Syvivik._scripts.Discussions.js" and registered in OnPreRender, so it loads
  * before the startup scripts that call it. Every id, class and query key it uses is written by the server code:
- * SmartMenu.cs (menu rows and overlays), Source/Discussions.cs (posts, poll editor), Discussions.cs (Standard list),
- * Discussions/Discussions.cs (reply form), Discussions_ml.cs aj_HandleAjaxRequest (ajax keys).
+ * SmartMenu.cs (menu rows and overlays), Discussions.DiscussionAndAddNew.cs (posts, poll editor),
+ * Discussions.StandardForumMenu.cs (Standard list), Discussions.SmartMenuAndReply.cs (reply form),
+ * Discussions.PollsAndLifecycle.cs aj_HandleAjaxRequest (ajax keys).
  * Plain ES5, no libraries.
  */
 var ml = ml || {};
@@ -207,7 +208,7 @@ ml.Discussions = (function () {
     if (document.addEventListener) { document.addEventListener("click", onDocumentClick, false); }
 
     // --- Poll editor: inputs named tbPollQuestion{Q} and tbAnswer{Q}_{A} (read by _btnAddNewPollSave_Click,
-    // which matches answers with key.Contains("tbAnswer" + Q)); Q is fixed-width so no Q is a prefix of another.
+    // which matches answers with key.Contains("tbAnswer" + Q + "_")); Q is fixed-width so no Q is a prefix of another.
     function noEnter(e) {
         e = e || window.event;
         return e.keyCode !== 13;   // Enter would submit the form through its first submit button

@@ -8,7 +8,7 @@ public static class Steps
     // The login controls have no ID of their own (names like ctl30): they are found by css class and alt text.
     public const string Username = "-user-login-username", Password = "-user-login-password";
     public const string LoginButton = "Login", LogoutButton = "Logout";
-    public const string LoginFailed = "Nickname or Password not correct"; // SyviVik/Discussions.cs Login()
+    public const string LoginFailed = "Nickname or Password not correct"; // Discussions.DUserAndUtils.cs Login()
 
     /// <summary>Opens <paramref name="url"/> (the forum home by default) and logs in there; returns the page after the redirect.</summary>
     public static Page Login(this Browser b, string user, string password, string url = "")

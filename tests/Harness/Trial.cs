@@ -6,7 +6,7 @@ namespace Syvivik.Tests;
 /// <summary>
 /// The trial licence's start date as the control stores it in Syvivik_Discussions_Configure.Started:
 /// "yyyy-MM-dd", TripleDES/ECB/PKCS7 with the MD5 of "justAPassword" as key, base64
-/// (Syvivik.Discussions_110/Discussions/Discussions.cs LicenseDaysLeft, SyviVik/Discussions.cs Utils).
+/// (Discussions.cs LicenseDaysLeft, Discussions.DUserAndUtils.cs Utils).
 /// </summary>
 public static class Trial
 {
