@@ -50,8 +50,8 @@ public partial class Discussions: WebControl
             
         if (!Access.CategoryCanDelete(dUser, mlConfig, isTopLevel)) { return "You do not have access to delete this category"; }
 
-        DataTable hirarchy = GetCategoryHierarchy(pCategoryID);
-        foreach (DataRow row in hirarchy.Rows)
+        DataTable hierarchy = GetCategoryHierarchy(pCategoryID);
+        foreach (DataRow row in hierarchy.Rows)
         {
             int CategoryID = (int)row["ID"];
 
@@ -115,7 +115,7 @@ public partial class Discussions: WebControl
         // Walk threw childs and delete them (start from the bottom)
         for (int i = dt.Rows.Count - 1; i >= 0; i--)
         {
-            DataRow row = (DataRow)dt.Rows[i];
+            DataRow row = dt.Rows[i];
             int ID = (int)row["ID"];
 
             // Delete the child post
@@ -181,8 +181,8 @@ public partial class Discussions: WebControl
             if (o != null) { dbCommand.End(); returnText = "You cannot vote your own post"; return returnText; }
 
             // Check if already voted
-            var o5 = dbCommand.ExecuteScalar("SELECT PostID FROM Syvivik_Discussions_Votes WHERE PostID = " + pPostID + " AND UserID = " + dUser.UserID);
-            if (o5 != null) { dbCommand.End(); returnText = "You have already voted this post, you can only vote each post once"; return returnText; }
+            var existingVote = dbCommand.ExecuteScalar("SELECT PostID FROM Syvivik_Discussions_Votes WHERE PostID = " + pPostID + " AND UserID = " + dUser.UserID);
+            if (existingVote != null) { dbCommand.End(); returnText = "You have already voted this post, you can only vote each post once"; return returnText; }
         }
         else
         {
@@ -194,8 +194,8 @@ public partial class Discussions: WebControl
 
 
         // New vote
-        string datetime2 = ((mlDatabaseEnum == DatabaseEnum.MySQL) ? "NOW()" : "GETDATE()");
-        dbCommand.ExecuteNonQuery("INSERT INTO Syvivik_Discussions_Votes (PostID, UpDown, UserID, Timestamp) VALUES (" + pPostID + ", " + pUpDown + ", " + dUser.UserID + ", " + datetime2 + ")");
+        string datetime = ((mlDatabaseEnum == DatabaseEnum.MySQL) ? "NOW()" : "GETDATE()");
+        dbCommand.ExecuteNonQuery("INSERT INTO Syvivik_Discussions_Votes (PostID, UpDown, UserID, Timestamp) VALUES (" + pPostID + ", " + pUpDown + ", " + dUser.UserID + ", " + datetime + ")");
 
         dbCommand.End();
 
@@ -208,8 +208,8 @@ public partial class Discussions: WebControl
         // Check user
         if (!dUser.IsAdmin) { return "You do not have access to change the type of this user"; }
 
-        int usid = (pUserType == "Administrator") ? 1 : (pUserType == "Moderator") ? 2 : 3;
-        dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_DUser SET UserTypeID = " + usid + " WHERE ID = " + pUserID);
+        int userTypeID = (pUserType == "Administrator") ? 1 : (pUserType == "Moderator") ? 2 : 3;
+        dbCommand.ExecuteNonQuery("UPDATE Syvivik_Discussions_DUser SET UserTypeID = " + userTypeID + " WHERE ID = " + pUserID);
         dbCommand.End();
 
         return "User have been changed";
@@ -554,8 +554,8 @@ public partial class Discussions: WebControl
                 else
                 {
                     // use own fb app
-                    string urldomain = HttpContext.Current.Request.Url.AbsoluteUri.Split('?')[0];
-                    string urlCallback = urldomain + qs.ToString();
+                    string urlPage = HttpContext.Current.Request.Url.AbsoluteUri.Split('?')[0];
+                    string urlCallback = urlPage + qs.ToString();
                     HttpContext.Current.Session[mlQueryStringPrefix + "facebook_urlCallback"] = urlCallback;
                     HttpContext.Current.Session[mlQueryStringPrefix + "facebook_postID"] = pid;
 

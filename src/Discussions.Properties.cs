@@ -586,7 +586,7 @@ namespace Syvivik
         public bool? mlEnableSmartBookmarks {
             get {
                 if (_enableSmartBookmarks == null) {
-                    return mlMode == ModeEnum.Comments ? true : false;
+                    return mlMode == ModeEnum.Comments;
                 }
                 return _enableSmartBookmarks;
             }
@@ -601,7 +601,7 @@ namespace Syvivik
         public bool? mlFocusLoginControlsBeforeLogin {
             get {
                 if (_focusLoginControlsBeforeLogin == null) {
-                    return mlMode == ModeEnum.Forum ? true : false;
+                    return mlMode == ModeEnum.Forum;
                 }
                 return _focusLoginControlsBeforeLogin;
             }

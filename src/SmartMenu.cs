@@ -18,18 +18,18 @@ namespace Syvivik
             int pCategoryID, int pCategoryLevel, int pMaxLevel,
             string pIDPath)
         {
-            string _anchor;
+            string anchor;
 
             if (mlEnableSmartBookmarks.Value)
-                _anchor = "#" + this.ClientBaseID + "top";
+                anchor = "#" + this.ClientBaseID + "top";
             else
-                _anchor = "";
+                anchor = "";
 
             bool isRootCategory = pCategoryID == 0;
 
-            Boolean canDeleteForumText = Discussions.Access.DiscussionCanDelete(this.dUser, this.mlConfig, isRootCategory);
-            Boolean canStickForumText = Discussions.Access.DiscussionCanStick(this.dUser, this.mlConfig, isRootCategory);
-            Boolean canEditForumText = Discussions.Access.DiscussionCanEdit(this.dUser, this.mlConfig, isRootCategory);
+            Boolean canDeleteDiscussion = Discussions.Access.DiscussionCanDelete(this.dUser, this.mlConfig, isRootCategory);
+            Boolean canStickDiscussion = Discussions.Access.DiscussionCanStick(this.dUser, this.mlConfig, isRootCategory);
+            Boolean canEditDiscussion = Discussions.Access.DiscussionCanEdit(this.dUser, this.mlConfig, isRootCategory);
 
             foreach (DataRowView drvDiscussion in pdvDiscussions)
             {
@@ -49,9 +49,9 @@ namespace Syvivik
                 int thisLevel = pCategoryLevel + 1;
 
                 string thisIdPath = pIDPath + "-d" + discussionID;
-                string spanId = this.ClientBaseID + "-trMenu-" + thisIdPath;
+                string rowId = this.ClientBaseID + "-trMenu-" + thisIdPath;
 
-                writer.AddAttribute(HtmlTextWriterAttribute.Id, spanId);
+                writer.AddAttribute(HtmlTextWriterAttribute.Id, rowId);
                 writer.AddAttribute("onmouseover", "this.className='" + this.mlCssClasses.Menu.SmartItemRowHover + "'");
                 writer.AddAttribute("onmouseout", "this.className='" + this.mlCssClasses.Menu.SmartItemRow + "'");
                 writer.RenderBeginTag(HtmlTextWriterTag.Tr);
@@ -108,7 +108,7 @@ namespace Syvivik
                             link.CssClass = discussionID == this.Params.DiscussionID ?
                                 this.mlCssClasses.Menu.TitleLink_discussion_selected :
                                 this.mlCssClasses.Menu.TitleLink_discussion;
-                            link.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + newLink.ToString() + _anchor;
+                            link.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + newLink.ToString() + anchor;
                             link.RenderControl(writer);
 
                             if (dUser.IsLoggedIn && newReplyCount > 0)
@@ -121,7 +121,7 @@ namespace Syvivik
                                 nr.RenderControl(writer);
                             }
 
-                            if (canDeleteForumText || canStickForumText || canEditForumText)
+                            if (canDeleteDiscussion || canStickDiscussion || canEditDiscussion)
                             {
                                 Image im = new Image();
                                 im.ImageUrl = mlImageUrls.Miscellaneous.ManageButton;
@@ -142,10 +142,10 @@ namespace Syvivik
                                             this.mlCssClasses.Post.DeleteLink + "', '" +
                                             this.mlCssClasses.Post.StickLink + "', '" +
                                             this.mlCssClasses.Post.EditLink + "', " +
-                                            canDeleteForumText.ToString().ToLower() + ", " +
-                                            canStickForumText.ToString().ToLower() + ", " +
-                                            canEditForumText.ToString().ToLower() + ", '" +
-                                            _anchor +
+                                            canDeleteDiscussion.ToString().ToLower() + ", " +
+                                            canStickDiscussion.ToString().ToLower() + ", " +
+                                            canEditDiscussion.ToString().ToLower() + ", '" +
+                                            anchor +
                                         "');" +
                                         "return false;");
                                 l.RenderControl(writer);
@@ -185,25 +185,25 @@ namespace Syvivik
                     // Notify cell
                     writer.AddAttribute(HtmlTextWriterAttribute.Class, this.mlCssClasses.Menu.NotifyColumn);
                     writer.RenderBeginTag(HtmlTextWriterTag.Td);
-                    var img_notify = new HtmlInputCheckBox();
+                    var chkNotify = new HtmlInputCheckBox();
                     if (dUser.IsLoggedIn)
                     {
                         if (isSubscribing)
                         {
-                            img_notify.Checked = true;
-                            img_notify.Attributes.Add("title", "You are notified by email each time a new post is added to this discussion, clear checkbox to cancel notifications for this discussion.");
+                            chkNotify.Checked = true;
+                            chkNotify.Attributes.Add("title", "You are notified by email each time a new post is added to this discussion, clear checkbox to cancel notifications for this discussion.");
                         }
                         else
-                            img_notify.Attributes.Add("title", "Select checkbox to be emailed a notification each time a new post is added to this discussion.");
-                        img_notify.Attributes.Add("onclick", "ml.Discussions.toggleNotify('" + this.ClientBaseID + "', " + discussionID + ")");
+                            chkNotify.Attributes.Add("title", "Select checkbox to be emailed a notification each time a new post is added to this discussion.");
+                        chkNotify.Attributes.Add("onclick", "ml.Discussions.toggleNotify('" + this.ClientBaseID + "', " + discussionID + ")");
                     }
                     else
                     {
-                        img_notify.Attributes.Add("title", "You need to be logged in to specify your notifications");
-                        img_notify.Disabled = true;
+                        chkNotify.Attributes.Add("title", "You need to be logged in to specify your notifications");
+                        chkNotify.Disabled = true;
                     }
 
-                    img_notify.RenderControl(writer);
+                    chkNotify.RenderControl(writer);
                     writer.RenderEndTag();
 
                     // Action cell
@@ -233,7 +233,7 @@ namespace Syvivik
 
                             QueryString newLink = QueryString.FromCurrent();
                             newLink.Add(this.mlQueryStringPrefix + "anr", "1");
-                            l2.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + newLink.ToString() + _anchor;
+                            l2.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + newLink.ToString() + anchor;
                             l2.RenderControl(writer);
                         }
                         else if (!this.dUser.IsLoggedIn)
@@ -259,11 +259,11 @@ namespace Syvivik
             ArrayList pIDStack,
             int pMaxLevel)
         {
-            string _anchor;
+            string anchor;
             if (this.mlEnableSmartBookmarks.Value)
-                _anchor = "#" + this.ClientBaseID + "top";
+                anchor = "#" + this.ClientBaseID + "top";
             else
-                _anchor = "";
+                anchor = "";
 
 
 
@@ -298,9 +298,9 @@ namespace Syvivik
                     thisIdPath += "-";
                 thisIdPath += (int)pIDStack[i];
             }
-            string spanId = this.ClientBaseID + "-trMenu-" + thisIdPath;
+            string rowId = this.ClientBaseID + "-trMenu-" + thisIdPath;
 
-            writer.AddAttribute(HtmlTextWriterAttribute.Id, spanId);
+            writer.AddAttribute(HtmlTextWriterAttribute.Id, rowId);
             if (level == 1)
                 writer.AddAttribute(HtmlTextWriterAttribute.Class, this.mlCssClasses.Menu.CategoryRow_level1);
             else
@@ -329,7 +329,7 @@ namespace Syvivik
                     Image img = new Image();
                     img.Attributes.Add("id", this.ClientBaseID + "-imgToggle-" + id);
                     img.ImageUrl = this.mlImageUrls.Menu.ToggleOpen;
-                    img.Attributes.Add("onclick", "ml.Discussions.ToggleMenuItem('" + spanId + "'); return false;");
+                    img.Attributes.Add("onclick", "ml.Discussions.ToggleMenuItem('" + rowId + "'); return false;");
                     img.RenderControl(writer);
                 }
                 writer.RenderEndTag();
@@ -354,12 +354,12 @@ namespace Syvivik
                 {
                     if (level == 1)
                         writer.Write(
-                            "<a href=\"\" class=\"" + this.mlCssClasses.Menu.TitleLink_category + "\" onclick=\"ml.Discussions.ToggleMenuItem('" + spanId + "');return false;\">" +
+                            "<a href=\"\" class=\"" + this.mlCssClasses.Menu.TitleLink_category + "\" onclick=\"ml.Discussions.ToggleMenuItem('" + rowId + "');return false;\">" +
                             HttpUtility.HtmlEncode(title) +
                             "</a>");
                     else
                         writer.Write(
-                            "<a href=\"\" class=\"" + this.mlCssClasses.Menu.TitleLink_category + "\" onclick=\"ml.Discussions.ToggleMenuItem('" + spanId + "');return false;\">" +
+                            "<a href=\"\" class=\"" + this.mlCssClasses.Menu.TitleLink_category + "\" onclick=\"ml.Discussions.ToggleMenuItem('" + rowId + "');return false;\">" +
                             HttpUtility.HtmlEncode(title) +
                             "</a>");
 
@@ -382,7 +382,7 @@ namespace Syvivik
                         l.Attributes.Add("onclick",
                             "ml.Discussions.smartMenuCategoryAdminOverlay('" + this.ClientBaseID + "', " + pCategoryID + ", this, '" +
                                 this.mlCssClasses.Post.DeleteLink + "','" + this.mlCssClasses.Post.EditLink + "', " +
-                                canDelete.ToString().ToLower() + ", " + canEdit.ToString().ToLower() + ", '" + _anchor + "');" +
+                                canDelete.ToString().ToLower() + ", " + canEdit.ToString().ToLower() + ", '" + anchor + "');" +
                                 "return false;"
                             );
                         l.RenderControl(writer);
@@ -448,7 +448,7 @@ namespace Syvivik
                             ",this,'" + this.mlImageUrls.Menu.NewCategory_SmartMenu_Reg + "','" + this.mlImageUrls.Menu.NewCategory_SmartMenu_Hot +
                             "','" + this.mlImageUrls.Menu.NewDiscussion_SmartMenu_Reg + "','" + this.mlImageUrls.Menu.NewDiscussion_SmartMenu_Hot +
                             "','" + this.mlImageUrls.Menu.NewPoll_SmartMenu_Reg + "','" + this.mlImageUrls.Menu.NewPoll_SmartMenu_Hot +
-                            "'," + canAddCategory.ToString().ToLower() + "," + canAddDiscussion.ToString().ToLower() + ", '" + _anchor +
+                            "'," + canAddCategory.ToString().ToLower() + "," + canAddDiscussion.ToString().ToLower() + ", '" + anchor +
                             "');" +
                             "return false;"
                             );
