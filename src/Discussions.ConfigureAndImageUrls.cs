@@ -31,147 +31,147 @@ namespace Syvivik
                     //_rootCategoriesCanBeAddedBy
                     if (this.RootCategoriesCanBeAddedBy == RootCategoriesCanBeAddedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("RootCategoriesCanBeAddedBy") ? "" : (string)mRow["RootCategoriesCanBeAddedBy"];
-                        this._rootCategoriesCanBeAddedBy = _value == "" ? RootCategoriesCanBeAddedByEnum.Admins :
-                                                           _value == "Guests" ? RootCategoriesCanBeAddedByEnum.Guests :
-                                                           _value == "LoggedInUsers" ? RootCategoriesCanBeAddedByEnum.LoggedInUsers :
-                                                           _value == "Moderators" ? RootCategoriesCanBeAddedByEnum.Moderators : RootCategoriesCanBeAddedByEnum.Admins;
+                        string storedValue = mRow.IsNull("RootCategoriesCanBeAddedBy") ? "" : (string)mRow["RootCategoriesCanBeAddedBy"];
+                        this._rootCategoriesCanBeAddedBy = storedValue == "" ? RootCategoriesCanBeAddedByEnum.Admins :
+                                                           storedValue == "Guests" ? RootCategoriesCanBeAddedByEnum.Guests :
+                                                           storedValue == "LoggedInUsers" ? RootCategoriesCanBeAddedByEnum.LoggedInUsers :
+                                                           storedValue == "Moderators" ? RootCategoriesCanBeAddedByEnum.Moderators : RootCategoriesCanBeAddedByEnum.Admins;
                     }
 
                     //_categoriesCanBeAddedBy
                     if (this.CategoriesCanBeAddedBy == CategoriesCanBeAddedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("CategoriesCanBeAddedBy") ? "" : (string)mRow["CategoriesCanBeAddedBy"];
-                        this._categoriesCanBeAddedBy = _value == "" ? CategoriesCanBeAddedByEnum.LoggedInUsers :
-                                                       _value == "Guests" ? CategoriesCanBeAddedByEnum.Guests :
-                                                       _value == "LoggedInUsers" ? CategoriesCanBeAddedByEnum.LoggedInUsers :
-                                                       _value == "Moderators" ? CategoriesCanBeAddedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("CategoriesCanBeAddedBy") ? "" : (string)mRow["CategoriesCanBeAddedBy"];
+                        this._categoriesCanBeAddedBy = storedValue == "" ? CategoriesCanBeAddedByEnum.LoggedInUsers :
+                                                       storedValue == "Guests" ? CategoriesCanBeAddedByEnum.Guests :
+                                                       storedValue == "LoggedInUsers" ? CategoriesCanBeAddedByEnum.LoggedInUsers :
+                                                       storedValue == "Moderators" ? CategoriesCanBeAddedByEnum.Moderators :
                                                        CategoriesCanBeAddedByEnum.Admins;
                     }
 
                     //_categoriesCanBeEditedBy
                     if (this.CategoriesCanBeEditedBy == CategoriesCanBeEditedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("CategoriesCanBeEditedBy") ? "" : (string)mRow["CategoriesCanBeEditedBy"];
-                        this._categoriesCanBeEditedBy = _value == "" ? CategoriesCanBeEditedByEnum.Moderators :
-                                                        _value == "LoggedInUsers" ? CategoriesCanBeEditedByEnum.LoggedInUsers :
-                                                        _value == "Moderators" ? CategoriesCanBeEditedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("CategoriesCanBeEditedBy") ? "" : (string)mRow["CategoriesCanBeEditedBy"];
+                        this._categoriesCanBeEditedBy = storedValue == "" ? CategoriesCanBeEditedByEnum.Moderators :
+                                                        storedValue == "LoggedInUsers" ? CategoriesCanBeEditedByEnum.LoggedInUsers :
+                                                        storedValue == "Moderators" ? CategoriesCanBeEditedByEnum.Moderators :
                                                         CategoriesCanBeEditedByEnum.Admins;
                     }
 
                     //_categoriesCanBeDeletedBy
                     if (this.CategoriesCanBeDeletedBy == CategoriesCanBeDeletedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("CategoriesCanBeDeletedBy") ? "" : (string)mRow["CategoriesCanBeDeletedBy"];
-                        this._categoriesCanBeDeletedBy = _value == "" ? CategoriesCanBeDeletedByEnum.Moderators :
-                                                         _value == "LoggedInUsers" ? CategoriesCanBeDeletedByEnum.LoggedInUsers :
-                                                         _value == "Moderators" ? CategoriesCanBeDeletedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("CategoriesCanBeDeletedBy") ? "" : (string)mRow["CategoriesCanBeDeletedBy"];
+                        this._categoriesCanBeDeletedBy = storedValue == "" ? CategoriesCanBeDeletedByEnum.Moderators :
+                                                         storedValue == "LoggedInUsers" ? CategoriesCanBeDeletedByEnum.LoggedInUsers :
+                                                         storedValue == "Moderators" ? CategoriesCanBeDeletedByEnum.Moderators :
                                                          CategoriesCanBeDeletedByEnum.Admins;
                     }
 
                     //_rootDiscussionsCanBeAddedBy
                     if (this.RootDiscussionsCanBeAddedBy == RootDiscussionsCanBeAddedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("RootDiscussionsCanBeAddedBy") ? "" : (string)mRow["RootDiscussionsCanBeAddedBy"];
-                        this._rootDiscussionsCanBeAddedBy = _value == "" ? RootDiscussionsCanBeAddedByEnum.Admins :
-                                                            _value == "Guests" ? RootDiscussionsCanBeAddedByEnum.Guests :
-                                                            _value == "LoggedInUsers" ? RootDiscussionsCanBeAddedByEnum.LoggedInUsers :
-                                                            _value == "Moderators" ? RootDiscussionsCanBeAddedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("RootDiscussionsCanBeAddedBy") ? "" : (string)mRow["RootDiscussionsCanBeAddedBy"];
+                        this._rootDiscussionsCanBeAddedBy = storedValue == "" ? RootDiscussionsCanBeAddedByEnum.Admins :
+                                                            storedValue == "Guests" ? RootDiscussionsCanBeAddedByEnum.Guests :
+                                                            storedValue == "LoggedInUsers" ? RootDiscussionsCanBeAddedByEnum.LoggedInUsers :
+                                                            storedValue == "Moderators" ? RootDiscussionsCanBeAddedByEnum.Moderators :
                                                             RootDiscussionsCanBeAddedByEnum.Admins;
                     }
 
                     //_discussionsCanBeAddedBy
                     if (this.DiscussionsCanBeAddedBy == DiscussionsCanBeAddedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("DiscussionsCanBeAddedBy") ? "" : (string)mRow["DiscussionsCanBeAddedBy"];
-                        this._discussionsCanBeAddedBy = _value == "" ? DiscussionsCanBeAddedByEnum.LoggedInUsers :
-                                                        _value == "Guests" ? DiscussionsCanBeAddedByEnum.Guests :
-                                                        _value == "LoggedInUsers" ? DiscussionsCanBeAddedByEnum.LoggedInUsers :
-                                                        _value == "Moderators" ? DiscussionsCanBeAddedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("DiscussionsCanBeAddedBy") ? "" : (string)mRow["DiscussionsCanBeAddedBy"];
+                        this._discussionsCanBeAddedBy = storedValue == "" ? DiscussionsCanBeAddedByEnum.LoggedInUsers :
+                                                        storedValue == "Guests" ? DiscussionsCanBeAddedByEnum.Guests :
+                                                        storedValue == "LoggedInUsers" ? DiscussionsCanBeAddedByEnum.LoggedInUsers :
+                                                        storedValue == "Moderators" ? DiscussionsCanBeAddedByEnum.Moderators :
                                                         DiscussionsCanBeAddedByEnum.Admins;
                     }
 
                     //_discussionsCanBeEditedBy
                     if (this.DiscussionsCanBeEditedBy == DiscussionsCanBeEditedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("DiscussionsCanBeEditedBy") ? "" : (string)mRow["DiscussionsCanBeEditedBy"];
-                        this._discussionsCanBeEditedBy = _value == "" ? DiscussionsCanBeEditedByEnum.Moderators :
-                                                         _value == "LoggedInUsers" ? DiscussionsCanBeEditedByEnum.LoggedInUsers :
-                                                         _value == "Moderators" ? DiscussionsCanBeEditedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("DiscussionsCanBeEditedBy") ? "" : (string)mRow["DiscussionsCanBeEditedBy"];
+                        this._discussionsCanBeEditedBy = storedValue == "" ? DiscussionsCanBeEditedByEnum.Moderators :
+                                                         storedValue == "LoggedInUsers" ? DiscussionsCanBeEditedByEnum.LoggedInUsers :
+                                                         storedValue == "Moderators" ? DiscussionsCanBeEditedByEnum.Moderators :
                                                          DiscussionsCanBeEditedByEnum.Admins;
                     }
 
                     //_discussionsCanBeDeletedBy
                     if (this.DiscussionsCanBeDeletedBy == DiscussionsCanBeDeletedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("DiscussionsCanBeDeletedBy") ? "" : (string)mRow["DiscussionsCanBeDeletedBy"];
-                        this._discussionsCanBeDeletedBy = _value == "" ? DiscussionsCanBeDeletedByEnum.Moderators :
-                                                          _value == "LoggedInUsers" ? DiscussionsCanBeDeletedByEnum.LoggedInUsers :
-                                                          _value == "Moderators" ? DiscussionsCanBeDeletedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("DiscussionsCanBeDeletedBy") ? "" : (string)mRow["DiscussionsCanBeDeletedBy"];
+                        this._discussionsCanBeDeletedBy = storedValue == "" ? DiscussionsCanBeDeletedByEnum.Moderators :
+                                                          storedValue == "LoggedInUsers" ? DiscussionsCanBeDeletedByEnum.LoggedInUsers :
+                                                          storedValue == "Moderators" ? DiscussionsCanBeDeletedByEnum.Moderators :
                                                           DiscussionsCanBeDeletedByEnum.Admins;
                     }
 
                     //_discussionsCanBeStickedBy
                     if (this.DiscussionsCanBeStickedBy == DiscussionsCanBeStickedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("DiscussionsCanBeStickedBy") ? "" : (string)mRow["DiscussionsCanBeStickedBy"];
-                        this._discussionsCanBeStickedBy = _value == "" ? DiscussionsCanBeStickedByEnum.Moderators :
-                                                          _value == "LoggedInUsers" ? DiscussionsCanBeStickedByEnum.LoggedInUsers :
-                                                          _value == "Moderators" ? DiscussionsCanBeStickedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("DiscussionsCanBeStickedBy") ? "" : (string)mRow["DiscussionsCanBeStickedBy"];
+                        this._discussionsCanBeStickedBy = storedValue == "" ? DiscussionsCanBeStickedByEnum.Moderators :
+                                                          storedValue == "LoggedInUsers" ? DiscussionsCanBeStickedByEnum.LoggedInUsers :
+                                                          storedValue == "Moderators" ? DiscussionsCanBeStickedByEnum.Moderators :
                                                           DiscussionsCanBeStickedByEnum.Admins;
                     }
 
                     //_repliesCanBeAddedBy (a stored rule also replaces the getter's default for Comments mode)
                     if (this.RepliesCanBeAddedBy == RepliesCanBeAddedByEnum.NotSet || !mRow.IsNull("RepliesCanBeAddedBy"))
                     {
-                        string _value = mRow.IsNull("RepliesCanBeAddedBy") ? "" : (string)mRow["RepliesCanBeAddedBy"];
-                        this._repliesCanBeAddedBy = _value == "" ? RepliesCanBeAddedByEnum.LoggedInUsers :
-                                                    _value == "Guests" ? RepliesCanBeAddedByEnum.Guests :
-                                                    _value == "LoggedInUsers" ? RepliesCanBeAddedByEnum.LoggedInUsers :
-                                                    _value == "Moderators" ? RepliesCanBeAddedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("RepliesCanBeAddedBy") ? "" : (string)mRow["RepliesCanBeAddedBy"];
+                        this._repliesCanBeAddedBy = storedValue == "" ? RepliesCanBeAddedByEnum.LoggedInUsers :
+                                                    storedValue == "Guests" ? RepliesCanBeAddedByEnum.Guests :
+                                                    storedValue == "LoggedInUsers" ? RepliesCanBeAddedByEnum.LoggedInUsers :
+                                                    storedValue == "Moderators" ? RepliesCanBeAddedByEnum.Moderators :
                                                     RepliesCanBeAddedByEnum.Admins;
                     }
 
                     //_repliesCanBeEditedBy
                     if (this.RepliesCanBeEditedBy == RepliesCanBeEditedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("RepliesCanBeEditedBy") ? "" : (string)mRow["RepliesCanBeEditedBy"];
-                        this._repliesCanBeEditedBy = _value == "" ? RepliesCanBeEditedByEnum.Moderators :
-                                                     _value == "LoggedInUsers" ? RepliesCanBeEditedByEnum.LoggedInUsers :
-                                                     _value == "Moderators" ? RepliesCanBeEditedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("RepliesCanBeEditedBy") ? "" : (string)mRow["RepliesCanBeEditedBy"];
+                        this._repliesCanBeEditedBy = storedValue == "" ? RepliesCanBeEditedByEnum.Moderators :
+                                                     storedValue == "LoggedInUsers" ? RepliesCanBeEditedByEnum.LoggedInUsers :
+                                                     storedValue == "Moderators" ? RepliesCanBeEditedByEnum.Moderators :
                                                      RepliesCanBeEditedByEnum.Admins;
                     }
 
                     //_repliesCanBeDeletedBy
                     if (this.RepliesCanBeDeletedBy == RepliesCanBeDeletedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("RepliesCanBeDeletedBy") ? "" : (string)mRow["RepliesCanBeDeletedBy"];
-                        this._repliesCanBeDeletedBy = _value == "" ? RepliesCanBeDeletedByEnum.Moderators :
-                                                      _value == "LoggedInUsers" ? RepliesCanBeDeletedByEnum.LoggedInUsers :
-                                                      _value == "Moderators" ? RepliesCanBeDeletedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("RepliesCanBeDeletedBy") ? "" : (string)mRow["RepliesCanBeDeletedBy"];
+                        this._repliesCanBeDeletedBy = storedValue == "" ? RepliesCanBeDeletedByEnum.Moderators :
+                                                      storedValue == "LoggedInUsers" ? RepliesCanBeDeletedByEnum.LoggedInUsers :
+                                                      storedValue == "Moderators" ? RepliesCanBeDeletedByEnum.Moderators :
                                                       RepliesCanBeDeletedByEnum.Admins;
                     }
 
                     //_repliesCanBeReportedBy
                     if (this.RepliesCanBeReportedBy == RepliesCanBeReportedByEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("RepliesCanBeReportedBy") ? "" : (string)mRow["RepliesCanBeReportedBy"];
-                        this._repliesCanBeReportedBy = _value == "" ? RepliesCanBeReportedByEnum.LoggedInUsers :
-                                                       _value == "Guests" ? RepliesCanBeReportedByEnum.Guests :
-                                                       _value == "LoggedInUsers" ? RepliesCanBeReportedByEnum.LoggedInUsers :
-                                                       _value == "Moderators" ? RepliesCanBeReportedByEnum.Moderators :
+                        string storedValue = mRow.IsNull("RepliesCanBeReportedBy") ? "" : (string)mRow["RepliesCanBeReportedBy"];
+                        this._repliesCanBeReportedBy = storedValue == "" ? RepliesCanBeReportedByEnum.LoggedInUsers :
+                                                       storedValue == "Guests" ? RepliesCanBeReportedByEnum.Guests :
+                                                       storedValue == "LoggedInUsers" ? RepliesCanBeReportedByEnum.LoggedInUsers :
+                                                       storedValue == "Moderators" ? RepliesCanBeReportedByEnum.Moderators :
                                                        RepliesCanBeReportedByEnum.Admins;
                     }
 
                     //_captchaIsOnFor
                     if (this.CaptchaIsOnFor == CaptchaIsOnForEnum.NotSet)
                     {
-                        string _value = mRow.IsNull("CaptchaIsOnFor") ? "" : (string)mRow["CaptchaIsOnFor"];
-                        this._captchaIsOnFor = _value == "" ? CaptchaIsOnForEnum.LoggedInUsers :
-                                               _value == "Never" ? CaptchaIsOnForEnum.Never :
-                                               _value == "Guests" ? CaptchaIsOnForEnum.Guests :
-                                               _value == "LoggedInUsers" ? CaptchaIsOnForEnum.LoggedInUsers :
-                                               _value == "Moderators" ? CaptchaIsOnForEnum.Moderators :
+                        string storedValue = mRow.IsNull("CaptchaIsOnFor") ? "" : (string)mRow["CaptchaIsOnFor"];
+                        this._captchaIsOnFor = storedValue == "" ? CaptchaIsOnForEnum.LoggedInUsers :
+                                               storedValue == "Never" ? CaptchaIsOnForEnum.Never :
+                                               storedValue == "Guests" ? CaptchaIsOnForEnum.Guests :
+                                               storedValue == "LoggedInUsers" ? CaptchaIsOnForEnum.LoggedInUsers :
+                                               storedValue == "Moderators" ? CaptchaIsOnForEnum.Moderators :
                                                CaptchaIsOnForEnum.Admins;
                     }
 

@@ -19,59 +19,59 @@ namespace Syvivik
         {
             if (dUser.IsAdmin == false)
                 HttpContext.Current.Response.Redirect(HttpContext.Current.Request.Url.AbsolutePath);
-            string _rootCategoriesCanBeAddedBy = _ddlRootCategoriesCanBeAddedBy.SelectedValue;
-            string _categoriesCanBeAddedBy = _ddlCategoriesCanBeAddedBy.SelectedValue;
-            string _categoriesCanBeEditedBy = _ddlCategoriesCanBeEditedBy.SelectedValue;
-            string _categoriesCanBeDeletedBy = _ddlCategoriesCanBeDeletedBy.SelectedValue;
-            string _rootDiscussionsCanBeAddedBy = _ddlRootDiscussionsCanBeAddedBy.SelectedValue;
-            string _discussionsCanBeAddedBy = _ddlDiscussionsCanBeAddedBy.SelectedValue;
-            string _discussionsCanBeEditedBy = _ddlDiscussionsCanBeEditedBy.SelectedValue;
-            string _discussionsCanBeDeletedBy = _ddlDiscussionsCanBeDeletedBy.SelectedValue;
-            string _discussionsCanBeStickedBy = _ddlDiscussionsCanBeStickedBy.SelectedValue;
-            string _repliesCanBeAddedBy = _ddlRepliesCanBeAddedBy.SelectedValue;
-            string _repliesCanBeEditedBy = _ddlRepliesCanBeEditedBy.SelectedValue;
-            string _repliesCanBeDeletedBy = _ddlRepliesCanBeDeletedBy.SelectedValue;
-            string _repliesCanBeReportedBy = _ddlRepliesCanBeReportedBy.SelectedValue;
-            string _captchaIsOnFor = _ddlAdminConfigCaptcha.SelectedValue;
-            bool _guestCanPM = _chkAdminConfigGuestCanPM.Checked;
-            bool _guestCanVote = _chkAdminConfigGuestCanVote.Checked;
-            string _maxUploadFileSize = _tbAdminConfigMaxUploadFileSize.Text.Trim();
-            string _hotTopicReplyCount = _tbAdminConfigHotTopicReplyCount.Text.Trim();
-            string _hotTopicDayCount = _tbAdminConfigHotTopicDayCount.Text.Trim();
-            bool _facebookIsDefaultSelected = _chkAdminConfigFacebookIsDefaultSelected.Checked;
+            string rootCategoriesCanBeAddedBy = _ddlRootCategoriesCanBeAddedBy.SelectedValue;
+            string categoriesCanBeAddedBy = _ddlCategoriesCanBeAddedBy.SelectedValue;
+            string categoriesCanBeEditedBy = _ddlCategoriesCanBeEditedBy.SelectedValue;
+            string categoriesCanBeDeletedBy = _ddlCategoriesCanBeDeletedBy.SelectedValue;
+            string rootDiscussionsCanBeAddedBy = _ddlRootDiscussionsCanBeAddedBy.SelectedValue;
+            string discussionsCanBeAddedBy = _ddlDiscussionsCanBeAddedBy.SelectedValue;
+            string discussionsCanBeEditedBy = _ddlDiscussionsCanBeEditedBy.SelectedValue;
+            string discussionsCanBeDeletedBy = _ddlDiscussionsCanBeDeletedBy.SelectedValue;
+            string discussionsCanBeStickedBy = _ddlDiscussionsCanBeStickedBy.SelectedValue;
+            string repliesCanBeAddedBy = _ddlRepliesCanBeAddedBy.SelectedValue;
+            string repliesCanBeEditedBy = _ddlRepliesCanBeEditedBy.SelectedValue;
+            string repliesCanBeDeletedBy = _ddlRepliesCanBeDeletedBy.SelectedValue;
+            string repliesCanBeReportedBy = _ddlRepliesCanBeReportedBy.SelectedValue;
+            string captchaIsOnFor = _ddlAdminConfigCaptcha.SelectedValue;
+            bool guestCanPM = _chkAdminConfigGuestCanPM.Checked;
+            bool guestCanVote = _chkAdminConfigGuestCanVote.Checked;
+            string maxUploadFileSizeText = _tbAdminConfigMaxUploadFileSize.Text.Trim();
+            string hotTopicReplyCountText = _tbAdminConfigHotTopicReplyCount.Text.Trim();
+            string hotTopicDayCountText = _tbAdminConfigHotTopicDayCount.Text.Trim();
+            bool facebookIsDefaultSelected = _chkAdminConfigFacebookIsDefaultSelected.Checked;
 
-            int MaxUploadFileSize = 20;
-            int HotTopicReplyCount = 15;
-            int HotTopicDayCount = 30;
+            int maxUploadFileSize = 20;
+            int hotTopicReplyCount = 15;
+            int hotTopicDayCount = 30;
 
             int parsedValue;
-            if (Int32.TryParse(_maxUploadFileSize, out parsedValue))
-                MaxUploadFileSize = parsedValue;
-            if (Int32.TryParse(_hotTopicReplyCount, out parsedValue))
-                HotTopicReplyCount = parsedValue;
-            if (Int32.TryParse(_hotTopicDayCount, out parsedValue))
-                HotTopicDayCount = parsedValue;
+            if (Int32.TryParse(maxUploadFileSizeText, out parsedValue))
+                maxUploadFileSize = parsedValue;
+            if (Int32.TryParse(hotTopicReplyCountText, out parsedValue))
+                hotTopicReplyCount = parsedValue;
+            if (Int32.TryParse(hotTopicDayCountText, out parsedValue))
+                hotTopicDayCount = parsedValue;
 
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@RootCategoriesCanBeAddedBy", _rootCategoriesCanBeAddedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoriesCanBeAddedBy", _categoriesCanBeAddedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoriesCanBeEditedBy", _categoriesCanBeEditedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoriesCanBeDeletedBy", _categoriesCanBeDeletedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@RootDiscussionsCanBeAddedBy", _rootDiscussionsCanBeAddedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeAddedBy", _discussionsCanBeAddedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeEditedBy", _discussionsCanBeEditedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeDeletedBy", _discussionsCanBeDeletedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeStickedBy", _discussionsCanBeStickedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeAddedBy", _repliesCanBeAddedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeEditedBy", _repliesCanBeEditedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeDeletedBy", _repliesCanBeDeletedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeReportedBy", _repliesCanBeReportedBy));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@CaptchaIsOnFor", _captchaIsOnFor));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@GuestCanPM", _guestCanPM));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@GuestCanVote", _guestCanVote));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@MaxUploadFileSize", MaxUploadFileSize));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@HotTopicReplyCount", HotTopicReplyCount));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@HotTopicDayCount", HotTopicDayCount));
-            dbCommand.Parameters.Add(new DBCommand.Parameter("@FacebookIsDefaultSelected", _facebookIsDefaultSelected));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@RootCategoriesCanBeAddedBy", rootCategoriesCanBeAddedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoriesCanBeAddedBy", categoriesCanBeAddedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoriesCanBeEditedBy", categoriesCanBeEditedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@CategoriesCanBeDeletedBy", categoriesCanBeDeletedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@RootDiscussionsCanBeAddedBy", rootDiscussionsCanBeAddedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeAddedBy", discussionsCanBeAddedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeEditedBy", discussionsCanBeEditedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeDeletedBy", discussionsCanBeDeletedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@DiscussionsCanBeStickedBy", discussionsCanBeStickedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeAddedBy", repliesCanBeAddedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeEditedBy", repliesCanBeEditedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeDeletedBy", repliesCanBeDeletedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@RepliesCanBeReportedBy", repliesCanBeReportedBy));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@CaptchaIsOnFor", captchaIsOnFor));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@GuestCanPM", guestCanPM));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@GuestCanVote", guestCanVote));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@MaxUploadFileSize", maxUploadFileSize));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@HotTopicReplyCount", hotTopicReplyCount));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@HotTopicDayCount", hotTopicDayCount));
+            dbCommand.Parameters.Add(new DBCommand.Parameter("@FacebookIsDefaultSelected", facebookIsDefaultSelected));
 
             string sql = "UPDATE Syvivik_Discussions_Configure SET RootCategoriesCanBeAddedBy=@RootCategoriesCanBeAddedBy, CategoriesCanBeAddedBy=@CategoriesCanBeAddedBy, CategoriesCanBeEditedBy=@CategoriesCanBeEditedBy, CategoriesCanBeDeletedBy=@CategoriesCanBeDeletedBy";
             sql = sql + ", RootDiscussionsCanBeAddedBy=@RootDiscussionsCanBeAddedBy, DiscussionsCanBeAddedBy=@DiscussionsCanBeAddedBy, DiscussionsCanBeEditedBy=@DiscussionsCanBeEditedBy, DiscussionsCanBeDeletedBy=@DiscussionsCanBeDeletedBy, DiscussionsCanBeStickedBy=@DiscussionsCanBeStickedBy";
