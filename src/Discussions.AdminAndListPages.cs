@@ -226,11 +226,11 @@ namespace Syvivik
                 }
                 else
                 {
-                    DataTable t2 = Utils.GetParentPath(tCategory, categoryID, "ID", "PID");
+                    DataTable tPath = Utils.GetParentPath(tCategory, categoryID, "ID", "PID");
                     string path = "";
-                    foreach (DataRow r2 in t2.Rows)
+                    foreach (DataRow rPath in tPath.Rows)
                     {
-                        string ctitle = (r2.IsNull("Title")) ? "" : (string)r2["Title"];
+                        string ctitle = (rPath.IsNull("Title")) ? "" : (string)rPath["Title"];
                         if (path != "")
                         {
                             path += "&nbsp;&gt;&nbsp;";

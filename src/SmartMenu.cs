@@ -228,13 +228,13 @@ namespace Syvivik
                             newPost.Attributes.Add("onmouseout", "this.src='" + mlImageUrls.Menu.NewPost_SmartMenu_Reg + "'");
                             newPost.ToolTip = "Add a reply to this discussion";
 
-                            HyperLink l2 = new HyperLink();
-                            l2.Controls.Add(newPost);
+                            HyperLink hlNewPost = new HyperLink();
+                            hlNewPost.Controls.Add(newPost);
 
                             QueryString newLink = QueryString.FromCurrent();
                             newLink.Add(this.mlQueryStringPrefix + "anr", "1");
-                            l2.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + newLink.ToString() + anchor;
-                            l2.RenderControl(writer);
+                            hlNewPost.NavigateUrl = HttpContext.Current.Request.Url.AbsolutePath + newLink.ToString() + anchor;
+                            hlNewPost.RenderControl(writer);
                         }
                         else if (!this.dUser.IsLoggedIn)
                         {
